@@ -1,0 +1,10 @@
+namespace TencentCloud.Common
+{
+    /// <summary>
+    /// Implementations return their whole serialized state as one string.
+    /// </summary>
+    public interface ISerializable
+    {
+        string Serialize();
+    }
+}

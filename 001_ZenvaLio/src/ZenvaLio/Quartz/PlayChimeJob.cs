@@ -1,0 +1,57 @@
+using ZenvaLio.model;
+using Quartz;
+using System;
+using System.IO;
+using System.Windows.Media;
+using elteNia.util;
+
+namespace ZenvaLio.Quartz
+{
+    /// <summary>
+    /// Plays the chime recording for the current hour. The job name selects both the minute it
+    /// answers on and the file prefix. A missing or non-Chime "page" entry throws further down and
+    /// is only logged.
+    /// </summary>
+    internal class PlayChimeJob : IJob
+    {
+        public void Execute(IJobExecutionContext context)
+        {
+            string name = context.JobDetail.Key.Name;
+            Chime chime = context.JobDetail.JobDataMap.Get("page") as Chime;
+            try
+            {
+                Console.WriteLine(name);
+                int hour = DateTime.Now.Hour;
+                int minute = DateTime.Now.Minute;
+                // Names ending in "_f" act only at minute 30, and all others only at minute 0. A
+                // fire at any other minute does nothing.
+                if (name.EndsWith("_f"))
+                {
+                    if (minute != 30)
+                        return;
+                }
+                else if (minute != 0)
+                    return;
+                string str = DateTime.Now.ToString("HH:mm");
+                // A non-blank chime.time works as an allow-list: "08:00,12:30" lets 12:30 through
+                // but not 13:00. A blank value allows every hour.
+                if (!string.IsNullOrWhiteSpace(chime.time) && !chime.time.Contains(str))
+                    return;
+                // Job "c" at 14:00 looks for chime\c_14.mp3, then chime\c_14.wav. If neither
+                // exists, nothing plays.
+                string path = Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, string.Format("chime\\{0}_{1}.mp3", (object)name, (object)hour));
+                if (!File.Exists(path))
+                    path = Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, string.Format("chime\\{0}_{1}.wav", (object)name, (object)hour));
+                if (!File.Exists(path))
+                    return;
+                MediaPlayer mediaPlayer = new MediaPlayer();
+                mediaPlayer.Open(new Uri(path));
+                mediaPlayer.Play();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+        }
+    }
+}

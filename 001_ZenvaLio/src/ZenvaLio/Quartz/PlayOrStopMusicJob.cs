@@ -1,0 +1,232 @@
+using ZenvaLio.business;
+using ZenvaLio.model;
+using Newtonsoft.Json;
+using Quartz;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Windows;
+using System.Windows.Threading;
+using elteNia.util;
+
+namespace ZenvaLio.Quartz
+{
+    /// <summary>
+    /// Starts or stops music according to the job name. Quartz normally builds a new job instance
+    /// for each fire, so cur_ and TimePlayMusic_ carry over only through the OnNext handler that
+    /// PlaySelf attaches.
+    /// </summary>
+    internal class PlayOrStopMusicJob : IJob
+    {
+        private TimePlayMusic TimePlayMusic_;
+        private int cur_;
+
+        public void Execute(IJobExecutionContext context)
+        {
+            string name = context.JobDetail.Key.Name;
+            TimePlayMusic page = context.JobDetail.JobDataMap.Get("page") as TimePlayMusic;
+            try
+            {
+                Console.WriteLine(name + "_" + JsonConvert.SerializeObject((object)page));
+                // Only names beginning with "Play" or "Stop" (case-sensitive) act. Any other name
+                // is logged and ignored.
+                if (name.StartsWith("Play"))
+                    this.StartPlay(page);
+                else if (name.StartsWith("Stop"))
+                    this.Stop(page);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+        }
+
+        private void Stop(TimePlayMusic timePlayMusic)
+        {
+            try
+            {
+                // Used when playTool matches none of the listed values. The "自带" value returns
+                // early and stops the in-app player instead of killing a process.
+                string str = "KuGou";
+                if ("QQ音乐".Equals(timePlayMusic.playTool))
+                    str = "QQMusic";
+                else if ("酷狗音乐".Equals(timePlayMusic.playTool))
+                    str = "KuGou";
+                else if ("酷我音乐".Equals(timePlayMusic.playTool))
+                    str = "kwmusic";
+                else if ("网易云音乐".Equals(timePlayMusic.playTool))
+                    str = "cloudmusic";
+                else if ("自带".Equals(timePlayMusic.playTool))
+                {
+                    this.SopSelf(timePlayMusic);
+                    return;
+                }
+                // Every process with exactly this name is killed, so all of its instances close.
+                // Any failure, including a refused kill, is swallowed.
+                foreach (Process process in Process.GetProcesses())
+                {
+                    Console.WriteLine(process.ProcessName);
+                    if (str.Equals(process.ProcessName))
+                        process.Kill();
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        private void SopSelf(TimePlayMusic timePlayMusic)
+        {
+            try
+            {
+                // The player is driven through the WPF dispatcher because Quartz runs jobs on
+                // worker threads.
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Delegate)new Action(() =>
+                {
+                    CMediaPlayer.GetInstace(0).Stop();
+                }));
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// Next-event handler: plays whatever getNext picks, including a null result.
+        /// </summary>
+        private void OnNext()
+        {
+            try
+            {
+                string local = this.getNext();
+                CMediaPlayer.GetInstace(0).PlayLocal(local);
+            }
+            catch
+            {
+            }
+        }
+
+        private void StartPlay(TimePlayMusic timePlayMusic)
+        {
+            try
+            {
+                // The launch is skipped when a process with this fixed name is already running.
+                // This check does not depend on playTool.
+                string music = "KuGou";
+                string playToolPath = "";
+                if ("自带".Equals(timePlayMusic.playTool))
+                {
+                    this.PlaySelf(timePlayMusic);
+                    return;
+                }
+                playToolPath = timePlayMusic.playToolPath;
+                bool flag = false;
+                foreach (Process process in Process.GetProcesses())
+                {
+                    if (music.Equals(process.ProcessName))
+                    {
+                        flag = true;
+                        break;
+                    }
+                }
+                if (flag)
+                    return;
+                // An empty or invalid playToolPath throws here, and the catch below swallows it.
+                Process.Start(playToolPath);
+            }
+            catch
+            {
+            }
+        }
+
+        private void PlaySelf(TimePlayMusic timePlayMusic)
+        {
+            try
+            {
+                // Stored so that getNext and later OnNext calls read this item's folder and play
+                // order.
+                this.TimePlayMusic_ = timePlayMusic;
+                string music = this.getNext();
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Delegate)new Action(() =>
+                {
+                    CMediaPlayer.GetInstace(0).PlayLocal(music);
+                    // The handler is attached after the first file starts, so only later Next
+                    // events reach it. Each run adds another handler to player 0, and nothing here
+                    // removes it.
+                    CMediaPlayer.GetInstace(0).Next += new Action(this.OnNext);
+                }));
+            }
+            catch
+            {
+            }
+        }
+
+        /// <summary>
+        /// Returns the full path of one .mp3 or .wav file. Any failure, including a folder with no
+        /// audio, ends in null.
+        /// </summary>
+        private string getNext()
+        {
+            try
+            {
+                Random random = new Random();
+                string path = this.TimePlayMusic_.musicFullDir;
+                string playOrder = this.TimePlayMusic_.playOrder;
+                // With no folder configured, one is picked from the seven built-in entries plus
+                // each line of LocalMusicDir.txt, all equally likely. With 3 extra lines the index
+                // runs 0..9, and 7..9 map to those lines.
+                if (string.IsNullOrWhiteSpace(path))
+                {
+                    string[] strArray = new string[7]
+                    {
+            "bg\\彩铃配音",
+            "bg\\广告促销",
+            "bg\\节日祝福",
+            "bg\\课件多媒体",
+            "bg\\商超",
+            "bg\\童声配音",
+            "bg\\专题宣传"
+                    };
+                    string str = Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, "LocalMusicDir.txt");
+                    if (File.Exists(str))
+                    {
+                        string[] strArray2 = TxtUtil.ReadAllLines(str);
+                        int index = random.Next(0, 7 + strArray2.Length);
+                        path = index >= 7 ? strArray2[index - 7] : strArray[index];
+                    }
+                    else
+                    {
+                        int index = random.Next(0, strArray.Length);
+                        path = strArray[index];
+                    }
+                }
+                DirectoryInfo directoryInfo = new DirectoryInfo(path);
+                FileInfo[] files1 = directoryInfo.GetFiles("*.mp3");
+                FileInfo[] files2 = directoryInfo.GetFiles("*.wav");
+                if (files1.Length < 1 && files2.Length < 1)
+                {
+                    // This fallback runs only when the first folder exists but holds no audio. A
+                    // missing first folder makes GetFiles throw, and the method returns null.
+                    directoryInfo = new DirectoryInfo(Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, "bg\\" + directoryInfo.Name));
+                    files1 = directoryInfo.GetFiles("*.mp3");
+                    files2 = directoryInfo.GetFiles("*.wav");
+                }
+                // The index runs over the mp3 files first, then the wav files. With 3 mp3 and 2
+                // wav files, index 4 gives files2[1].
+                int index1 = random.Next(0, files1.Length + files2.Length);
+                if ("顺序".Equals(playOrder))
+                {
+                    // Sequential order cycles through the files: with 5 files, successive calls
+                    // give 0,1,2,3,4,0.
+                    index1 = this.cur_ % (files1.Length + files2.Length);
+                    ++this.cur_;
+                }
+                return index1 >= files1.Length ? files2[index1 - files1.Length].FullName : files1[index1].FullName;
+            }
+            catch
+            {
+            }
+            return (string)null;
+        }
+    }
+}

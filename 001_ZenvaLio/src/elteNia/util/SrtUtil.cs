@@ -1,0 +1,102 @@
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using elteNia.model;
+
+namespace elteNia.util
+{
+    class SrtUtil
+    {
+        /// <summary>
+        /// 读取字幕文件
+        /// </summary>
+        /// <returns></returns>
+        public static System.Collections.Generic.List<Srt> ReadSrtFile(string path)
+        {
+            // Each entry is read as exactly four lines: index, times, one content line, and a
+            // blank line. A subtitle with more than one text line shifts every later entry.
+            // Returns null for a missing file or for any error during parsing.
+            try
+            {
+                if (!File.Exists(path))
+                {
+                    return null;
+                }
+               
+                    System.Collections.Generic.List<Srt> li = new System.Collections.Generic.List<Srt>();
+                    StreamReader objread = new StreamReader(new FileStream((path), FileMode.Open));
+                 
+                    string str = null;
+                    str = objread.ReadLine();
+
+                    while (str != null)
+                    {
+                        Srt s = SerializerSrt(str, objread.ReadLine(), objread.ReadLine(), objread.ReadLine());
+                        li.Add(s);
+                        str = objread.ReadLine();
+                    }
+                    objread.Close();
+                  
+                    return li;
+              
+             
+            }
+            catch { }
+            return null;
+        }
+
+        /// <summary>
+        /// 写文件
+        /// </summary>
+        /// <param name="path"></param>
+        public static void WriteSrtFile(ObservableCollection<Srt> li,string path)
+        {
+            try
+            {
+                string str = "";
+                // Entries are renumbered from 1 in list order; Srt.Index is not written. The file
+                // is written as UTF-8 with a BOM.
+                for (int i = 0; i < li.Count; i++)
+                {
+                    Srt item = li.ElementAt(i);
+                    str += (i + 1) + "\r\n";
+                    str = str + item.StartTime + " --> " + item.EndTime + "\r\n";
+                    str = str + item.Content + "\r\n\r\n";
+
+
+                }
+                var encoding = new System.Text.UTF8Encoding(true);
+                FileStream fs = new FileStream(path, FileMode.Create);
+              
+                StreamWriter sw = new StreamWriter(fs, encoding);
+                sw.Write(str);
+
+                sw.Flush();
+                sw.Close();
+                fs.Close();
+            }
+            catch { }
+        }
+
+        private static Srt SerializerSrt(string index, string v1, string v2, string v3)
+        {
+            Srt s = new Srt();
+            // A times line without "-->", or a null line at the end of the file, throws here.
+            // ReadSrtFile then returns null for the whole file.
+            var dateSpilt = v1.IndexOf("-->");// 00:00:00,000 --> 00:00:05,270
+            int i = 0;
+            // A non-numeric index line gives 0.
+            int.TryParse(index, out i);
+            s.Index = i;
+            string startTime =v1.Substring(0, dateSpilt).Trim();
+            string endTime = v1.Substring(dateSpilt + 3).Trim();
+            s.StartTime = startTime.Trim();
+            s.EndTime = endTime.Trim();
+
+            s.Content = v2;
+            return s;
+        }
+    }
+}
