@@ -1,4 +1,4 @@
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -237,6 +237,8 @@ namespace elteNia
             base.OnStartup(e);
             // Fetched after base.OnStartup, so TaskbarIcon is null until startup has finished.
             TaskbarIcon = (TaskbarIcon)FindResource("Taskbar");
+            // 放在资源里的托盘图标要手动创建
+            TaskbarIcon.ForceCreate(false);
         }
 
         /// <summary>

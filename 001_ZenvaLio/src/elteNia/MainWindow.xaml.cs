@@ -1,6 +1,5 @@
 using Aliyun.OSS.Samples;
 using ZenvaLio.Quartz;
-using LOGSDK;
 using NAudio.Wave;
 using Newtonsoft.Json;
 using sing_broadcast;
@@ -134,7 +133,7 @@ namespace elteNia {
         {
             InitializeComponent();
             this.Title = App.GetTitle();
-            if (App.isQuabeNex())
+            if (App.isDrameTixg())
             {
                 appName.Text = "语音播报系统";
             }
@@ -394,6 +393,11 @@ namespace elteNia {
                 sqlite.CreateTable("works",
                     new String[] { "id", "voice_name", "speed", "volume", "pitch", "rdn", "ptext", "bg_music", "type", "create_time", "status", "title", "detail", "oss_key", "bg_volume1", "bg_volume2" },
                     new String[] { "TEXT", "TEXT", "INTEGER", "INTEGER", "INTEGER", "INTEGER", "TEXT", "TEXT", "TEXT", "TEXT", "TEXT", "TEXT", "TEXT", "TEXT", "INTEGER", "INTEGER" });
+
+                //日程任务
+                sqlite.CreateTable("day_task",
+                    new String[] { "id", "day", "start", "end", "title", "location", "status", "detail" },
+                    new String[] { "TEXT", "TEXT", "TEXT", "TEXT", "TEXT", "TEXT", "TEXT", "TEXT" });
 
                 sqlite.InsertValues("cache_table", new String[] { "1", "张三", "16", "50", "60", "16", "user@mail.example" });
 

@@ -2,6 +2,8 @@ using ZenvaLio.model;
 using Quartz;
 using System;
 using System.IO;
+using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Media;
 using elteNia.util;
 
@@ -14,7 +16,12 @@ namespace ZenvaLio.Quartz
     /// </summary>
     internal class PlayChimeJob : IJob
     {
-        public void Execute(IJobExecutionContext context)
+        /// <summary>
+        /// 报时播放器，放在字段里以免播放中被回收
+        /// </summary>
+        private static MediaPlayer mediaPlayer;
+
+        public async Task Execute(IJobExecutionContext context)
         {
             string name = context.JobDetail.Key.Name;
             Chime chime = context.JobDetail.JobDataMap.Get("page") as Chime;
@@ -44,9 +51,13 @@ namespace ZenvaLio.Quartz
                     path = Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, string.Format("chime\\{0}_{1}.wav", (object)name, (object)hour));
                 if (!File.Exists(path))
                     return;
-                MediaPlayer mediaPlayer = new MediaPlayer();
-                mediaPlayer.Open(new Uri(path));
-                mediaPlayer.Play();
+                // Quartz runs jobs on worker threads, so the player is driven through the WPF dispatcher.
+                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    mediaPlayer = new MediaPlayer();
+                    mediaPlayer.Open(new Uri(path));
+                    mediaPlayer.Play();
+                }));
             }
             catch (Exception ex)
             {

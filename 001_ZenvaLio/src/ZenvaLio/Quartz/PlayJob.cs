@@ -6,7 +6,7 @@ namespace ZenvaLio.Quartz
 {
     internal class PlayJob : IJob
     {
-        public void Execute(IJobExecutionContext context)
+        public System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             // Passes the job name to the TimerListPage stored under "page", which plays that item.
             // Failures are only logged.
@@ -19,6 +19,7 @@ namespace ZenvaLio.Quartz
             {
                 Console.WriteLine(ex.Message);
             }
+            return System.Threading.Tasks.Task.CompletedTask;
         }
     }
 }

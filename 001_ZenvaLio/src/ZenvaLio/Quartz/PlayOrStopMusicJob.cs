@@ -5,6 +5,7 @@ using Quartz;
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using elteNia.util;
@@ -21,7 +22,7 @@ namespace ZenvaLio.Quartz
         private TimePlayMusic TimePlayMusic_;
         private int cur_;
 
-        public void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             string name = context.JobDetail.Key.Name;
             TimePlayMusic page = context.JobDetail.JobDataMap.Get("page") as TimePlayMusic;
@@ -110,9 +111,7 @@ namespace ZenvaLio.Quartz
         {
             try
             {
-                // The launch is skipped when a process with this fixed name is already running.
-                // This check does not depend on playTool.
-                string music = "KuGou";
+                // The launch is skipped when a process named after the player's exe is already running.
                 string playToolPath = "";
                 if ("自带".Equals(timePlayMusic.playTool))
                 {
@@ -120,6 +119,7 @@ namespace ZenvaLio.Quartz
                     return;
                 }
                 playToolPath = timePlayMusic.playToolPath;
+                string music = Path.GetFileNameWithoutExtension(playToolPath);
                 bool flag = false;
                 foreach (Process process in Process.GetProcesses())
                 {
@@ -201,12 +201,11 @@ namespace ZenvaLio.Quartz
                     }
                 }
                 DirectoryInfo directoryInfo = new DirectoryInfo(path);
-                FileInfo[] files1 = directoryInfo.GetFiles("*.mp3");
-                FileInfo[] files2 = directoryInfo.GetFiles("*.wav");
+                FileInfo[] files1 = directoryInfo.Exists ? directoryInfo.GetFiles("*.mp3") : new FileInfo[0];
+                FileInfo[] files2 = directoryInfo.Exists ? directoryInfo.GetFiles("*.wav") : new FileInfo[0];
                 if (files1.Length < 1 && files2.Length < 1)
                 {
-                    // This fallback runs only when the first folder exists but holds no audio. A
-                    // missing first folder makes GetFiles throw, and the method returns null.
+                    // This fallback runs when the first folder is missing or holds no audio.
                     directoryInfo = new DirectoryInfo(Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, "bg\\" + directoryInfo.Name));
                     files1 = directoryInfo.GetFiles("*.mp3");
                     files2 = directoryInfo.GetFiles("*.wav");

@@ -61,7 +61,7 @@ namespace ZenvaLio.Quartz
                 // "page" is the key every job here reads its target from.
                 jobDetail.JobDataMap.Add("page", (object)page);
                 ITrigger trigger = SimpleScheduleTriggerBuilderExtensions.WithSimpleSchedule(TriggerBuilder.Create().StartNow().WithIdentity(triggerName ?? jobName, triggerGroupName), (Action<SimpleScheduleBuilder>)(x => x.WithIntervalInSeconds(seconds).WithRepeatCount(repeatCount))).Build();
-                QuartzHelper._scheduler.ScheduleJob(jobDetail, trigger);
+                QuartzHelper._scheduler.ScheduleJob(jobDetail, trigger).Wait();
                 // Start is called every time and also wakes a scheduler that StandbyJobs put on
                 // standby.
                 QuartzHelper._scheduler.Start();
@@ -72,15 +72,15 @@ namespace ZenvaLio.Quartz
         }
 
         /// <summary>
-        /// Fires every `minutes` between startTime and endTime on the given days. Zero limits the
-        /// trigger to a single fire.
+        /// Fires every `minutes` between startTime and endTime on the given days. Zero fires once a
+        /// day, at startTime (the repeat count counts all fires, so it must stay unlimited).
         /// </summary>
         public void StartJobExecuteWithDailyTimeIntervalSchedule<T>(
           TimerListPage page,
           int minutes,
           TimeOfDay startTime,
           TimeOfDay endTime,
-          global::Quartz.Collection.ISet<DayOfWeek> days,
+          System.Collections.Generic.IReadOnlyCollection<DayOfWeek> days,
           string jobName = null,
           string jobGroupName = "JOB_GROUP_NAME",
           string triggerName = null,
@@ -92,14 +92,13 @@ namespace ZenvaLio.Quartz
                 int repeatCount = int.MaxValue;
                 if (minutes == 0)
                 {
-                    minutes = 1;
-                    repeatCount = 0;
+                    minutes = 24 * 60 - 1;
                 }
                 this.InitJobs();
                 IJobDetail jobDetail = JobBuilder.Create<T>().WithIdentity(jobName, jobGroupName).Build();
                 jobDetail.JobDataMap.Add("page", (object)page);
                 ITrigger trigger = DailyTimeIntervalTriggerBuilderExtensions.WithDailyTimeIntervalSchedule(TriggerBuilder.Create().StartNow().WithIdentity(triggerName ?? jobName, triggerGroupName), (Action<DailyTimeIntervalScheduleBuilder>)(w => w.WithIntervalInMinutes(minutes).StartingDailyAt(startTime).EndingDailyAt(endTime).OnDaysOfTheWeek(days).WithRepeatCount(repeatCount))).Build();
-                QuartzHelper._scheduler.ScheduleJob(jobDetail, trigger);
+                QuartzHelper._scheduler.ScheduleJob(jobDetail, trigger).Wait();
                 QuartzHelper._scheduler.Start();
             }
             catch
@@ -133,9 +132,9 @@ namespace ZenvaLio.Quartz
                 // StartAt and EndAt are applied only for the bounds actually supplied. Given both
                 // bounds, the cron fires only inside that window.
                 ITrigger trigger = !startTime.HasValue && !endTime.HasValue ? CronScheduleTriggerBuilderExtensions.WithCronSchedule(TriggerBuilder.Create().WithIdentity(triggerName ?? jobName, triggerGroupName), cronExpression).Build() : (startTime.HasValue && !endTime.HasValue ? CronScheduleTriggerBuilderExtensions.WithCronSchedule(TriggerBuilder.Create().WithIdentity(triggerName ?? jobName, triggerGroupName).StartAt(CronHelper.DateTime2DateTimeOffset(startTime.Value)), cronExpression).Build() : (!startTime.HasValue && endTime.HasValue ? CronScheduleTriggerBuilderExtensions.WithCronSchedule(TriggerBuilder.Create().WithIdentity(triggerName ?? jobName, triggerGroupName).EndAt(new DateTimeOffset?(CronHelper.DateTime2DateTimeOffset(endTime.Value))), cronExpression).Build() : CronScheduleTriggerBuilderExtensions.WithCronSchedule(TriggerBuilder.Create().WithIdentity(triggerName ?? jobName, triggerGroupName).StartAt(CronHelper.DateTime2DateTimeOffset(startTime.Value)).EndAt(new DateTimeOffset?(CronHelper.DateTime2DateTimeOffset(endTime.Value))), cronExpression).Build()));
-                QuartzHelper._scheduler.ScheduleJob(jobDetail, trigger);
+                QuartzHelper._scheduler.ScheduleJob(jobDetail, trigger).Wait();
                 QuartzHelper._scheduler.Start();
-                return QuartzHelper._scheduler.GetTriggerState(trigger.Key);
+                return QuartzHelper._scheduler.GetTriggerState(trigger.Key).Result;
             }
             catch
             {
@@ -168,9 +167,9 @@ namespace ZenvaLio.Quartz
                 // No identity is given, so Quartz generates the trigger key. Lookups by jobName in
                 // ModifyJobTime, PauseJob and the rest then find no trigger and return None.
                 ITrigger trigger = SimpleScheduleTriggerBuilderExtensions.WithSimpleSchedule(TriggerBuilder.Create().StartNow(), (Action<SimpleScheduleBuilder>)(x => x.WithIntervalInSeconds(1).WithRepeatCount(repeatCount))).Build();
-                QuartzHelper._scheduler.ScheduleJob(jobDetail, trigger);
+                QuartzHelper._scheduler.ScheduleJob(jobDetail, trigger).Wait();
                 QuartzHelper._scheduler.Start();
-                return QuartzHelper._scheduler.GetTriggerState(trigger.Key);
+                return QuartzHelper._scheduler.GetTriggerState(trigger.Key).Result;
             }
             catch
             {
@@ -187,18 +186,18 @@ namespace ZenvaLio.Quartz
         {
             // These methods have no try block and assume InitJobs or StartJobs has run. With no
             // scheduler they throw.
-            IJobDetail jobDetail = QuartzHelper._scheduler.GetJobDetail(new JobKey(jobName, jobGroupName));
-            ITrigger trigger = QuartzHelper._scheduler.GetTrigger(new TriggerKey(triggerName ?? jobName, triggerGroupName));
+            IJobDetail jobDetail = QuartzHelper._scheduler.GetJobDetail(new JobKey(jobName, jobGroupName)).Result;
+            ITrigger trigger = QuartzHelper._scheduler.GetTrigger(new TriggerKey(triggerName ?? jobName, triggerGroupName)).Result;
             if (jobDetail == null || trigger == null)
                 return TriggerState.None;
-            QuartzHelper._scheduler.UnscheduleJob(trigger.Key);
+            QuartzHelper._scheduler.UnscheduleJob(trigger.Key).Wait();
             // The replacement is always a cron trigger under the same key. Start and end bounds of
             // the old trigger are not carried over.
             trigger = CronScheduleTriggerBuilderExtensions.WithCronSchedule(TriggerBuilder.Create().WithIdentity(trigger.Key.Name, trigger.Key.Group), cronExpression).Build();
             // The job detail is passed again because Quartz deletes a non-durable job once its
             // last trigger is unscheduled.
-            QuartzHelper._scheduler.ScheduleJob(jobDetail, trigger);
-            return QuartzHelper._scheduler.GetTriggerState(trigger.Key);
+            QuartzHelper._scheduler.ScheduleJob(jobDetail, trigger).Wait();
+            return QuartzHelper._scheduler.GetTriggerState(trigger.Key).Result;
         }
 
         public TriggerState RemoveJob(
@@ -207,14 +206,14 @@ namespace ZenvaLio.Quartz
           string triggerName = null,
           string triggerGroupName = "TRIGGER_GROUP_NAME")
         {
-            IJobDetail jobDetail = QuartzHelper._scheduler.GetJobDetail(new JobKey(jobName, jobGroupName));
-            ITrigger trigger = QuartzHelper._scheduler.GetTrigger(new TriggerKey(triggerName ?? jobName, triggerGroupName));
+            IJobDetail jobDetail = QuartzHelper._scheduler.GetJobDetail(new JobKey(jobName, jobGroupName)).Result;
+            ITrigger trigger = QuartzHelper._scheduler.GetTrigger(new TriggerKey(triggerName ?? jobName, triggerGroupName)).Result;
             if (jobDetail == null || trigger == null)
                 return TriggerState.None;
-            QuartzHelper._scheduler.UnscheduleJob(trigger.Key);
-            QuartzHelper._scheduler.DeleteJob(jobDetail.Key);
+            QuartzHelper._scheduler.UnscheduleJob(trigger.Key).Wait();
+            QuartzHelper._scheduler.DeleteJob(jobDetail.Key).Wait();
             // After deletion the trigger no longer exists, so this returns None.
-            return QuartzHelper._scheduler.GetTriggerState(trigger.Key);
+            return QuartzHelper._scheduler.GetTriggerState(trigger.Key).Result;
         }
 
         public TriggerState PauseJob(
@@ -223,14 +222,14 @@ namespace ZenvaLio.Quartz
           string triggerName = null,
           string triggerGroupName = "TRIGGER_GROUP_NAME")
         {
-            IJobDetail jobDetail = QuartzHelper._scheduler.GetJobDetail(new JobKey(jobName, jobGroupName));
-            ITrigger trigger = QuartzHelper._scheduler.GetTrigger(new TriggerKey(triggerName ?? jobName, triggerGroupName));
+            IJobDetail jobDetail = QuartzHelper._scheduler.GetJobDetail(new JobKey(jobName, jobGroupName)).Result;
+            ITrigger trigger = QuartzHelper._scheduler.GetTrigger(new TriggerKey(triggerName ?? jobName, triggerGroupName)).Result;
             if (jobDetail == null || trigger == null)
                 return TriggerState.None;
             // Pausing the job pauses all of its triggers. The state returned is that of the named
             // trigger.
             QuartzHelper._scheduler.PauseJob(jobDetail.Key);
-            return QuartzHelper._scheduler.GetTriggerState(trigger.Key);
+            return QuartzHelper._scheduler.GetTriggerState(trigger.Key).Result;
         }
 
         public TriggerState ResumeJob(
@@ -239,12 +238,12 @@ namespace ZenvaLio.Quartz
           string triggerName = null,
           string triggerGroupName = "TRIGGER_GROUP_NAME")
         {
-            IJobDetail jobDetail = QuartzHelper._scheduler.GetJobDetail(new JobKey(jobName, jobGroupName));
-            ITrigger trigger = QuartzHelper._scheduler.GetTrigger(new TriggerKey(triggerName ?? jobName, triggerGroupName));
+            IJobDetail jobDetail = QuartzHelper._scheduler.GetJobDetail(new JobKey(jobName, jobGroupName)).Result;
+            ITrigger trigger = QuartzHelper._scheduler.GetTrigger(new TriggerKey(triggerName ?? jobName, triggerGroupName)).Result;
             if (jobDetail == null || trigger == null)
                 return TriggerState.None;
             QuartzHelper._scheduler.ResumeJob(jobDetail.Key);
-            return QuartzHelper._scheduler.GetTriggerState(trigger.Key);
+            return QuartzHelper._scheduler.GetTriggerState(trigger.Key).Result;
         }
 
         public TriggerState GetJobState(
@@ -253,18 +252,18 @@ namespace ZenvaLio.Quartz
           string triggerName = null,
           string triggerGroupName = "TRIGGER_GROUP_NAME")
         {
-            IJobDetail jobDetail = QuartzHelper._scheduler.GetJobDetail(new JobKey(jobName, jobGroupName));
-            ITrigger trigger = QuartzHelper._scheduler.GetTrigger(new TriggerKey(triggerName ?? jobName, triggerGroupName));
+            IJobDetail jobDetail = QuartzHelper._scheduler.GetJobDetail(new JobKey(jobName, jobGroupName)).Result;
+            ITrigger trigger = QuartzHelper._scheduler.GetTrigger(new TriggerKey(triggerName ?? jobName, triggerGroupName)).Result;
             if (jobDetail == null || trigger == null)
                 return TriggerState.None;
-            return QuartzHelper._scheduler.GetTriggerState(trigger.Key);
+            return QuartzHelper._scheduler.GetTriggerState(trigger.Key).Result;
         }
 
         public void InitJobs()
         {
             if (QuartzHelper._scheduler != null)
                 return;
-            QuartzHelper._scheduler = new global::Quartz.Impl.StdSchedulerFactory().GetScheduler();
+            QuartzHelper._scheduler = new global::Quartz.Impl.StdSchedulerFactory().GetScheduler().Result;
         }
 
         public void StartJobs()
@@ -275,7 +274,7 @@ namespace ZenvaLio.Quartz
             }
             else
             {
-                QuartzHelper._scheduler = new global::Quartz.Impl.StdSchedulerFactory().GetScheduler();
+                QuartzHelper._scheduler = new global::Quartz.Impl.StdSchedulerFactory().GetScheduler().Result;
                 QuartzHelper._scheduler.Start();
             }
         }

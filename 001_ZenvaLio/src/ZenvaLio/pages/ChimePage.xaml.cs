@@ -83,7 +83,7 @@ namespace ZenvaLio.pages {
                         if (elteNia.App.fyr[i, 1].Equals(chime.person))
                         {
                             fyrId = elteNia.App.fyr[i, 0];
-                            this.FYRComboBox.SelectedIndex = i;
+                            this.FYRComboBox.SelectedIndex = (this.FYRComboBox.ItemsSource as List<ComboBoxItem>).FindIndex(c => fyrId.Equals(c.DataContext));
                             break;
                         }
                     }
@@ -177,8 +177,8 @@ namespace ZenvaLio.pages {
                 // typed survives toggling. 【**店铺】 and 【时间】 are replaced in GenerageAudioFiles.
                 if (string.IsNullOrWhiteSpace(this.HourTB.Text)){
                     this.HourTB.Text = "【**店铺】提醒您，现在时刻【时间】";
-                    chime.isHour = true;
                 }
+                chime.isHour = true;
                 for (int i = 0; i < hourPanel.Children.Count; i++)
                 {
                     UIElement u = hourPanel.Children[i];
@@ -246,8 +246,8 @@ namespace ZenvaLio.pages {
                 if (string.IsNullOrWhiteSpace(this.HalfHourTB.Text))
                 {
                     this.HalfHourTB.Text = "现在时刻【时间】";
-                    chime.isHalf = true;
                 }
+                chime.isHalf = true;
                 for (int i = 0; i < hourPanel.Children.Count; i++)
                 {
                     UIElement u = hourPanel.Children[i];
@@ -417,8 +417,8 @@ namespace ZenvaLio.pages {
                 }
                 //整点时间获取
                 var time = "";
-                // Collects every checked time box. For example, boxes labelled 8:00 and 8:30 give
-                // "8:00;8:30;", with a trailing separator.
+                // Collects every checked time box. For example, boxes labelled 08:00 and 08:30 give
+                // "08:00;08:30;", with a trailing separator.
                 for (int i =0;i< hourPanel.Children.Count; i++)
                 {
                     UIElement u = hourPanel.Children[i];

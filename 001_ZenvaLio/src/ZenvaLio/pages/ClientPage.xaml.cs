@@ -40,7 +40,7 @@ namespace ZenvaLio.pages
         /// <summary>
         /// Header text of the selected tree node, which GroupsFilter2 uses as the filter key.
         /// </summary>
-        private string curSelected;
+        private string curSelected = "所有终端";
         private ListCollectionView view;
      
         public ClientPage()
@@ -113,7 +113,7 @@ namespace ZenvaLio.pages
                 {
                     foreach (var g in groupChecks)
                     {
-                        if (nowGroups.Contains(g.Title))
+                        if (nowGroups.Split(';').Contains(g.Title))
                         {
                             g.IsCheck = true;
                         }
@@ -239,6 +239,7 @@ namespace ZenvaLio.pages
                             this.view = (ListCollectionView)CollectionViewSource.GetDefaultView(li);
                             this.view.CurrentChanged += new EventHandler(view_CurrentChanged);
                             this.view_CurrentChanged(this, null);
+                            this.filterData();
                         }));
             }
             catch {
@@ -426,10 +427,10 @@ namespace ZenvaLio.pages
                 {
                     return true;
                 }
-                // Any other key shows only clients whose group string contains the selected title.
+                // Any other key shows only clients whose group list holds the selected title.
                 if (!string.IsNullOrWhiteSpace(client.groups))
                 {
-                    if (client.groups.Contains(this.filter))
+                    if (client.groups.Split(';').Contains(this.filter))
                     {
                         return true;
                     }

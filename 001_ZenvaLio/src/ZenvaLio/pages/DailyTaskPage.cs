@@ -44,6 +44,8 @@ namespace ZenvaLio.pages
         AudioModel _currentMusic;
         bool IsDelayStop=false;
         bool isHandStop=false;
+        //上次计时检查到的当天秒数
+        int lastSec = -1;
         public DailyTaskPage()
         {
             InitializeComponent();
@@ -279,7 +281,7 @@ namespace ZenvaLio.pages
                         {
                             // An import replaces the whole task list and is then saved under the
                             // current timetable's file.
-                            this.li = ReadMusicListFromExcel(filePath);
+                            this.li = ReadMusicListFromExcel(filePath) ?? this.li;
                         }
                         else
                         {
@@ -394,7 +396,7 @@ namespace ZenvaLio.pages
 
                         var volume = 100;
 
-                        Int32.TryParse(row.ItemArray[13].ToString(), out volume);
+                        if (!Int32.TryParse(row.ItemArray[13].ToString(), out volume)) volume = 100;
 
                         bool isEnding = true;
                         // Only the exact text "运行" imports a task as running. Blank or other
@@ -574,7 +576,7 @@ namespace ZenvaLio.pages
                         this.dataGrid.Items.Refresh();
                     }
 
-                    
+                    SaveCurrentList(null);
                 }
 
             }
@@ -746,11 +748,14 @@ namespace ZenvaLio.pages
             try
             {
 
-                var window = new DailyTaskWindow(this.dataGrid.SelectedItem as BoardcastTaskModel);
-                window.ShowDialog();
-                
+                // 编辑副本，取消时不改动原任务
+                var index = this.dataGrid.SelectedIndex;
+                var window = new DailyTaskWindow(JsonConvert.DeserializeObject<BoardcastTaskModel>(JsonConvert.SerializeObject(this.dataGrid.SelectedItem)));
+                if (window.ShowDialog() == true)
+                {
+                    this.li[index] = window.boardcastTaskModel;
+                }
 
-                // The list is rebound and saved whatever the dialog result.
                 this.dataGrid.ItemsSource = null;
                 this.dataGrid.ItemsSource = li;
                 this.dataGrid.Items.Refresh();
@@ -870,6 +875,11 @@ namespace ZenvaLio.pages
             {
                 DateTime now = DateTime.Now;
                 bool hasChange = false;
+                var nowSec = now.Hour * 3600 + now.Minute * 60 + now.Second;
+                if (lastSec < 0 || lastSec > nowSec)
+                {
+                    lastSec = nowSec - 1;
+                }
                 //当前星期内第几天(注意.NET里周日是0，周一是1，周二是2，...，周六是6)
                 int weekDay = ((int)now.DayOfWeek + 6) % 7;
                 //判断今天是否为调休日
@@ -896,10 +906,12 @@ namespace ZenvaLio.pages
 
                         var weeks = item.ExecutePlanInfo.Weeks;
 
-                        // Start and end are matched to the exact second of a one-second tick. A
-                        // time acts only if a tick falls inside that second. When start equals
-                        // end, the task starts and stops in the same tick.
-                        if (item1.Hour == now.Hour && item1.Minute == now.Minute && item1.Second == now.Second
+                        // Start and end act when they fall after the previous tick's second and
+                        // up to this one, so a second skipped by timer drift is not missed. When
+                        // start equals end, the task starts and stops in the same tick.
+                        var startSec = item1.Hour * 3600 + item1.Minute * 60 + item1.Second;
+                        var endSec = end.Hour * 3600 + end.Minute * 60 + end.Second;
+                        if (lastSec < startSec && startSec <= nowSec
                             && weeks[weekDay])
 
                         {
@@ -909,7 +921,7 @@ namespace ZenvaLio.pages
                             hasChange = true;
                         }
 
-                        if (end.Hour == now.Hour && end.Minute == now.Minute && end.Second == now.Second
+                        if (lastSec < endSec && endSec <= nowSec
                              && weeks[weekDay])
                         {
                             StopTaskTimer(item, now);
@@ -919,6 +931,7 @@ namespace ZenvaLio.pages
 
 
                 }
+                lastSec = nowSec;
 
                 if (hasChange)
                 {
@@ -1058,6 +1071,7 @@ namespace ZenvaLio.pages
             // Voice-card mode always starts with the first track's local path. An empty list makes
             // First throw, and PlayTask's catch then leaves Status unchanged.
             var audioModel = boardcastTaskModel.Music.musicList.First();
+            _currentMusic = audioModel;
 
 
             var x = WaveOut.DeviceCount;

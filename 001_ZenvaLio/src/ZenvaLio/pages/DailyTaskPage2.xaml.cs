@@ -1,8 +1,5 @@
 using ZenvaLio.business;
-using ZenvaLio.common;
 using ZenvaLio.model;
-using ZenvaLio.poco;
-using ZenvaLio.user_control;
 using ZenvaLio.util;
 using ZenvaLio.windows;
 using Microsoft.Win32;
@@ -321,6 +318,7 @@ namespace ZenvaLio.pages
                 foreach (DailyTaskModel dailyTaskModel in models)
                 {
                     string uuid = Guid.NewGuid().ToString();
+                    dailyTaskModel.Id = uuid;
                     // The value order must follow the table's columns: id, day, start, end, title,
                     // location, status, detail. A fresh id is generated for each stored row.
                     SqLiteFactory.GetInstance().InsertValues("day_task", new string[] { uuid, dailyTaskModel.Date, dailyTaskModel.StartTime, dailyTaskModel.EndTime, dailyTaskModel.Title, dailyTaskModel.Location, dailyTaskModel.Status, dailyTaskModel.detail });
@@ -623,7 +621,10 @@ namespace ZenvaLio.pages
                 DailyTaskModel dataBean = dataGrid.SelectedItem as DailyTaskModel;
                 int index = dataGrid.SelectedIndex;
                 DailyTaskWindow2 dailyTaskWindow = new DailyTaskWindow2(dataBean);
-                dailyTaskWindow.ShowDialog();
+                if (dailyTaskWindow.ShowDialog() != true)
+                {
+                    return;
+                }
                 DailyTaskModel dailyTaskModel = dailyTaskWindow.dailyTaskModel;
 
                 dataGrid.ItemsSource = null;
@@ -665,7 +666,7 @@ namespace ZenvaLio.pages
 
         private void ShowBoardcast(DailyTaskModel dd)
         {
-            string detail = dd.detail;
+            string detail = dd.detail ?? "";
             // This list is the one the broadcast grid shows. Double-click editing and delete act
             // on it and serialize it back into the selected event's detail.
             boardcastTaskModels = JsonConvert.DeserializeObject<ObservableCollection<sing_broadcast.Model.BoardcastTaskModel>>(detail);
@@ -953,7 +954,7 @@ namespace ZenvaLio.pages
             else
             {
                 string filename1 = boardcastTaskModel.TonePath;
-                musicPlayer.SetVolume(boardcastTaskModel.Volume);
+                musicPlayer.SetVolume(boardcastTaskModel.Volume / 100.00);
 
                 curBoardcastTaskModel = boardcastTaskModel;
                 _currentMusic = null;
@@ -1100,7 +1101,7 @@ namespace ZenvaLio.pages
             else
             {
 
-                musicPlayer.SetVolume(boardcastTaskModel.Volume);
+                musicPlayer.SetVolume(boardcastTaskModel.Volume / 100.00);
 
                 curBoardcastTaskModel = boardcastTaskModel;
                 _currentMusic = null;
@@ -1234,7 +1235,7 @@ namespace ZenvaLio.pages
         {
             try
             {
-                Console.WriteLine(333);
+                ShowTask();
             }
             catch
             {

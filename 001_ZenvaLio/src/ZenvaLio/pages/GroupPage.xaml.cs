@@ -1,4 +1,3 @@
-using ZenvaLio.dao;
 using ZenvaLio.model;
 using ZenvaLio.util;
 using Newtonsoft.Json;

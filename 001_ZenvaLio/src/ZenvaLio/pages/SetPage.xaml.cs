@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Shapes;
 using ZenvaLio.windows;
-using elteNia.net;
 using elteNia.Properties;
 using elteNia.sqlLite;
 using elteNia.util;
@@ -23,7 +22,7 @@ namespace ZenvaLio.pages
         {
             InitializeComponent();
 
-            if (elteNia.App.isQuabeNex())
+            if (elteNia.App.isDrameTixg())
             {
                 tb.Text = "请使用手机版语音播报APP，扫码配对，配对成功后即可手机输入，远程控制";
             }

@@ -657,6 +657,7 @@ namespace ZenvaLio.pages
                     {
                         return "None";
                     }
+                    item.status = taskObj.status; item.type = taskObj.type; item.minute = taskObj.minute; item.hour = taskObj.hour; item.times = taskObj.times; item.hour2 = taskObj.hour2; item.minute2 = taskObj.minute2; item.duration = taskObj.duration; item.Interval = taskObj.Interval; item.days = taskObj.days; item.content = taskObj.content;
                     return "Update";
                 }
             }
@@ -767,7 +768,7 @@ namespace ZenvaLio.pages
                     case "2":
                         #region 时间间隔
 
-                        var weekSet = new global::Quartz.Collection.HashSet<DayOfWeek>();
+                        var weekSet = new System.Collections.Generic.HashSet<DayOfWeek>();
                         if (!String.IsNullOrWhiteSpace(task.days))
                         {
                             // days = "一、二、三、四、五、六、日"
@@ -801,8 +802,8 @@ namespace ZenvaLio.pages
                             }
                         }
                         // "每天" contains none of the weekday characters checked above, so it needs
-                        // its own branch to fill all seven days.
-                        if ("每天".Equals(task.days))
+                        // its own branch to fill all seven days. No day ticked also means every day, as in type "1".
+                        if ("每天".Equals(task.days) || weekSet.Count == 0)
                         {
                             weekSet.Add(DayOfWeek.Monday);
                             weekSet.Add(DayOfWeek.Tuesday);
@@ -1051,6 +1052,7 @@ namespace ZenvaLio.pages
                 if (waveOut == null)
                 {
                     waveOut = new WaveOut();
+                    waveOut.PlaybackStopped += Dd_PlaybackStopped;
                 }
                 // The WaveOut level is kept at full, and loudness is governed by the VolumeSetUtil
                 // levels.
@@ -1263,6 +1265,7 @@ namespace ZenvaLio.pages
             Action myNewThreadInitiallizationDelegate = () =>
             {
                 mutex.WaitOne();
+                try {
                 if (soundPlayer == null)
                 {
                     //同一时间只能播放一份配音
@@ -1282,6 +1285,7 @@ namespace ZenvaLio.pages
                 soundPlayer.SoundLocation = task.workId;
                 if (isRepeat)
                 {
+                    soundPlayerList.Remove(name);
                     int item2;
                     do
                     {
@@ -1325,7 +1329,7 @@ namespace ZenvaLio.pages
                     }));
                 }
 
-                mutex.ReleaseMutex();
+                } finally { mutex.ReleaseMutex(); }
 
 
             };

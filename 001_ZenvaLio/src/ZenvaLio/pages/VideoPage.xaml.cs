@@ -1,5 +1,4 @@
 using ZenvaLio.util;
-using ZenvaLio.wav;
 using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 

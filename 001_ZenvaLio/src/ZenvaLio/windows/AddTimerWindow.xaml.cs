@@ -50,6 +50,8 @@ namespace ZenvaLio.windows
             // before FillData writes into it.
             InitializeComponent();
             InitComboBox();
+            // 修改时先取出原任务，不重新选择播放方式时保持原设置
+            if (!string.IsNullOrWhiteSpace(id)) { TimerTask_ = JsonConvert.DeserializeObject<List<TimerTask>>(TxtUtil.TxtRead(System.IO.Path.Combine(Config.commonApplicationData, "timer\\task.txt")))?.Find(t => id.Equals(t.id)) ?? TimerTask_; stopCBox.IsChecked = TimerTask_.status; }
             FillData(workId,id);
             // audioLen is whole seconds, truncated, and is used in the play-count formula. workId
             // is opened here as a wave file path.
@@ -76,6 +78,7 @@ namespace ZenvaLio.windows
                 // Single quotes are doubled because the value is placed inside an SQL string
                 // literal. For example, a'b becomes 'a''b'.
                 string[] dataValue = new string[] { "'" + workId.Replace("'", "''") + "'" };
+                TimerTask_.title = System.IO.Path.GetFileNameWithoutExtension(workId);
                 SQLiteDataReader reader =SqLiteFactory.GetInstance().ReadTable("works", dataItems, column, dataColumn, dataValue, "order by create_time desc");
                 // Only the first row, the newest by create_time, supplies the title. If no row
                 // matches, the title is left unset.
@@ -233,6 +236,10 @@ namespace ZenvaLio.windows
                     isEditRadioButton = true;
                 }
                 ChangeTimerTaskInfo(tag, content);
+                // 自定义方式按当前下拉框和星期的选择取值
+                if ("xx".Equals(tag)) xxChanged();
+                else if ("***".Equals(tag)) xxxChanged();
+                else if ("****".Equals(tag)) xxxxChanged();
             }
             catch
             {
@@ -256,6 +263,7 @@ namespace ZenvaLio.windows
             TimerTask_.times = 1;
             TimerTask_.status = true;
             TimerTask_.indexRButton = dd;
+            TimerTask_.days = "";
             TimerTask_.content = content;
             if ("10".Equals(dd))
             {
@@ -274,24 +282,28 @@ namespace ZenvaLio.windows
             {
                 TimerTask_.type = "1";
                 TimerTask_.hour = 9;
+                TimerTask_.minute = 0;
                 TimerTask_.times = 1;
             }
             else if ("12".Equals(dd))
             {
                 TimerTask_.type = "1";
                 TimerTask_.hour = 12;
+                TimerTask_.minute = 0;
                 TimerTask_.times = 1;
             }
             else if ("pm5".Equals(dd))
             {
                 TimerTask_.type = "1";
                 TimerTask_.hour = 17;
+                TimerTask_.minute = 0;
                 TimerTask_.times = 1;
             }
             else if ("pm10".Equals(dd))
             {
                 TimerTask_.type = "1";
                 TimerTask_.hour = 22;
+                TimerTask_.minute = 0;
                 TimerTask_.times = 1;
             }
             else if ("xx".Equals(dd))

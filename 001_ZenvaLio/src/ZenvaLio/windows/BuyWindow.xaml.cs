@@ -28,6 +28,7 @@ namespace ZenvaLio.windows
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
            
+            try {
             string url = "/pcSoftPay/prePay";
             Dictionary<string, string> _params = new Dictionary<string, string>();
             _params.Add("MachineCode", OperateHttpWeb.getRegisterMachineCode());
@@ -42,7 +43,7 @@ namespace ZenvaLio.windows
             registerCode = pcSoftPayModel.registerCode;
             int amount = pcSoftPayModel.amount;
 
-            amountTextBox.Text = string.Format("注册码{0}元，可在一台电脑上注册，重做系统不受影响，更换硬件失效。",amount/100);
+            amountTextBox.Text = string.Format("注册码{0}元，可在一台电脑上注册，重做系统不受影响，更换硬件失效。",amount/100.0);
 
 
             QrCode qrCode = new QrCode();
@@ -57,6 +58,7 @@ namespace ZenvaLio.windows
                 var renderer = new GraphicsRenderer(new FixedModuleSize(2, quietZoneModules));
                 MemoryStream ms = new MemoryStream();
                 renderer.WriteToStream(qrCode.Matrix, ImageFormat.Png, ms);
+                ms.Position = 0;
                 vxPayImage.Source = (ImageSource)imageSourceConverter.ConvertFrom(ms);
             }
             catch
@@ -69,11 +71,13 @@ namespace ZenvaLio.windows
                 var renderer = new GraphicsRenderer(new FixedModuleSize(2, quietZoneModules));
                 MemoryStream ms = new MemoryStream();
                 renderer.WriteToStream(qrCode.Matrix, ImageFormat.Png, ms);
+                ms.Position = 0;
                 aliPayImage.Source = (ImageSource)imageSourceConverter.ConvertFrom(ms);
             }
             catch
             {
             }
+            } catch (System.Exception ex) { amountTextBox.Text = ex.Message; }
 
         }
 
@@ -86,7 +90,8 @@ namespace ZenvaLio.windows
             _params.Add("softType", "ZenvaLio");
             _params.Add("RegisterCode", registerCode);
             _params.Add("remark", "remark");
-            var result = ApiUtil.post(url, _params, false);
+            string result;
+            try { result = ApiUtil.post(url, _params, false); } catch (System.Exception ex) { msgText.Text = ex.Message; return; }
 
             if ("fail".Equals(result))
             {

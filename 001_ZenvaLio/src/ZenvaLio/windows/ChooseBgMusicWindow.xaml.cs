@@ -377,7 +377,7 @@ namespace ZenvaLio.windows
                     bool? isChecked = chkbox.IsChecked;
                     if (isChecked == true)
                     {
-                        bgName += _li.ElementAt(i).FullName;
+                        bgName += ((FileInfo)dataGrid.Items[i]).FullName;
                         bgName += "@&@";
 
                     }

@@ -1,4 +1,3 @@
-using ZenvaLio.details;
 using ZenvaLio.model;
 using ZenvaLio.pages;
 using sing_broadcast.Model;
@@ -31,7 +30,7 @@ namespace ZenvaLio.windows
 
                 // Both frames get the same model as navigation extra data. Their LoadCompleted
                 // handlers pass it on to the page.
-                this.frame2.Navigate(new Uri("/ZenvaLio;component/windows/AddNewVoiceTaskWindow.xaml", UriKind.RelativeOrAbsolute), boardcastTaskModel);
+                this.frame2.Navigate(new Uri("/ZenvaLio;component/pages/AddNewVoiceTaskWindow.xaml", UriKind.RelativeOrAbsolute), boardcastTaskModel);
                 this.frame1.Navigate(new Uri("/ZenvaLio;component/windows/AddNewMusicTaskWindow.xaml", UriKind.RelativeOrAbsolute), boardcastTaskModel);
                 if (boardcastTaskModel == null)
                 {

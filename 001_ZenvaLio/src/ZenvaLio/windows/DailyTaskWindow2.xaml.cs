@@ -1,4 +1,3 @@
-using ZenvaLio.details;
 using ZenvaLio.model;
 using ZenvaLio.pages;
 using System;
@@ -48,6 +47,7 @@ namespace ZenvaLio.windows
                     StartTime = "10:00",
                     EndTime = "12:00"
                 };
+                this.datePicker.SelectedDate = DateTime.Today;
             }
 
 

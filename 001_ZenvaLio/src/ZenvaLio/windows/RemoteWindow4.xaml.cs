@@ -31,7 +31,7 @@ namespace ZenvaLio.windows
                     this.panel2.Visibility = Visibility.Visible;
 
                 }
-                if(App.isQuabeNex())
+                if(App.isDrameTixg())
                 {
                     this.tb.Text= "请使用手机版语音播报APP，扫码配对，配对成功后即可手机输入，远程控制";
                 }
@@ -84,6 +84,7 @@ namespace ZenvaLio.windows
                 var memoryStream = new System.IO.MemoryStream();
 
                 renderer.WriteToStream(qrCode.Matrix, System.Drawing.Imaging.ImageFormat.Png, memoryStream);
+                memoryStream.Position = 0;
                 this.image.Source = (System.Windows.Media.ImageSource)converter.ConvertFrom(memoryStream);
             }
             catch

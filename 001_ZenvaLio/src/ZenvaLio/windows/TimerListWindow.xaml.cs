@@ -64,7 +64,7 @@ namespace ZenvaLio.windows
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // 读取计划列表，开始展示
-            String timerl_str = elteNia.util.TxtUtil.TxtRead(Environment.CurrentDirectory + "\\timer\\task.txt");
+            String timerl_str = elteNia.util.TxtUtil.TxtRead(Aliyun.OSS.Samples.Config.commonApplicationData + "\\timer\\task.txt");
             List<TimerTask > tasklist = new List<TimerTask>();
             // An empty or whitespace-only file leaves the list empty, and the grid shows no rows.
             if (!string.IsNullOrWhiteSpace(timerl_str))
@@ -103,7 +103,7 @@ namespace ZenvaLio.windows
                     return;
                 }
                 // 保存到文件
-                String timerl_str = elteNia.util.TxtUtil.TxtRead(Environment.CurrentDirectory + "\\timer\\task.txt");
+                String timerl_str = elteNia.util.TxtUtil.TxtRead(Aliyun.OSS.Samples.Config.commonApplicationData + "\\timer\\task.txt");
                 List<TimerTask> tasklist = new List<TimerTask>();
                 if (!string.IsNullOrWhiteSpace(timerl_str))
                 {
@@ -124,15 +124,12 @@ namespace ZenvaLio.windows
                 for(int i = 0; i < tasklist.Count; i++)
                 {
                     TimerTask x = tasklist.ElementAt(i);
-                    // Ids are renumbered 1..n after a removal. For example, deleting "2" of three
-                    // tasks turns the old "3" into "2".
-                    x.id = (i+1).ToString();
                     _li.Add(x);
                 }
                 dataGrid.Items.Refresh();
-                // The renumbered list is written back, so the file and the grid keep the same ids.
+                // The list is written back, so the file and the grid keep the same tasks.
                 string jstr = JsonConvert.SerializeObject(tasklist);
-                elteNia.util.TxtUtil.Write(Environment.CurrentDirectory + "\\timer\\task.txt", jstr);
+                elteNia.util.TxtUtil.Write(Aliyun.OSS.Samples.Config.commonApplicationData + "\\timer\\task.txt", jstr);
 
             }
             catch (Exception ex)

@@ -181,7 +181,7 @@ namespace ZenvaLio.windows
                 this.datePicker.SelectedDate = item.from;
                 if (DateTime.MinValue.Equals(item.to))
                 {
-                    this.datePicker.SelectedDate = item.from;
+                    this.toDatePicker.SelectedDate = null;
                 }
                 else
                 {

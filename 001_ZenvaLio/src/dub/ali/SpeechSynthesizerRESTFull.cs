@@ -1,5 +1,4 @@
 using Aliyun.Acs.Core;
-using Aliyun.Acs.Core.Auth.Sts;
 using Aliyun.Acs.Core.Exceptions;
 using Aliyun.Acs.Core.Profile;
 using Newtonsoft.Json;

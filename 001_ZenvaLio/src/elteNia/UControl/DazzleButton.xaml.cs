@@ -14,4 +14,11 @@ namespace elteNia.UControl
         Text,
         IconText
     }
+
+    /// <summary>
+    /// 程序自带的按钮控件
+    /// </summary>
+    public class DazzleButton : Button
+    {
+    }
 }

@@ -31,6 +31,7 @@ namespace elteNia.business
         private static Semaphore semaphore;
         private static KDXFText2SoundParamter kDXFText2SoundParamter;
         private static string fileName_;
+        private static string ptext_;
         private static WaveFileWriter writer;
         /// <summary>
         /// Blocks the calling thread until the socket closes, reports an error, or the service
@@ -47,16 +48,14 @@ namespace elteNia.business
                 string url = "wss://tts-api.xfyun.cn/v2/tts";
                 if (part.param != null)
                 {
-                    // Per-part parameters take precedence over the shared ones. Ptext is written
-                    // into whichever object is chosen, so the shared object is modified when the
-                    // part has none.
+                    // Per-part parameters take precedence over the shared ones.
                     kDXFText2SoundParamter = part.param;
                 }
                 else
                 {
                     kDXFText2SoundParamter = paramter;
                 }
-                kDXFText2SoundParamter.Ptext = part.Text;
+                ptext_ = part.Text;
                 fileName_ = fileName;
                 string APISecret = Config.iFly_tts_APISecret;
                 string APIKey = Config.iFly_tts_APIKey;
@@ -196,7 +195,7 @@ namespace elteNia.business
                 business.Add("pitch", kDXFText2SoundParamter.Pitch);
                 business.Add("speed", kDXFText2SoundParamter.Speed);
 
-                string text = kDXFText2SoundParamter.Ptext;
+                string text = ptext_;
                 // The pause markers are turned into bracket tags first, and then any other "(...)"
                 // becomes "[=...]". If the order were reversed, "(p1000)" would become "[=p1000]".
                 text = text.Replace("(p1000)", "[p1000]").Replace("(p500)", "[p500]");

@@ -282,7 +282,7 @@ namespace elteNia.business
             }
             else
             {
-                volume = bgSound.Volume2 / 100;
+                volume = bgSound.Volume2 / 100f;
             }
             TimeSpan seek = TimeSpan.FromMilliseconds(start.TotalMilliseconds % bgLen.TotalMilliseconds);
             // Clamped to what is left of the background. For example, an 8 s part at 25 s of a 30
@@ -394,6 +394,10 @@ namespace elteNia.business
                         if (p.Time.CompareTo(TimeSpan.Zero) > 0)
                         {
                             FFmpegUtil.GetSegment(mute, tempFile, TimeSpan.Zero, p.Time, false);
+                        }
+                        else
+                        {
+                            continue;//合成失败的段没有文件，跳过
                         }
                     }
                     else

@@ -638,7 +638,7 @@ namespace elteNia.business
             //通过base64 解码成二进制文件
             byte[] arrayBuffer = Convert.FromBase64String(t.Audio);
 
-            byte[] arrayheadBuffer = WaveHeaderUtil.getWaveFileHeader(16000, 1, 16, 32000, arrayBuffer.Length-8);
+            byte[] arrayheadBuffer = WaveHeaderUtil.getWaveFileHeader(16000, 1, 16, 32000, arrayBuffer.Length);
             
             FileStream fs = new FileStream(savePath, FileMode.Create);
             if(p)
@@ -737,8 +737,8 @@ namespace elteNia.business
             config.sample_rate = "16000";
             config.audio_format = "wav";
 
-            config.speed = (paramter.Pitch-50)*10;
-            config.pitch = (paramter.Speed- 50) * 10; 
+            config.speed = (paramter.Speed-50)*10;
+            config.pitch = (paramter.Pitch- 50) * 10; 
             config.volume = 100;
 
             config.property = paramter.Voice_name.Replace("HW_", "");//发音人

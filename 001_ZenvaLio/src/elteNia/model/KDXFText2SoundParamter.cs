@@ -128,7 +128,8 @@ namespace elteNia.model
             //首先设置根据配置设置一个最长截取
             int len = 500;
 
-            // The chunk limit follows this object's voice prefix, not the segment's own voice.
+            // 截取长度按本段的发音人
+            string voice_name = param?.Voice_name ?? this.voice_name;
             if (voice_name.StartsWith("baidu_"))
             {
                 len = 256;
@@ -176,7 +177,7 @@ namespace elteNia.model
 
             // Markers become separate parts, e.g. "你好[2秒]再见" gives text "你好", a 2 second pause,
             // and text "再见"; Split yields one more piece than there are matches.
-            Regex reg = new Regex(@"\[经典提示音\]|\[机场提示音\]|\[.*?秒\]|\[.*?mp3\]|\[.*?wav\]", RegexOptions.IgnoreCase);
+            Regex reg = new Regex(@"\[经典提示音\]|\[机场提示音\]|\[[^\[\]]*?秒\]|\[[^\[\]]*?mp3\]|\[[^\[\]]*?wav\]", RegexOptions.IgnoreCase);
             var matchs = reg.Matches(subText);
             var subTexts = reg.Split(subText);
             for (int i = 0; i < matchs.Count; i++)
@@ -212,7 +213,7 @@ namespace elteNia.model
                     {
                         Part part = new Part();
                         part.Text = tempLi.ElementAt(j);
-                        part.param = param;
+                        part.param = tempPart.param;
                         part.Time = TimeSpan.Zero;
                         partLi.Add(part);
                     }

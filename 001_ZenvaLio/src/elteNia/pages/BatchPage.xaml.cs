@@ -1,12 +1,10 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using elteNia.built.DubPage;
 using elteNia.util;
 
 namespace elteNia.pages
 {
-    using LOGSDK;
     using Microsoft.Win32;
     using NAudio.Wave;
     using System.Diagnostics;
@@ -223,7 +221,7 @@ namespace elteNia.pages
                 {
                     m.doMix4XP(k.getAllPart(), IsAdd, false);
                 }
-                if (IsAdd)
+                if (!IsAdd)
                 {
                     showMsg(w.FileName + "添加背景音乐完成...");
                     
@@ -238,7 +236,7 @@ namespace elteNia.pages
 
                 //这里重新输出
                 //首先拷贝到新文件
-                string sourceFileName = System.Environment.CurrentDirectory + "\\out.wav";
+                string sourceFileName = Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, "out.wav");
                 // The result sits beside the source, for example "C:\docs\a.txt" gives
                 // "C:\docs\a.txt-合成结果.wav".
                 string newFile = w.FileName + "-合成结果.wav";

@@ -200,6 +200,7 @@ namespace elteNia.pages
             {
                 string json = JsonFileHelper.Read(System.IO.Path.Combine(Config.commonApplicationData, "text.json"));
                 KDXFText2SoundParamter model = JsonConvert.DeserializeObject<KDXFText2SoundParamter>(json);
+                richTextBox.Document.Blocks.Clear();
                 richTextBox.AppendText(model.Ptext.Trim());
                 sliderYusu.Value = model.Speed;
                 sliderFyrYinliang_Copy.Value = model.Pitch;
@@ -216,6 +217,7 @@ namespace elteNia.pages
                 this.sliderBgYinliang.Value = bgMusic.bgVolume1;
                 this.sliderBgYinliang2.Value = bgMusic.bgVolume2;
                 AllBg.IsChecked = bgMusic.isNTimes;
+                this.isNTimes = bgMusic.isNTimes;
                 bgMusic_ = bgMusic.bgName;
                 string[] bgMusicArr = bgMusic_.Split(new string[] { "@&@" }, StringSplitOptions.RemoveEmptyEntries);
                 FileInfo file = new FileInfo(bgMusicArr[0]);
@@ -437,7 +439,7 @@ namespace elteNia.pages
                 }
                 if (!Properties.Settings.Default.isRegistered)
                 {
-                    if (Properties.Settings.Default.TryNum > 10)
+                    if (Properties.Settings.Default.TryNum >= 10)
                     {
                         MessageBox.Show("试用次数超过限制，最多10次");
                         return;
@@ -555,10 +557,12 @@ namespace elteNia.pages
                     Properties.Settings.Default.Save();
                     if (this._afterTransformed == 1)
                     {
+                        this._afterTransformed = 0;
                         this.playBtn_Click(sender, e);
                     }
                     else if (this._afterTransformed == 2)
                     {
+                        this._afterTransformed = 0;
                         this.play2Btn_Click(sender, e);
                     }
                 }));
@@ -688,6 +692,7 @@ namespace elteNia.pages
             NAudio.Wave.WaveStream reader = NAudio.Wave.WaveFormatConversionStream.CreatePcmStream(new NAudio.Wave.WaveFileReader(inputFiles[0]));
             using (var writer = new NAudio.Wave.WaveFileWriter(outputfullName, reader.WaveFormat))
             {
+                reader.Dispose();
                 foreach (string fname in inputFiles)
                 {
                     reader = NAudio.Wave.WaveFormatConversionStream.CreatePcmStream(new NAudio.Wave.WaveFileReader(fname));
@@ -695,6 +700,7 @@ namespace elteNia.pages
                     reader.Position = 0;
                     reader.Read(buffer, 0, (int)reader.Length);
                     writer.Write(buffer, 0, buffer.Length);
+                    reader.Dispose();
                 }
             }
         }
@@ -1397,7 +1403,7 @@ namespace elteNia.pages
                 }
                 if (fileToImports1.EndsWith(".wav"))
                 {
-                    File.Copy(toConvertFile, fileToImports1);
+                    File.Copy(toConvertFile, fileToImports1, true);
                 }
                 else
                 {
@@ -1607,6 +1613,7 @@ namespace elteNia.pages
             window.ShowDialog();
             if (Properties.Settings.Default.websocketStart)
             {
+                stopRemoteInput();
                 StartRemoteInput();
                 msgLabel.Content = "手机远程输入已开启";
                 return;

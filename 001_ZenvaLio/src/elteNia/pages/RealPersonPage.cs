@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using WPF.DazzleUI2.Controls;
 
 namespace elteNia.pages
 {
@@ -204,7 +203,7 @@ namespace elteNia.pages
 				}
 				else
 				{
-					setBg(item.DataContext.ToString());
+					setBg(item.Content.ToString());
 					zdyInputFile = null;
 				}
 			}

@@ -348,7 +348,7 @@ namespace elteNia.pages
                     tempWork.Volume = sr.GetInt32(sr.GetOrdinal("volume"));
                     tempWork.Speed = sr.GetInt32(sr.GetOrdinal("speed"));
                     tempWork.Pitch = sr.GetInt32(sr.GetOrdinal("pitch"));
-                    tempWork.Bg_music = sr.GetString(sr.GetOrdinal("bg_music"));
+                    tempWork.Bg_music = sr["bg_music"] as string ?? "";
                     tempWork.Ptext = sr.GetString(sr.GetOrdinal("ptext"));
                     tempWork.BgVolume1 = sr.GetInt32(sr.GetOrdinal("bg_volume1"));
                     tempWork.BgVolume2 = sr.GetInt32(sr.GetOrdinal("bg_volume2"));
@@ -395,10 +395,10 @@ namespace elteNia.pages
                     return;
                 }
 
-                // The source is always out.wav in the working directory, captured before the
-                // dialog runs.
+                // The source is the selected work's audio file; the working directory is captured
+                // before the dialog runs.
                 var dirName = Environment.CurrentDirectory;
-                var srcFile = dirName + "\\out.wav";
+                var srcFile = works.FileName;
 
                 string fileName = FileDialogUtil.SelectSaveFile("", "mp3文件|*.mp3|wav文件|*.wav");
                 Environment.CurrentDirectory = dirName;//避免弹窗修改的路径
@@ -406,11 +406,11 @@ namespace elteNia.pages
                 {
                     return;
                 }
-                // The check is case-sensitive, so ".WAV" goes down the mp3 branch. File.Copy does
-                // not overwrite, so an existing target throws and the catch ends the export.
+                // The check is case-sensitive, so ".WAV" goes down the mp3 branch. The dialog has
+                // already confirmed overwriting an existing target.
                 if (fileName.EndsWith(".wav"))
                 {
-                    File.Copy(srcFile, fileName);
+                    File.Copy(srcFile, fileName, true);
                 }
                 else
                 {

@@ -72,6 +72,7 @@ namespace elteNia.util
                 {
                     System.IO.Directory.CreateDirectory(path3);
                 }
+                CopyDirFiles(ch_dir.FullName, path3, "*.*");
             }
         }
         /// <summary>

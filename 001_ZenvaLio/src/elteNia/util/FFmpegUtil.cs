@@ -24,7 +24,7 @@ namespace elteNia.util
 
         private static string _convert = "-i {0} -ar {1} -ac {2} {3}";
 
-        private static string _join = "-f concat -i {0} -c copy {1}";
+        private static string _join = "-f concat -safe 0 -i {0} -c copy {1}";
 
         /// <summary>
         /// duration=first makes the output as long as the first input (the voice), whatever the
@@ -63,9 +63,9 @@ namespace elteNia.util
 
                 StreamReader reader = p.StandardError;//截取输出流
 
+                string error = reader.ReadToEnd();
                 p.WaitForExit();//等待程序执行完退出进程
 
-                string error = reader.ReadToEnd();
                 TimeSpan.TryParse(error.Substring(error.IndexOf("Duration: ") + "Duration: ".Length, "00:00:00".Length), out ts);
             }
             //Duration: 00:14:37.12, start: 0.000000, bitrate: 722 kb/s
@@ -146,9 +146,9 @@ namespace elteNia.util
                 p.Start();
                 StreamReader reader = p.StandardError;//截取输出流
 
+                string result = reader.ReadToEnd();
                 p.WaitForExit();//等待程序执行完退出进程
 
-                string result = reader.ReadToEnd();
                 // If the output has no "Audio:", IndexOf returns -1 and Substring throws.
                 error = result.Substring(result.IndexOf("Audio:"));
                 if (error.Contains(rateStr) && error.Contains(bitsStr) && error.Contains(channelsStr))
@@ -173,8 +173,7 @@ namespace elteNia.util
             }
             targetFile = "\"" + targetFile + "\"";
 
-            // -t expects a length, so start is subtracted from end. hh:mm:ss drops milliseconds:
-            // 00:01:05.800 to 00:01:10.300 gives start 00:01:05 and length 00:00:04.
+            // -t expects a length, so start is subtracted from end.
             TimeSpan timeSpansubtract = timeSpan2.Subtract(timeSpan1);
             using (Process p = new Process())
             {
@@ -184,13 +183,14 @@ namespace elteNia.util
                 p.StartInfo.RedirectStandardError = true;
                 p.StartInfo.RedirectStandardOutput = true;
                 p.StartInfo.FileName = ffmpegfile;
-                p.StartInfo.Arguments = string.Format(getSegment, sourceFile, timeSpan1.ToString("hh\\:mm\\:ss"), timeSpansubtract.ToString("hh\\:mm\\:ss"), targetFile);
+                p.StartInfo.Arguments = string.Format(getSegment, sourceFile, timeSpan1.ToString("hh\\:mm\\:ss\\.fff"), timeSpansubtract.ToString("hh\\:mm\\:ss\\.fff"), targetFile);
 
 
                 p.Start();
 
                 StreamReader reader = p.StandardError;//截取输出流
-
+                // 先读完输出，否则输出写满管道时 ffmpeg 会停住
+                reader.ReadToEnd();
                 p.WaitForExit();//等待程序执行完退出进程
 
 
@@ -233,7 +233,7 @@ namespace elteNia.util
                 p.Start();
 
                 StreamReader reader = p.StandardError;//截取输出流
-
+                reader.ReadToEnd();
                 p.WaitForExit();//等待程序执行完退出进程
 
 
@@ -268,7 +268,7 @@ namespace elteNia.util
                 p.Start();
 
                 StreamReader reader = p.StandardError;//截取输出流
-
+                reader.ReadToEnd();
                 p.WaitForExit();//等待程序执行完退出进程
 
 
@@ -283,9 +283,8 @@ namespace elteNia.util
             }
             sourceFile = "\"" + sourceFile + "\"";
             targetFile = "\"" + targetFile + "\"";
-            // The number becomes decimal digits, not a percentage: 8 gives 0.8, 75 gives 0.75, and
-            // 100 gives 0.100, which is 0.1.
-            String vol = "0." + volume;
+            // volume 为 0-100 的百分比
+            String vol = (volume / 100.0).ToString(System.Globalization.CultureInfo.InvariantCulture);
             using (Process p = new Process())
             {
 
@@ -300,7 +299,7 @@ namespace elteNia.util
                 p.Start();
 
                 StreamReader reader = p.StandardError;//截取输出流
-
+                reader.ReadToEnd();
                 p.WaitForExit();//等待程序执行完退出进程
 
 
@@ -331,7 +330,7 @@ namespace elteNia.util
                 p.Start();
 
                 StreamReader reader = p.StandardError;//截取输出流
-
+                reader.ReadToEnd();
                 p.WaitForExit();//等待程序执行完退出进程
 
 

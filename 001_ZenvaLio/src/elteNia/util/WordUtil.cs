@@ -42,7 +42,7 @@ namespace elteNia.util
                 runBody.SetFontFamily("宋体", FontCharRange.CS);
                 runBody.FontSize = 12;
                 // Measured in half-points: 7 raises the text by 3.5 pt.
-                runBody.SetTextPosition(7);
+                runBody.TextPosition = 7;
                 // 添加文本
                 runBody.SetText(item);
             }

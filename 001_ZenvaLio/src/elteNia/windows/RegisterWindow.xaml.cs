@@ -120,7 +120,7 @@ namespace elteNia.windows
         {
             try
             {
-                if (App.isQuabeNex())
+                if (App.isDrameTixg())
                 {
                     this.buyTb3.Visibility = System.Windows.Visibility.Hidden;
                     this.buyTb2.Visibility = System.Windows.Visibility.Hidden;

@@ -15,9 +15,7 @@ using sing_broadcast.Command;
 using sing_broadcast.Model;
 using elteNia;
 using elteNia.business;
-using elteNia.dao;
 using elteNia.model;
-using elteNia.other;
 using elteNia.sqlLite;
 using elteNia.util;
 using elteNia.windows;
@@ -620,9 +618,6 @@ namespace sing_broadcast.ViewModel
             GenerateValue();
 
             GenerateToneFile();
-            // The flag is set once synthesis is queued, whatever its outcome. Save only checks
-            // this flag.
-            isPlay = true;
         }
 
         private void GenerateToneFile()
@@ -649,6 +644,8 @@ namespace sing_broadcast.ViewModel
                 // totalVolume 100 means doDub skips its volume-boost branch.
                 var tmpVoice = doDub(start, 100, 40, bgFileName, totalVolume);
                 Value.TonePath = tmpVoice;
+                // Save only checks this flag, so it is set once the tone file exists.
+                isPlay = tmpVoice != null;
                 mediaPlaer = new SoundPlayer();
                 mediaPlaer.SoundLocation = tmpVoice;
                 mediaPlaer.Play();
@@ -795,7 +792,6 @@ namespace sing_broadcast.ViewModel
                 Value.VoiceInfo.VoiceSpeed = VoiceSpeed.ToString();
                 Value.VoiceInfo.VoiceTone = VoiceTone.ToString();
                 Value.VoiceInfo.VoiceTooltip = VoiceTooltipSelected;
-                Value.Volume = 100;
                 Value.Priority = Priority;
 
                 //天气预报插入的文本

@@ -1,9 +1,6 @@
 using Newtonsoft.Json;
 using sing_broadcast.Command;
-using sing_broadcast.Fileds;
-using sing_broadcast.Helper;
 using sing_broadcast.Model;
-using sing_broadcast.Service;
 using System;
 using System.Collections.Generic;
 using System.Data;

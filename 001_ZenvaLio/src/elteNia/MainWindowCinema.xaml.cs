@@ -1,0 +1,30 @@
+using System.Windows;
+
+namespace elteNia
+{
+    /// <summary>
+    /// MainWindowCinema.xaml 的交互逻辑（影院模式）
+    /// </summary>
+    public partial class MainWindowCinema : Window
+    {
+        public MainWindowCinema()
+        {
+            InitializeComponent();
+            this.Title = App.GetTitle();
+        }
+
+        private void DailyTaskRBtn_Checked(object sender, RoutedEventArgs e)
+        {
+            //日程任务
+            MyFrame.Visibility = Visibility.Visible;
+            MyFrame2.Visibility = Visibility.Hidden;
+        }
+
+        private void SetRBtn_Checked(object sender, RoutedEventArgs e)
+        {
+            //设置
+            MyFrame.Visibility = Visibility.Hidden;
+            MyFrame2.Visibility = Visibility.Visible;
+        }
+    }
+}

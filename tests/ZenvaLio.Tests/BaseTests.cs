@@ -1,0 +1,170 @@
+using System;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Text;
+using elteNia.model;
+using elteNia.sqlLite;
+using elteNia.util;
+using Xunit;
+using ZenvaLio.util;
+
+namespace ZenvaLio.Tests
+{
+    /// <summary>
+    /// 底层工具：文本编码、字幕、wav 头、AES、Json 文件、SQLite、消息
+    /// </summary>
+    public class BaseTests : IDisposable
+    {
+        private readonly string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+        public BaseTests()
+        {
+            Directory.CreateDirectory(root);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(root, true);
+        }
+
+        [Fact]
+        public void TxtReadGuessesUtf8AndLeavesGbkToSystemCodePage()
+        {
+            string utf8 = Path.Combine(root, "utf8.txt"), gbk = Path.Combine(root, "gbk.txt"), utf16 = Path.Combine(root, "utf16.txt");
+            File.WriteAllBytes(utf8, new UTF8Encoding(false).GetBytes("欢迎光临"));
+            File.WriteAllBytes(gbk, Encoding.GetEncoding(936).GetBytes("欢迎光临"));
+            File.WriteAllBytes(utf16, new byte[] { 0xFF, 0xFE, 0x41, 0x00 });
+
+            Assert.Equal("欢迎光临", TxtUtil.TxtRead(utf8));
+            Assert.Equal(Encoding.Default, EncodingType.GetType(gbk));
+            Assert.Equal(Encoding.Unicode, EncodingType.GetType(utf16));
+            Assert.Null(TxtUtil.TxtRead(Path.Combine(root, "missing.txt")));
+        }
+
+        [Fact]
+        public void TxtLinesAreAddedOnceRemovedOnceAndBlanksSkipped()
+        {
+            string file = root + "\\txt\\bg.txt";
+            TxtUtil.AppendDirectory(file, "商超");
+            TxtUtil.AppendDirectory(file, "商超");
+            TxtUtil.AppendDirectory(file, "节日祝福");
+
+            Assert.Equal(new[] { "商超", "节日祝福" }, TxtUtil.ReadAllLines(file));
+            Assert.True(TxtUtil.RemoveDirectory(file, "商超"));
+            Assert.False(TxtUtil.RemoveDirectory(file, "商超"));
+            Assert.Equal(new[] { "节日祝福" }, TxtUtil.ReadAllLines(file));
+        }
+
+        [Fact]
+        public void BgFoldersAreCopiedWithTheirFilesIntoTheDataFolder()
+        {
+            Directory.CreateDirectory(Path.Combine(root, "bg", "商超"));
+            File.WriteAllText(Path.Combine(root, "bg", "商超", "打烊背景音乐.mp3"), "new");
+            Directory.CreateDirectory(Path.Combine(root, "data", "商超"));
+            File.WriteAllText(Path.Combine(root, "data", "商超", "打烊背景音乐.mp3"), "old");
+            Directory.CreateDirectory(Path.Combine(root, "bg", "节日祝福"));
+            File.WriteAllText(Path.Combine(root, "bg", "节日祝福", "圣诞歌.mp3"), "x");
+
+            CommonTools.CopyChildDir(Path.Combine(root, "bg"), Path.Combine(root, "data"));
+            Assert.Equal("old", File.ReadAllText(Path.Combine(root, "data", "商超", "打烊背景音乐.mp3")));
+            Assert.Equal("x", File.ReadAllText(Path.Combine(root, "data", "节日祝福", "圣诞歌.mp3")));
+        }
+
+        [Fact]
+        public void SrtWrittenIsReadBack()
+        {
+            string file = Path.Combine(root, "a.srt");
+            SrtUtil.WriteSrtFile(new ObservableCollection<Srt> {
+                new Srt { Index = 7, StartTime = "00:00:00,000", EndTime = "00:00:02,500", Content = "第一句" },
+                new Srt { StartTime = "00:00:02,500", EndTime = "00:00:05,270", Content = "第二句" } }, file);
+
+            var li = SrtUtil.ReadSrtFile(file);
+            Assert.Equal(2, li.Count);
+            Assert.Equal(1, li[0].Index);
+            Assert.Equal("00:00:05,270", li[1].EndTime);
+            Assert.Equal("第二句", li[1].Content);
+        }
+
+        [Fact]
+        public void WaveHeaderMakesAFileNAudioReads()
+        {
+            string file = Path.Combine(root, "a.wav");
+            byte[] header = WaveHeaderUtil.getWaveFileHeader(16000, 1, 16, 32000, 32044);
+            using (var fs = File.Create(file))
+            {
+                fs.Write(header, 0, header.Length);
+                fs.Write(new byte[32000], 0, 32000);
+            }
+
+            Assert.Equal(32036, BitConverter.ToInt32(header, 4));
+            using (var reader = new NAudio.Wave.WaveFileReader(file))
+            {
+                Assert.Equal(16000, reader.WaveFormat.SampleRate);
+                Assert.Equal(2, reader.WaveFormat.BlockAlign);
+                Assert.Equal(32000, reader.Length);
+            }
+        }
+
+        [Fact]
+        public void AesDecryptsWhatItEncrypts()
+        {
+            string secret = AESUtil.AesEncrypt("今日特价：苹果5元一斤", AESUtil.AESPW);
+
+            Assert.NotEqual("今日特价：苹果5元一斤", secret);
+            Assert.Equal("今日特价：苹果5元一斤", AESUtil.AesDecrypt(secret, AESUtil.AESPW));
+            Assert.Null(AESUtil.AesEncrypt("", AESUtil.AESPW));
+        }
+
+        [Fact]
+        public void JsonFileIsReplacedAndMissingReadsEmpty()
+        {
+            string file = root + "\\timer\\task.txt";
+            JsonFileHelper.Write(file, "[1]");
+            JsonFileHelper.Write(file, "[]");
+
+            Assert.Equal("[]", JsonFileHelper.Read(file));
+            Assert.Equal(string.Empty, JsonFileHelper.Read(root + "\\timer\\none.txt"));
+        }
+
+        [Fact]
+        public void SqLiteInsertsReadsUpdatesAndDeletes()
+        {
+            var db = new SqLiteHelper(Path.Combine(root, "mydb.db"));
+            // 每次启动都建表：表已存在时不出错
+            for (int i = 0; i < 2; i++)
+                db.CreateTable("cache_table", new[] { "id", "voice_name", "speed", "volume", "pitch", "rdn", "ptext" },
+                    new[] { "TEXT", "TEXT", "INTEGER", "INTEGER", "INTEGER", "INTEGER", "TEXT" });
+            db.InsertValues("cache_table", new[] { "a.mp3", "my_xiaoyan", "50", "50", "50", "0", "店长's 特价" });
+            db.InsertValues("cache_table", new[] { "dub001", "my_xiaofeng", "50", "50", "50", "0", "" });
+            string[] where = { "voice_name", "speed", "ptext" }, ops = { "=", "=", "=" };
+            string[] values = { "'my_xiaoyan'", "50", "'店长''s 特价'" };
+
+            var r = db.ReadTable("cache_table", new[] { "id" }, where, ops, values);
+            Assert.True(r.Read());
+            Assert.Equal("a.mp3", r.GetString(r.GetOrdinal("id")));
+            r.Close();
+
+            db.UpdateValues("cache_table", new[] { "ptext" }, new[] { "新文本" }, "id", "dub001", "=");
+            db.DeleteValuesAND("cache_table", new[] { "id" }, new[] { "'dub001'" }, new[] { "!=" });
+            r = db.ReadTableOr("cache_table", new[] { "id", "ptext" }, new[] { "id", "id" }, new[] { "=", "=" }, new[] { "'a.mp3'", "'dub001'" }, "order by id");
+            Assert.True(r.Read());
+            Assert.Equal("dub001", r.GetString(0));
+            Assert.Equal("新文本", r.GetString(1));
+            Assert.False(r.Read());
+            r.Close();
+        }
+
+        [Fact]
+        public void MessengerDeliversByTokenAndType()
+        {
+            int got = 0, other = 0;
+            sing_broadcast.Messenger.Default.Register<int>(1, x => got += x, "BaseTests.token");
+            sing_broadcast.Messenger.Default.Register<int>(1, x => other++, "BaseTests.other");
+            sing_broadcast.Messenger.Default.Register<string>(this, x => other++, "BaseTests.token");
+
+            sing_broadcast.Messenger.Default.Send(5, "BaseTests.token");
+            Assert.Equal(5, got);
+            Assert.Equal(0, other);
+        }
+    }
+}
