@@ -399,8 +399,6 @@ namespace elteNia {
                     new String[] { "id", "day", "start", "end", "title", "location", "status", "detail" },
                     new String[] { "TEXT", "TEXT", "TEXT", "TEXT", "TEXT", "TEXT", "TEXT", "TEXT" });
 
-                sqlite.InsertValues("cache_table", new String[] { "1", "张三", "16", "50", "60", "16", "user@mail.example" });
-
                 String[] resultColumns = new String[] { "id" };
                 String[] whereColumns = new String[] { "voice_name" };
                 String[] equalitySigns = new String[] { "=" };

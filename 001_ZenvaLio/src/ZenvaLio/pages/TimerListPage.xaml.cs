@@ -657,7 +657,18 @@ namespace ZenvaLio.pages
                     {
                         return "None";
                     }
-                    item.status = taskObj.status; item.type = taskObj.type; item.minute = taskObj.minute; item.hour = taskObj.hour; item.times = taskObj.times; item.hour2 = taskObj.hour2; item.minute2 = taskObj.minute2; item.duration = taskObj.duration; item.Interval = taskObj.Interval; item.days = taskObj.days; item.content = taskObj.content;
+                    //按总部的播放设置更新
+                    item.status = taskObj.status;
+                    item.type = taskObj.type;
+                    item.hour = taskObj.hour;
+                    item.minute = taskObj.minute;
+                    item.hour2 = taskObj.hour2;
+                    item.minute2 = taskObj.minute2;
+                    item.times = taskObj.times;
+                    item.duration = taskObj.duration;
+                    item.Interval = taskObj.Interval;
+                    item.days = taskObj.days;
+                    item.content = taskObj.content;
                     return "Update";
                 }
             }

@@ -51,7 +51,12 @@ namespace ZenvaLio.windows
             InitializeComponent();
             InitComboBox();
             // 修改时先取出原任务，不重新选择播放方式时保持原设置
-            if (!string.IsNullOrWhiteSpace(id)) { TimerTask_ = JsonConvert.DeserializeObject<List<TimerTask>>(TxtUtil.TxtRead(System.IO.Path.Combine(Config.commonApplicationData, "timer\\task.txt")))?.Find(t => id.Equals(t.id)) ?? TimerTask_; stopCBox.IsChecked = TimerTask_.status; }
+            if (!string.IsNullOrWhiteSpace(id))
+            {
+                List<TimerTask> tasks = JsonConvert.DeserializeObject<List<TimerTask>>(TxtUtil.TxtRead(System.IO.Path.Combine(Config.commonApplicationData, "timer\\task.txt")));
+                TimerTask_ = tasks?.Find(t => id.Equals(t.id)) ?? TimerTask_;
+                stopCBox.IsChecked = TimerTask_.status;
+            }
             FillData(workId,id);
             // audioLen is whole seconds, truncated, and is used in the play-count formula. workId
             // is opened here as a wave file path.
@@ -237,9 +242,18 @@ namespace ZenvaLio.windows
                 }
                 ChangeTimerTaskInfo(tag, content);
                 // 自定义方式按当前下拉框和星期的选择取值
-                if ("xx".Equals(tag)) xxChanged();
-                else if ("***".Equals(tag)) xxxChanged();
-                else if ("****".Equals(tag)) xxxxChanged();
+                if ("xx".Equals(tag))
+                {
+                    xxChanged();
+                }
+                else if ("***".Equals(tag))
+                {
+                    xxxChanged();
+                }
+                else if ("****".Equals(tag))
+                {
+                    xxxxChanged();
+                }
             }
             catch
             {
