@@ -396,7 +396,10 @@ namespace ZenvaLio.pages
 
                         var volume = 100;
 
-                        if (!Int32.TryParse(row.ItemArray[13].ToString(), out volume)) volume = 100;
+                        if (!Int32.TryParse(row.ItemArray[13].ToString(), out volume))
+                        {
+                            volume = 100;
+                        }
 
                         bool isEnding = true;
                         // Only the exact text "运行" imports a task as running. Blank or other

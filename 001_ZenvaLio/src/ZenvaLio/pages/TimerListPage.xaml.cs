@@ -1276,7 +1276,8 @@ namespace ZenvaLio.pages
             Action myNewThreadInitiallizationDelegate = () =>
             {
                 mutex.WaitOne();
-                try {
+                try
+                {
                 if (soundPlayer == null)
                 {
                     //同一时间只能播放一份配音
@@ -1340,7 +1341,11 @@ namespace ZenvaLio.pages
                     }));
                 }
 
-                } finally { mutex.ReleaseMutex(); }
+                }
+                finally
+                {
+                    mutex.ReleaseMutex();
+                }
 
 
             };

@@ -28,7 +28,8 @@ namespace ZenvaLio.windows
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
            
-            try {
+            try
+            {
             string url = "/pcSoftPay/prePay";
             Dictionary<string, string> _params = new Dictionary<string, string>();
             _params.Add("MachineCode", OperateHttpWeb.getRegisterMachineCode());
@@ -77,7 +78,11 @@ namespace ZenvaLio.windows
             catch
             {
             }
-            } catch (System.Exception ex) { amountTextBox.Text = ex.Message; }
+            }
+            catch (System.Exception ex)
+            {
+                amountTextBox.Text = ex.Message;
+            }
 
         }
 
@@ -91,7 +96,15 @@ namespace ZenvaLio.windows
             _params.Add("RegisterCode", registerCode);
             _params.Add("remark", "remark");
             string result;
-            try { result = ApiUtil.post(url, _params, false); } catch (System.Exception ex) { msgText.Text = ex.Message; return; }
+            try
+            {
+                result = ApiUtil.post(url, _params, false);
+            }
+            catch (System.Exception ex)
+            {
+                msgText.Text = ex.Message;
+                return;
+            }
 
             if ("fail".Equals(result))
             {
