@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using System.Text;
 using Aliyun.Acs.Core.Exceptions;
 using Aliyun.Acs.Core.Profile;
-using Newtonsoft.Json.Linq;
 
 namespace Aliyun.Acs.Core.Profile
 {
@@ -37,22 +36,9 @@ namespace Aliyun.Acs.Core.Exceptions
 {
     public class ClientException : Exception
     {
-        public string ErrorCode { get; private set; }
-        public string ErrorMessage { get; private set; }
-
         public ClientException(string errorCode, string errorMessage) : base(errorCode + " : " + errorMessage)
         {
-            ErrorCode = errorCode;
-            ErrorMessage = errorMessage;
         }
-    }
-
-    /// <summary>
-    /// 服务端 5xx 错误，与原 SDK 一样继承 ClientException。
-    /// </summary>
-    public class ServerException : ClientException
-    {
-        public ServerException(string errorCode, string errorMessage) : base(errorCode, errorMessage) { }
     }
 }
 
@@ -70,7 +56,6 @@ namespace Aliyun.Acs.Core
 
     public class CommonResponse
     {
-        public int HttpStatus { get; set; }
         public string Data { get; set; }
     }
 
@@ -104,39 +89,29 @@ namespace Aliyun.Acs.Core
                 canonical += "&Signature=" + Encode(Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(stringToSign))));
             }
 
-            HttpWebResponse response;
+            string body;
             try
             {
-                response = (HttpWebResponse)WebRequest.Create("https://" + request.Domain + "/?" + canonical).GetResponse();
-            }
-            catch (WebException e) when (e.Response != null)
-            {
-                response = (HttpWebResponse)e.Response;
+                using (WebResponse response = WebRequest.Create("https://" + request.Domain + "/?" + canonical).GetResponse())
+                using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                {
+                    body = reader.ReadToEnd();
+                }
             }
             catch (WebException e)
             {
-                throw new ClientException("SDK.ServerUnreachable", e.Message);
-            }
-            string body;
-            using (response)
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-            {
-                body = reader.ReadToEnd();
-            }
-            int status = (int)response.StatusCode;
-            if (status >= 400)
-            {
-                JObject err = null;
-                try { err = JObject.Parse(body); } catch { }
-                string code = (string)err?["Code"] ?? status.ToString();
-                string message = (string)err?["Message"] ?? body;
-                if (status >= 500)
+                // 错误应答（正文是带 Code、Message 的 JSON）和连不上服务器都以 ClientException 交给调用方
+                string message = e.Message;
+                if (e.Response != null)
                 {
-                    throw new ServerException(code, message);
+                    using (var reader = new StreamReader(e.Response.GetResponseStream(), Encoding.UTF8))
+                    {
+                        message = reader.ReadToEnd();
+                    }
                 }
-                throw new ClientException(code, message);
+                throw new ClientException(e.Status.ToString(), message);
             }
-            return new CommonResponse { HttpStatus = status, Data = body };
+            return new CommonResponse { Data = body };
         }
 
         /// <summary>

@@ -1,5 +1,5 @@
 // 替代 ClipboardHelper（网上流传的 ClipboardMonitor 剪贴板监听代码，本地源不提供）：只含 CaptureImageWindow 调用的成员。
-// 在一个 STA 线程上开隐藏窗口，用 AddClipboardFormatListener 接收 WM_CLIPBOARDUPDATE，取出剪贴板内容后触发事件。
+// 在一个 STA 线程上开隐藏窗口，用 AddClipboardFormatListener 接收 WM_CLIPBOARDUPDATE，剪贴板里有图片时取出并触发事件。
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -9,7 +9,6 @@ namespace ClipboardHelper
 {
     public enum ClipboardFormat
     {
-        Text,
         Bitmap
     }
 
@@ -84,12 +83,9 @@ namespace ClipboardHelper
                     try
                     {
                         IDataObject data = Clipboard.GetDataObject();
-                        foreach (ClipboardFormat format in Enum.GetValues(typeof(ClipboardFormat)))
+                        if (data != null && data.GetDataPresent(DataFormats.Bitmap))
                         {
-                            if (data != null && data.GetDataPresent(format.ToString()))
-                            {
-                                OnClipboardChange?.Invoke(format, data.GetData(format.ToString()));
-                            }
+                            OnClipboardChange?.Invoke(ClipboardFormat.Bitmap, data.GetData(DataFormats.Bitmap));
                         }
                     }
                     catch (ExternalException)

@@ -9,9 +9,6 @@ namespace Gma.QrCodeNet.Encoding
 {
     public enum ErrorCorrectionLevel
     {
-        L,
-        M,
-        Q,
         H
     }
 
@@ -81,9 +78,7 @@ namespace Gma.QrCodeNet.Encoding.Windows.Render
 {
     public enum QuietZoneModules
     {
-        Zero = 0,
-        Two = 2,
-        Four = 4
+        Two = 2
     }
 
     public class FixedModuleSize
@@ -108,7 +103,7 @@ namespace Gma.QrCodeNet.Encoding.Windows.Render
         }
 
         /// <summary>
-        /// 黑白绘制矩阵并按给定格式写入流；写完后把流移回开头，便于直接读取。
+        /// 黑白绘制矩阵并按给定格式写入流。
         /// </summary>
         public void WriteToStream(BitMatrix matrix, ImageFormat imageFormat, Stream stream)
         {
@@ -127,7 +122,6 @@ namespace Gma.QrCodeNet.Encoding.Windows.Render
                 }
                 bitmap.Save(stream, imageFormat);
             }
-            stream.Position = 0;
         }
     }
 }

@@ -1,7 +1,6 @@
 // 替代 IWshRuntimeLibrary（Windows Script Host Object Model 的 COM 互操作程序集）：只含 SetPage 调用的成员。
-// Save 交给系统的 WScript.Shell 写出真正的 .lnk；系统没有该组件时，把快捷方式的各项写成文本文件。
+// Save 交给系统的 WScript.Shell 写出真正的 .lnk。
 using System;
-using System.IO;
 
 namespace IWshRuntimeLibrary
 {
@@ -31,13 +30,7 @@ namespace IWshRuntimeLibrary
 
             public void Save()
             {
-                Type shellType = Type.GetTypeFromProgID("WScript.Shell");
-                if (shellType == null)
-                {
-                    File.WriteAllLines(FullName, new[] { "TargetPath=" + TargetPath, "WorkingDirectory=" + WorkingDirectory, "WindowStyle=" + WindowStyle, "Description=" + Description });
-                    return;
-                }
-                dynamic shell = Activator.CreateInstance(shellType);
+                dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell"));
                 dynamic link = shell.CreateShortcut(FullName);
                 link.TargetPath = TargetPath;
                 link.WorkingDirectory = WorkingDirectory;

@@ -20,8 +20,8 @@ namespace NAudio.Lame
         private Process p;
 
         /// <param name="quality">编码预设</param>
-        public LameMP3FileWriter(string outFileName, WaveFormat format, LAMEPreset quality, object id3 = null)
-            : this(outFileName, format, (int)quality, id3)
+        public LameMP3FileWriter(string outFileName, WaveFormat format, LAMEPreset quality)
+            : this(outFileName, format, (int)quality)
         {
         }
 

@@ -18,18 +18,6 @@ namespace TencentCloud.Common
         public string Token { get; set; }
     }
 
-    public class TencentCloudSDKException : Exception
-    {
-        public string ErrorCode { get; private set; }
-        public string RequestId { get; private set; }
-
-        public TencentCloudSDKException(string message, string requestId = "", string errorCode = "") : base(message)
-        {
-            RequestId = requestId;
-            ErrorCode = errorCode;
-        }
-    }
-
     public abstract class AbstractClient
     {
         private readonly Credential credential;
@@ -42,11 +30,11 @@ namespace TencentCloud.Common
             this.credential = credential;
             this.region = region;
             this.version = version;
-            this.endpoint = string.IsNullOrEmpty(profile?.HttpProfile?.Endpoint) ? endpoint : profile.HttpProfile.Endpoint;
+            this.endpoint = profile.HttpProfile?.Endpoint ?? endpoint;
         }
 
         /// <summary>
-        /// 签名并发送一次调用，返回应答中 Response 部分解析成的对象；应答带 Error 时抛出 TencentCloudSDKException。
+        /// 签名并发送一次调用，返回应答中 Response 部分解析成的对象；应答带 Error 时以其 Code、Message 抛出异常。
         /// </summary>
         protected T InternalRequestSync<T>(object request, string action)
         {
@@ -75,31 +63,20 @@ namespace TencentCloud.Common
                 http.Headers["X-TC-Token"] = credential.Token;
             }
             byte[] body = Encoding.UTF8.GetBytes(payload);
-            string answer;
-            try
+            using (Stream s = http.GetRequestStream())
             {
-                using (Stream s = http.GetRequestStream())
-                {
-                    s.Write(body, 0, body.Length);
-                }
-                using (var response = http.GetResponse())
-                using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                {
-                    answer = reader.ReadToEnd();
-                }
+                s.Write(body, 0, body.Length);
             }
-            catch (WebException e)
+            string answer;
+            using (var response = http.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
             {
-                throw new TencentCloudSDKException(e.Message);
+                answer = reader.ReadToEnd();
             }
             JObject result = (JObject)JObject.Parse(answer)["Response"];
-            if (result == null)
-            {
-                throw new TencentCloudSDKException(answer);
-            }
             if (result["Error"] != null)
             {
-                throw new TencentCloudSDKException((string)result["Error"]["Message"], (string)result["RequestId"], (string)result["Error"]["Code"]);
+                throw new Exception(result["Error"]["Code"] + " : " + result["Error"]["Message"]);
             }
             return result.ToObject<T>();
         }
@@ -131,6 +108,6 @@ namespace TencentCloud.Common.Profile
 
     public class ClientProfile
     {
-        public HttpProfile HttpProfile { get; set; } = new HttpProfile();
+        public HttpProfile HttpProfile { get; set; }
     }
 }

@@ -29,7 +29,6 @@ namespace TencentCloud.Ocr.V20181119.Models
     public class RecognizeTableAccurateOCRResponse
     {
         public TableInfo[] TableDetections { get; set; }
-        public string RequestId { get; set; }
     }
 
     public class TableInfo

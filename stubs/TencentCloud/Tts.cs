@@ -41,7 +41,5 @@ namespace TencentCloud.Tts.V20190823.Models
         /// base64 编码的音频数据。
         /// </summary>
         public string Audio { get; set; }
-        public string SessionId { get; set; }
-        public string RequestId { get; set; }
     }
 }

@@ -5,11 +5,10 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
-using Xceed.Wpf.Toolkit.Primitives;
 
 [assembly: XmlnsDefinition("http://schemas.xceed.com/wpf/xaml/toolkit", "Xceed.Wpf.Toolkit")]
 
-namespace Xceed.Wpf.Toolkit.Primitives
+namespace Xceed.Wpf.Toolkit
 {
     public abstract class UpDownBase<T> : TextBox where T : struct
     {
@@ -48,26 +47,20 @@ namespace Xceed.Wpf.Toolkit.Primitives
             }
         }
     }
-}
 
-namespace Xceed.Wpf.Toolkit
-{
     public enum DateTimeFormat
     {
-        Custom,
-        ShortTime
+        Custom
     }
 
+    /// <summary>
+    /// 调用方都用 Format="Custom" 并给出 FormatString，按 FormatString 显示和解析。
+    /// </summary>
     public class TimePicker : UpDownBase<DateTime>
     {
-        private DateTimeFormat format = DateTimeFormat.ShortTime;
         private string formatString;
 
-        public DateTimeFormat Format
-        {
-            get { return format; }
-            set { format = value; ShowValue(); }
-        }
+        public DateTimeFormat Format { get; set; }
 
         public string FormatString
         {
@@ -75,19 +68,14 @@ namespace Xceed.Wpf.Toolkit
             set { formatString = value; ShowValue(); }
         }
 
-        private string Pattern
-        {
-            get { return format == DateTimeFormat.Custom && !string.IsNullOrEmpty(formatString) ? formatString : "t"; }
-        }
-
         protected override string FormatValue(DateTime value)
         {
-            return value.ToString(Pattern);
+            return value.ToString(formatString);
         }
 
         protected override bool TryParseText(string text, out DateTime value)
         {
-            return DateTime.TryParseExact(text, Pattern, CultureInfo.CurrentCulture, DateTimeStyles.None, out value);
+            return DateTime.TryParseExact(text, formatString, CultureInfo.CurrentCulture, DateTimeStyles.None, out value);
         }
     }
 

@@ -24,30 +24,30 @@ namespace aliyun_api_gateway_sdk.Util
 
         private static HttpWebResponse DoHttp(String method, String host, String path, String appKey, String appSecret, int timeout, Dictionary<String, String> headers, Dictionary<String, String> querys, Dictionary<String, String> bodys, List<String> signHeaderPrefixList)
         {
-            headers = new Dictionary<String, String>(headers ?? new Dictionary<String, String>());
+            headers = new Dictionary<String, String>(headers);
             headers["X-Ca-Timestamp"] = ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds).ToString();
             headers["X-Ca-Nonce"] = Guid.NewGuid().ToString();
             headers["X-Ca-Key"] = appKey;
             headers["X-Ca-Signature-Method"] = "HmacSHA256";
 
             // 参与签名的头：signHeaderPrefixList 里有的，按名字排序
-            var signHeaders = headers.Keys.Where(k => signHeaderPrefixList != null && signHeaderPrefixList.Contains(k)).OrderBy(k => k, StringComparer.Ordinal).ToList();
+            var signHeaders = headers.Keys.Where(k => signHeaderPrefixList.Contains(k)).OrderBy(k => k, StringComparer.Ordinal).ToList();
             headers["X-Ca-Signature-Headers"] = String.Join(",", signHeaders);
 
             // 参与签名的参数：query 和表单 body，按名字排序
             var all = new SortedDictionary<String, String>(StringComparer.Ordinal);
-            foreach (var kv in (querys ?? new Dictionary<String, String>()).Concat(bodys ?? new Dictionary<String, String>()))
+            foreach (var kv in querys.Concat(bodys ?? new Dictionary<String, String>()))
             {
                 all[kv.Key] = kv.Value;
             }
-            String pathAndParams = path + (all.Count > 0 ? "?" + String.Join("&", all.Select(kv => String.IsNullOrEmpty(kv.Value) ? kv.Key : kv.Key + "=" + kv.Value)) : "");
+            String pathAndParams = path + "?" + String.Join("&", all.Select(kv => String.IsNullOrEmpty(kv.Value) ? kv.Key : kv.Key + "=" + kv.Value));
 
             StringBuilder sb = new StringBuilder();
             sb.Append(method).Append("\n");
-            sb.Append(Get(headers, "Accept")).Append("\n");
-            sb.Append(Get(headers, "Content-MD5")).Append("\n");
-            sb.Append(Get(headers, "Content-Type")).Append("\n");
-            sb.Append(Get(headers, "Date")).Append("\n");
+            sb.Append(headers["Accept"]).Append("\n");
+            sb.Append("\n"); // Content-MD5：调用方不发
+            sb.Append(headers["Content-Type"]).Append("\n");
+            sb.Append("\n"); // Date：调用方不发
             foreach (var k in signHeaders)
             {
                 sb.Append(k).Append(":").Append(headers[k]).Append("\n");
@@ -58,12 +58,7 @@ namespace aliyun_api_gateway_sdk.Util
                 headers["X-Ca-Signature"] = Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(sb.ToString())));
             }
 
-            String url = host + path;
-            if (querys != null && querys.Count > 0)
-            {
-                url += "?" + Encode(querys);
-            }
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(host + path + "?" + Encode(querys));
             request.Method = method;
             request.Timeout = timeout;
             foreach (var kv in headers)
@@ -75,7 +70,7 @@ namespace aliyun_api_gateway_sdk.Util
                 else
                     request.Headers.Add(kv.Key, kv.Value);
             }
-            if (bodys != null && bodys.Count > 0)
+            if (bodys != null)
             {
                 byte[] data = Encoding.UTF8.GetBytes(Encode(bodys));
                 using (Stream stream = request.GetRequestStream())
@@ -84,12 +79,6 @@ namespace aliyun_api_gateway_sdk.Util
                 }
             }
             return (HttpWebResponse)request.GetResponse();
-        }
-
-        private static String Get(Dictionary<String, String> headers, String key)
-        {
-            String value;
-            return headers.TryGetValue(key, out value) ? value : "";
         }
 
         private static String Encode(Dictionary<String, String> dic)

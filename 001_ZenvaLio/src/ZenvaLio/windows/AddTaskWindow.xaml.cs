@@ -18,12 +18,11 @@ namespace ZenvaLio.windows
             try
             {
                 string[] files = CommonTools.chooseFile("wav文件|*.wav");
-                if (files == null || files.Length < 1)
+                if (files == null)
                 {
                     return;
                 }
                 AddTimerWindow window = new AddTimerWindow(files[0], null);
-                window.Owner = this;
                 if (window.ShowDialog() == true)
                 {
                     this.Close();

@@ -53,7 +53,7 @@ namespace elteNia.sqlLite
         /// <summary>
         /// 更新 key operation value 的行
         /// </summary>
-        public int UpdateValues(string tableName, string[] colNames, string[] colValues, string key, string value, string operation = "=")
+        public int UpdateValues(string tableName, string[] colNames, string[] colValues, string key, string value, string operation)
         {
             string queryString = "UPDATE " + tableName + " SET " + colNames[0] + " = @p0";
             for (int i = 1; i < colNames.Length; i++)
@@ -87,7 +87,7 @@ namespace elteNia.sqlLite
         /// <summary>
         /// 查询满足任一条件的行
         /// </summary>
-        public SQLiteDataReader ReadTableOr(string tableName, string[] items, string[] colNames, string[] operations, string[] colValues, string other = null)
+        public SQLiteDataReader ReadTableOr(string tableName, string[] items, string[] colNames, string[] operations, string[] colValues, string other)
         {
             return ExecuteQuery("SELECT " + string.Join(", ", items) + " FROM " + tableName + " WHERE " + Where(colNames, operations, colValues, " OR ") + " " + other);
         }

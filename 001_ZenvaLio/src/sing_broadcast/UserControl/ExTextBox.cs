@@ -17,7 +17,7 @@ namespace sing_broadcast.UserControl
         public ExTextBox()
         {
             var tb = new TextBox();
-            tb.SetBinding(TextBox.TextProperty, new Binding("Text") { Source = this, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+            tb.SetBinding(TextBox.TextProperty, new Binding("Text") { Source = this, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
             var panel = new DockPanel();
             DockPanel.SetDock(countTb, Dock.Right);
             panel.Children.Add(countTb);
