@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using elteNia.model;
 using elteNia.sqlLite;
@@ -36,6 +37,10 @@ namespace ZenvaLio.Tests
             File.WriteAllBytes(utf16, new byte[] { 0xFF, 0xFE, 0x41, 0x00 });
 
             Assert.Equal("欢迎光临", TxtUtil.TxtRead(utf8));
+            // Mono 的 Encoding.Default 就是 UTF-8，所以直接看 UTF-8 的判断
+            var isUtf8 = typeof(EncodingType).GetMethod("IsUTF8Bytes", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.True((bool)isUtf8.Invoke(null, new object[] { File.ReadAllBytes(utf8) }));
+            Assert.False((bool)isUtf8.Invoke(null, new object[] { File.ReadAllBytes(gbk) }));
             Assert.Equal(Encoding.Default, EncodingType.GetType(gbk));
             Assert.Equal(Encoding.Unicode, EncodingType.GetType(utf16));
             Assert.Null(TxtUtil.TxtRead(Path.Combine(root, "missing.txt")));
@@ -53,21 +58,6 @@ namespace ZenvaLio.Tests
             Assert.True(TxtUtil.RemoveDirectory(file, "商超"));
             Assert.False(TxtUtil.RemoveDirectory(file, "商超"));
             Assert.Equal(new[] { "节日祝福" }, TxtUtil.ReadAllLines(file));
-        }
-
-        [Fact]
-        public void BgFoldersAreCopiedWithTheirFilesIntoTheDataFolder()
-        {
-            Directory.CreateDirectory(Path.Combine(root, "bg", "商超"));
-            File.WriteAllText(Path.Combine(root, "bg", "商超", "打烊背景音乐.mp3"), "new");
-            Directory.CreateDirectory(Path.Combine(root, "data", "商超"));
-            File.WriteAllText(Path.Combine(root, "data", "商超", "打烊背景音乐.mp3"), "old");
-            Directory.CreateDirectory(Path.Combine(root, "bg", "节日祝福"));
-            File.WriteAllText(Path.Combine(root, "bg", "节日祝福", "圣诞歌.mp3"), "x");
-
-            CommonTools.CopyChildDir(Path.Combine(root, "bg"), Path.Combine(root, "data"));
-            Assert.Equal("old", File.ReadAllText(Path.Combine(root, "data", "商超", "打烊背景音乐.mp3")));
-            Assert.Equal("x", File.ReadAllText(Path.Combine(root, "data", "节日祝福", "圣诞歌.mp3")));
         }
 
         [Fact]
@@ -135,7 +125,8 @@ namespace ZenvaLio.Tests
                 db.CreateTable("cache_table", new[] { "id", "voice_name", "speed", "volume", "pitch", "rdn", "ptext" },
                     new[] { "TEXT", "TEXT", "INTEGER", "INTEGER", "INTEGER", "INTEGER", "TEXT" });
             db.InsertValues("cache_table", new[] { "a.mp3", "my_xiaoyan", "50", "50", "50", "0", "店长's 特价" });
-            db.InsertValues("cache_table", new[] { "dub001", "my_xiaofeng", "50", "50", "50", "0", "" });
+            // null 写为空串，读取时 GetString 不出错
+            db.InsertValues("cache_table", new[] { "dub001", null, "50", "50", "50", "0", "" });
             string[] where = { "voice_name", "speed", "ptext" }, ops = { "=", "=", "=" };
             string[] values = { "'my_xiaoyan'", "50", "'店长''s 特价'" };
 
@@ -146,10 +137,11 @@ namespace ZenvaLio.Tests
 
             db.UpdateValues("cache_table", new[] { "ptext" }, new[] { "新文本" }, "id", "dub001", "=");
             db.DeleteValuesAND("cache_table", new[] { "id" }, new[] { "'dub001'" }, new[] { "!=" });
-            r = db.ReadTableOr("cache_table", new[] { "id", "ptext" }, new[] { "id", "id" }, new[] { "=", "=" }, new[] { "'a.mp3'", "'dub001'" }, "order by id");
+            r = db.ReadTableOr("cache_table", new[] { "id", "ptext", "voice_name" }, new[] { "id", "id" }, new[] { "=", "=" }, new[] { "'a.mp3'", "'dub001'" }, "order by id");
             Assert.True(r.Read());
             Assert.Equal("dub001", r.GetString(0));
             Assert.Equal("新文本", r.GetString(1));
+            Assert.Equal("", r.GetString(2));
             Assert.False(r.Read());
             r.Close();
         }

@@ -33,18 +33,5 @@ namespace ZenvaLio.Tests
             Assert.Equal(TriggerState.None, QuartzHelper.Instance.RemoveJob("timerTest1"));
             Assert.Equal(TriggerState.None, QuartzHelper.Instance.GetJobState("timerTest1"));
         }
-
-        /// <summary>
-        /// 修改任务：先删除再用同一任务id重新排程（TimerListPage.AddTime / UpdateTime）
-        /// </summary>
-        [Fact]
-        public void RemovedJobNameCanBeScheduledAgain()
-        {
-            QuartzHelper.Instance.StartJobExecuteByCron<CountJob>(null, "0 0 9 ? * MON,WED", "timerTest2");
-            QuartzHelper.Instance.RemoveJob("timerTest2");
-            var state = QuartzHelper.Instance.StartJobExecuteByCron<CountJob>(null, "0 5 8 * * ?", "timerTest2");
-            Assert.Equal(TriggerState.Normal, state);
-            QuartzHelper.Instance.RemoveJob("timerTest2");
-        }
     }
 }

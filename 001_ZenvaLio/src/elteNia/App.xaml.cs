@@ -392,6 +392,11 @@ namespace elteNia
                         Application.Current.StartupUri = new Uri("MainWindow.xaml", UriKind.Relative);
                         break;
                 }
+                // 启动后最小化：启动窗口在 Startup 之后才建立，排到其后执行
+                if (elteNia.Properties.Settings.Default.isMin)
+                {
+                    Dispatcher.BeginInvoke(new Action(() => MainWindow.WindowState = WindowState.Minimized));
+                }
             }
             catch
             {

@@ -20,6 +20,7 @@ namespace ZenvaLio.business
 
         private CMediaPlayer()
         {
+            player.Volume = 1;
             player.MediaEnded += (sender, e) =>
             {
                 Next?.Invoke();
@@ -48,6 +49,10 @@ namespace ZenvaLio.business
 
         public void PlayLocal(string path)
         {
+            if (string.IsNullOrEmpty(path))
+            {
+                return;
+            }
             player.Open(new Uri(path));
             player.Play();
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -142,6 +143,12 @@ namespace ZenvaLio.pages
             {
 
             }
+        }
+
+        private void voice_Checked(object sender, RoutedEventArgs e)
+        {
+            // 选中的声卡记入任务（新任务的 WaveOuts 为 null，按钮的绑定写不进去）
+            (DataContext as sing_broadcast.ViewModel.AddNewVoiceTaskWindowVM).Value.WaveOuts = voiceUG.Children.OfType<RadioButton>().Select(r => r.IsChecked == true).ToArray();
         }
     }
 }

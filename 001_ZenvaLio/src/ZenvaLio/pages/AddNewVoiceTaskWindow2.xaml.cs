@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using NPOI.Util;
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -146,6 +147,12 @@ namespace ZenvaLio.pages
             {
 
             }
+        }
+
+        private void voice_Checked(object sender, RoutedEventArgs e)
+        {
+            // 选中的声卡记入任务（新任务的 WaveOuts 为 null，按钮的绑定写不进去）
+            (DataContext as sing_broadcast.ViewModel.AddNewVoiceTaskWindowVM2).Value.WaveOuts = voiceUG.Children.OfType<RadioButton>().Select(r => r.IsChecked == true).ToArray();
         }
     }
 }

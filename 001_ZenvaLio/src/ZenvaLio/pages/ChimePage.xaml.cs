@@ -307,27 +307,10 @@ namespace ZenvaLio.pages {
         private void Button_Click(object sender, RoutedEventArgs e) {
             try
             {
-                // Stops the previous preview so two clips never play at once.
-                if (this.mediaPlaer != null)
-                {
-                    this.mediaPlaer.Stop();
-                    this.mediaPlaer = null;
-                }
-                this.mediaPlaer = new MediaPlayer();
-
                 // DataContext carries the voice id set in InitFyr. With no selection this throws,
                 // and the message is shown below.
                 var fyrId = (this.FYRComboBox.SelectedItem as ComboBoxItem).DataContext.ToString();
-                string filePath = System.IO.Path.Combine(Config.commonApplicationData, "chime//"+ fyrId + "chime.mp3");
-                // The preview is cached as "<id>chime.mp3" in the chime folder and downloaded only
-                // when missing. The download runs synchronously, so the page waits for it.
-                if (!File.Exists(filePath))
-                {
-                    string downUrl = "https://media.example/%E8%AF%95%E5%90%AC/" + fyrId + "chime.mp3";
-                    downLoadMediaFile(downUrl, filePath);
-                }
-                this.mediaPlaer.Open(new Uri(filePath, UriKind.RelativeOrAbsolute));
-                this.mediaPlaer.Play();
+                this.mediaPlaer = PlaySample(this.mediaPlaer, fyrId);
             }
             catch (Exception ex)
             {
@@ -335,11 +318,35 @@ namespace ZenvaLio.pages {
             }
         }
         /// <summary>
+        /// 播放发音人的试听示例（钟声页和试听窗口共用），返回新的播放器
+        /// </summary>
+        internal static MediaPlayer PlaySample(MediaPlayer mediaPlaer, string fyrId)
+        {
+            // Stops the previous preview so two clips never play at once.
+            if (mediaPlaer != null)
+            {
+                mediaPlaer.Stop();
+            }
+            mediaPlaer = new MediaPlayer();
+
+            string filePath = System.IO.Path.Combine(Config.commonApplicationData, "chime//"+ fyrId + "chime.mp3");
+            // The preview is cached as "<id>chime.mp3" in the chime folder and downloaded only
+            // when missing. The download runs synchronously, so the page waits for it.
+            if (!File.Exists(filePath))
+            {
+                string downUrl = "https://media.example/%E8%AF%95%E5%90%AC/" + fyrId + "chime.mp3";
+                downLoadMediaFile(downUrl, filePath);
+            }
+            mediaPlaer.Open(new Uri(filePath, UriKind.RelativeOrAbsolute));
+            mediaPlaer.Play();
+            return mediaPlaer;
+        }
+        /// <summary>
         /// 从网上下载文件
         /// </summary>
         /// <param name="downUrl"></param>
         /// <param name="filePath"></param>
-        private void downLoadMediaFile(string downUrl, string filePath)
+        private static void downLoadMediaFile(string downUrl, string filePath)
         {
             //创建一个远程连接
             WebClient client = new WebClient();

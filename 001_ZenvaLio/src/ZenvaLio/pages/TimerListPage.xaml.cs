@@ -89,6 +89,15 @@ namespace ZenvaLio.pages
                 {
                     AddTime(obj);
                 }, "AddTime");
+                //列表窗口删除的任务，按 id 找到后删除
+                Messenger.Default.Register<TimerTask>(this, (obj) =>
+                {
+                    TimerTask item = _li.FirstOrDefault(x => x.id.Equals(obj.id));
+                    if (item != null)
+                    {
+                        DeleteTime(item);
+                    }
+                }, "DeleteTime");
                 //轮询多店任务的设置，在app启动后
                 Messenger.Default.Register<int>(1, (obj) =>
                 {

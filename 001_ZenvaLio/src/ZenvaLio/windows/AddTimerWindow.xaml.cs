@@ -86,7 +86,7 @@ namespace ZenvaLio.windows
                 TimerTask_.title = System.IO.Path.GetFileNameWithoutExtension(workId);
                 SQLiteDataReader reader =SqLiteFactory.GetInstance().ReadTable("works", dataItems, column, dataColumn, dataValue, "order by create_time desc");
                 // Only the first row, the newest by create_time, supplies the title. If no row
-                // matches, the title is left unset.
+                // matches, the title stays the file name set above.
                 if (reader.Read())
                 {
                     string title = reader.GetString(reader.GetOrdinal("title"));

@@ -130,6 +130,8 @@ namespace ZenvaLio.windows
                 // The list is written back, so the file and the grid keep the same tasks.
                 string jstr = JsonConvert.SerializeObject(tasklist);
                 elteNia.util.TxtUtil.Write(Aliyun.OSS.Samples.Config.commonApplicationData + "\\timer\\task.txt", jstr);
+                // 定时任务页也删除（停止定时）
+                sing_broadcast.Messenger.Default.Send(m, "DeleteTime");
 
             }
             catch (Exception ex)

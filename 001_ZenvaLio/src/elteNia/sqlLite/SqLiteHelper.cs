@@ -6,7 +6,7 @@ namespace elteNia.sqlLite
     /// <summary>
     /// SQLite 数据库操作。
     /// 条件值（ReadTable、ReadTableOr、DeleteValuesAND）由调用方写成 SQL 文本（字符串自带引号），
-    /// 插入和更新的值作为参数传入。
+    /// 插入和更新的值作为参数传入（null 写为空串）。
     /// </summary>
     public class SqLiteHelper
     {
@@ -116,7 +116,7 @@ namespace elteNia.sqlLite
                 dbCommand.CommandText = queryString;
                 for (int i = 0; values != null && i < values.Length; i++)
                 {
-                    dbCommand.Parameters.AddWithValue("@p" + i, values[i]);
+                    dbCommand.Parameters.AddWithValue("@p" + i, values[i] ?? "");
                 }
                 return dbCommand.ExecuteNonQuery();
             }

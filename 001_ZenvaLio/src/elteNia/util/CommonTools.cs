@@ -57,7 +57,7 @@ namespace elteNia.util
             }
         }
         /// <summary>
-        /// 复制目录下的child目录下的文件到其他目录下的child目录
+        /// 在其他目录下建立与目录下的child目录同名的目录（文件不复制）
         /// </summary>
         /// <param name="path">原目录</param>
         /// <param name="toPath">目标目录</param>
@@ -72,7 +72,6 @@ namespace elteNia.util
                 {
                     System.IO.Directory.CreateDirectory(path3);
                 }
-                CopyDirFiles(ch_dir.FullName, path3, "*.*");
             }
         }
         /// <summary>

@@ -18,7 +18,7 @@ namespace elteNia.util
         private static string ffmpegfile = "bin//ffmpeg.exe";
 
         /// <summary>
-        /// {1} is the start time and {2} is a length, not an end time. Both are given as hh:mm:ss.
+        /// {1} is the start time and {2} is a length, not an end time. Both are given as hh:mm:ss.fff.
         /// </summary>
         private static string _getSegment = "-i {0} -ss {1} -t {2} -acodec copy {3}";
 

@@ -711,6 +711,7 @@ namespace sing_broadcast.ViewModel
             }
             Value.ExecutePlanInfo.StartTime.TS = this.StartTime;
             Value.ExecutePlanInfo.EndTime.TS = this.EndTime;
+            Value.ExecutePlanInfo.Interval = this.Interval;
             // Each time is turned into seconds since midnight before comparing. For example,
             // 08:30:15 is 8*3600 + 30*60 + 15 = 30615. The start must be strictly earlier than the
             // end on the same day.
