@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Reflection;
@@ -31,18 +32,22 @@ namespace ZenvaLio.Tests
         [Fact]
         public void TxtReadGuessesUtf8AndLeavesGbkToSystemCodePage()
         {
-            string utf8 = Path.Combine(root, "utf8.txt"), gbk = Path.Combine(root, "gbk.txt"), utf16 = Path.Combine(root, "utf16.txt");
+            string utf8 = Path.Combine(root, "utf8.txt"), gbk = Path.Combine(root, "gbk.txt"), utf16 = Path.Combine(root, "utf16.txt"), utf16be = Path.Combine(root, "utf16be.txt");
             File.WriteAllBytes(utf8, new UTF8Encoding(false).GetBytes("欢迎光临"));
             File.WriteAllBytes(gbk, Encoding.GetEncoding(936).GetBytes("欢迎光临"));
-            File.WriteAllBytes(utf16, new byte[] { 0xFF, 0xFE, 0x41, 0x00 });
+            File.WriteAllBytes(utf16, new byte[] { 0xFF, 0xFE, 0x22, 0x6B });
+            File.WriteAllBytes(utf16be, new byte[] { 0xFE, 0xFF, 0x6B, 0x22 });
 
             Assert.Equal("欢迎光临", TxtUtil.TxtRead(utf8));
             // Mono 的 Encoding.Default 就是 UTF-8，所以直接看 UTF-8 的判断
             var isUtf8 = typeof(EncodingType).GetMethod("IsUTF8Bytes", BindingFlags.NonPublic | BindingFlags.Static);
             Assert.True((bool)isUtf8.Invoke(null, new object[] { File.ReadAllBytes(utf8) }));
             Assert.False((bool)isUtf8.Invoke(null, new object[] { File.ReadAllBytes(gbk) }));
+            // 末字节像多字节的首字节（如 1252 编码的 "café"）：不是 UTF-8，不抛异常
+            Assert.False((bool)isUtf8.Invoke(null, new object[] { Encoding.GetEncoding(1252).GetBytes("café") }));
             Assert.Equal(Encoding.Default, EncodingType.GetType(gbk));
             Assert.Equal(Encoding.Unicode, EncodingType.GetType(utf16));
+            Assert.Equal(Encoding.BigEndianUnicode, EncodingType.GetType(utf16be));
             Assert.Null(TxtUtil.TxtRead(Path.Combine(root, "missing.txt")));
         }
 
@@ -64,15 +69,39 @@ namespace ZenvaLio.Tests
         public void SrtWrittenIsReadBack()
         {
             string file = Path.Combine(root, "a.srt");
-            SrtUtil.WriteSrtFile(new ObservableCollection<Srt> {
-                new Srt { Index = 7, StartTime = "00:00:00,000", EndTime = "00:00:02,500", Content = "第一句" },
-                new Srt { StartTime = "00:00:02,500", EndTime = "00:00:05,270", Content = "第二句" } }, file);
+            Assert.True(SrtUtil.WriteSrtFile(new ObservableCollection<Srt> {
+                new Srt { Index = 7, StartTime = "00:00:00,000", EndTime = "00:00:02,500", Content = "第一句\r\n下半句" },
+                new Srt { StartTime = "00:00:02,500", EndTime = "00:00:05,270", Content = "第二句" } }, file));
+            // 末尾多余的空行和没有时间的一条不影响前面的字幕
+            File.AppendAllText(file, "\r\n\r\n3\r\n第三句\r\n");
 
-            var li = SrtUtil.ReadSrtFile(file);
+            List<Srt> li;
+            // 别的程序只读打开着也能读取
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                li = SrtUtil.ReadSrtFile(file);
             Assert.Equal(2, li.Count);
             Assert.Equal(1, li[0].Index);
+            Assert.Equal("第一句\r\n下半句", li[0].Content);
             Assert.Equal("00:00:05,270", li[1].EndTime);
             Assert.Equal("第二句", li[1].Content);
+            Assert.False(SrtUtil.WriteSrtFile(new ObservableCollection<Srt>(li), Path.Combine(root, "none", "a.srt")));
+        }
+
+        [Fact]
+        public void WordReadLeavesTheFileFree()
+        {
+            // 批量页把 .doc 也交给它：读不了时抛异常，文件也不再被占用
+            string file = Path.Combine(root, "a.doc");
+            File.WriteAllText(file, "旧版 Word 文件");
+            Assert.ThrowsAny<Exception>(() => WordUtil.WordRead(file));
+            File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+        }
+
+        [Fact]
+        public void FailedDownloadLeavesTheTempFileFree()
+        {
+            Assert.False(OperateHttpWeb.HttpDownload("http://127.0.0.1:1/a.mp3", Path.Combine(root, "a.mp3")));
+            File.Open(Path.Combine(root, "temp", "a.mp3.temp"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
         }
 
         [Fact]

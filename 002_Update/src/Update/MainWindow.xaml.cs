@@ -28,7 +28,10 @@ namespace Update
                     tb.Text = "更新版本" + MainClass.Args[0];
                     Action act = new Action(delegate ()
                     {
-                        UpdateM(MainClass.Args[0]);
+                        if (!UpdateM(MainClass.Args[0]))
+                        {
+                            return;//更新失败：留着错误信息，不启动程序
+                        }
 
                         showMsg("更新完成...");
                         System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
@@ -42,8 +45,8 @@ namespace Update
                         startInfo.UseShellExecute = false;
                         startInfo.RedirectStandardOutput = true;
                         startInfo.CreateNoWindow = false;
-                        // The program is started even when the update failed or the folder was
-                        // missing, because UpdateM reports errors and returns normally.
+                        // The program is started only after a successful update; on a failure or a
+                        // missing folder the window stays open with the error.
                         System.Diagnostics.Process.Start(startInfo);
                         // The close is queued at the lowest priority so the queued progress
                         // messages are shown before the window goes away.
@@ -71,7 +74,8 @@ namespace Update
         /// 更新文件
         /// </summary>
         /// <param name="path">包含了新文件的文件夹的路径</param>
-        private void UpdateM(string path)
+        /// <returns>是否更新成功</returns>
+        private bool UpdateM(string path)
         {
             try
             {
@@ -82,7 +86,7 @@ namespace Update
                 if (!dir.Exists)
                 {
                     showMsg("更新版本失败，" + path + "不存在");
-                    return;
+                    return false;
                 }
                 // Files are copied into the working directory, not the folder of this executable.
                 string current = System.Environment.CurrentDirectory;
@@ -96,11 +100,13 @@ namespace Update
                 CommonTools.CopyChildDir(path, current);
                 showMsg("更新完成...");
                 Thread.Sleep(2000);
+                return true;
             }
             catch (Exception e)
             {
                 showMsg(e.Message);
             }
+            return false;
         }
 
         /// <summary>

@@ -31,8 +31,8 @@ namespace elteNia.util
         /// </summary>
         public static System.Text.Encoding GetType(FileStream fs)
         {
-            byte[] Unicode = new byte[] { 0xFF, 0xFE, 0x41 };
-            byte[] UnicodeBIG = new byte[] { 0xFE, 0xFF, 0x00 };
+            byte[] Unicode = new byte[] { 0xFF, 0xFE };
+            byte[] UnicodeBIG = new byte[] { 0xFE, 0xFF };
             byte[] UTF8 = new byte[] { 0xEF, 0xBB, 0xBF }; //带BOM 
             Encoding reVal = Encoding.Default;
 
@@ -42,16 +42,16 @@ namespace elteNia.util
             int.TryParse(fs.Length.ToString(), out i);
             byte[] ss = r.ReadBytes(i);
             // The structure check runs first, so plain ASCII text is also reported as UTF-8. The
-            // BOM tests index three bytes, so they need a file of at least three bytes.
+            // UTF-8 BOM test indexes three bytes, the UTF-16 BOM tests two.
             if (IsUTF8Bytes(ss) || (ss[0] == 0xEF && ss[1] == 0xBB && ss[2] == 0xBF))
             {
                 reVal = Encoding.UTF8;
             }
-            else if (ss[0] == 0xFE && ss[1] == 0xFF && ss[2] == 0x00)
+            else if (ss[0] == 0xFE && ss[1] == 0xFF)
             {
                 reVal = Encoding.BigEndianUnicode;
             }
-            else if (ss[0] == 0xFF && ss[1] == 0xFE && ss[2] == 0x41)
+            else if (ss[0] == 0xFF && ss[1] == 0xFE)
             {
                 reVal = Encoding.Unicode;
             }
@@ -94,11 +94,10 @@ namespace elteNia.util
                     charByteCounter--;
                 }
             }
-            // Data that ends partway through a multi-byte sequence throws instead of returning
-            // false.
+            // Data that ends partway through a multi-byte sequence is not UTF-8.
             if (charByteCounter > 1)
             {
-                throw new Exception("非预期的byte格式");
+                return false;
             }
             return true;
         }

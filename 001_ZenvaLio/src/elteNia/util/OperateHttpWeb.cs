@@ -220,11 +220,13 @@ namespace elteNia.util
             {
                 File.Delete(tempFile);    //存在则删除
             }
+            FileStream fs = null;
+            HttpWebResponse response = null;
             try
             {
-                FileStream fs = new FileStream(tempFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+                fs = new FileStream(tempFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
                 HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
-                HttpWebResponse response = request.GetResponse() as HttpWebResponse;
+                response = request.GetResponse() as HttpWebResponse;
                 Stream ns = response.GetResponseStream();
                 byte[] nbytes = new byte[1024];
                 int nReadSize = ns.Read(nbytes, 0, nbytes.Length);
@@ -241,6 +243,14 @@ namespace elteNia.util
             catch (Exception)
             { 
                 return false;
+            }
+            finally
+            {
+                //出错时也关闭文件和响应，免得临时文件被占用
+                if (fs != null)
+                    fs.Close();
+                if (response != null)
+                    response.Close();
             }
         }
     }

@@ -15,9 +15,9 @@ namespace elteNia.util
         /// <returns></returns>
         public static System.Collections.Generic.List<Srt> ReadSrtFile(string path)
         {
-            // Each entry is read as exactly four lines: index, times, one content line, and a
-            // blank line. A subtitle with more than one text line shifts every later entry.
-            // Returns null for a missing file or for any error during parsing.
+            // Each entry is read as index, times, and content lines up to a blank line; extra
+            // blank lines are skipped, and an entry whose times line has no "-->" is dropped.
+            // Returns null for a missing file or for any error during reading.
             try
             {
                 if (!File.Exists(path))
@@ -26,15 +26,27 @@ namespace elteNia.util
                 }
                
                     System.Collections.Generic.List<Srt> li = new System.Collections.Generic.List<Srt>();
-                    StreamReader objread = new StreamReader(new FileStream((path), FileMode.Open));
+                    StreamReader objread = new StreamReader(new FileStream((path), FileMode.Open, FileAccess.Read));
                  
                     string str = null;
                     str = objread.ReadLine();
 
                     while (str != null)
                     {
-                        Srt s = SerializerSrt(str, objread.ReadLine(), objread.ReadLine(), objread.ReadLine());
-                        li.Add(s);
+                        if (str.Trim() == "")//跳过多余的空行
+                        {
+                            str = objread.ReadLine();
+                            continue;
+                        }
+                        string times = objread.ReadLine(), content = "", line = objread.ReadLine();
+                        while (line != null && line.Trim() != "")//字幕可有多行，读到空行为止
+                        {
+                            content += (content == "" ? "" : "\r\n") + line;
+                            line = objread.ReadLine();
+                        }
+                        Srt s = SerializerSrt(str, times, content, line);
+                        if (s != null)
+                            li.Add(s);
                         str = objread.ReadLine();
                     }
                     objread.Close();
@@ -51,7 +63,8 @@ namespace elteNia.util
         /// 写文件
         /// </summary>
         /// <param name="path"></param>
-        public static void WriteSrtFile(ObservableCollection<Srt> li,string path)
+        /// <returns>是否写入成功</returns>
+        public static bool WriteSrtFile(ObservableCollection<Srt> li,string path)
         {
             try
             {
@@ -68,24 +81,30 @@ namespace elteNia.util
 
                 }
                 var encoding = new System.Text.UTF8Encoding(true);
-                FileStream fs = new FileStream(path, FileMode.Create);
-              
-                StreamWriter sw = new StreamWriter(fs, encoding);
-                sw.Write(str);
+                using (FileStream fs = new FileStream(path, FileMode.Create))
+                {
+                    StreamWriter sw = new StreamWriter(fs, encoding);
+                    sw.Write(str);
 
-                sw.Flush();
-                sw.Close();
-                fs.Close();
+                    sw.Flush();
+                    sw.Close();
+                    fs.Close();
+                }
+                return true;
             }
             catch { }
+            return false;
         }
 
         private static Srt SerializerSrt(string index, string v1, string v2, string v3)
         {
             Srt s = new Srt();
-            // A times line without "-->", or a null line at the end of the file, throws here.
-            // ReadSrtFile then returns null for the whole file.
-            var dateSpilt = v1.IndexOf("-->");// 00:00:00,000 --> 00:00:05,270
+            // A times line without "-->", or none at the end of the file, gives null.
+            var dateSpilt = v1 == null ? -1 : v1.IndexOf("-->");// 00:00:00,000 --> 00:00:05,270
+            if (dateSpilt < 0)
+            {
+                return null;
+            }
             int i = 0;
             // A non-numeric index line gives 0.
             int.TryParse(index, out i);

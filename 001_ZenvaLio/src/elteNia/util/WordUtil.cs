@@ -62,7 +62,11 @@ namespace elteNia.util
         public static String WordRead(string path)
         {
 
-            XWPFDocument doc = new XWPFDocument(System.IO.File.OpenRead(path));
+            XWPFDocument doc;
+            using (System.IO.FileStream fs = System.IO.File.OpenRead(path))
+            {
+                doc = new XWPFDocument(fs);
+            }
             StringBuilder content = new StringBuilder();
             foreach (var p in doc.Paragraphs)
             {
