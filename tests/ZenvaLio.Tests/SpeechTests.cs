@@ -3,15 +3,18 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
+using elteNia.business;
 using elteNia.model;
 using elteNia.util;
 using NAudio.Wave;
 using Xunit;
+using ZenvaLio.util;
 
 namespace ZenvaLio.Tests
 {
     /// <summary>
-    /// 配音脚本的解析规则，混音（doMix4XP）依赖的 ffmpeg 操作，以及背景循环用的 wav 拼接
+    /// 配音脚本的解析规则，混音（doMix4XP）依赖的 ffmpeg 操作，背景循环用的 wav 拼接，混音失败的上报和讯飞鉴权地址
     /// </summary>
     public class SpeechTests
     {
@@ -73,8 +76,9 @@ namespace ZenvaLio.Tests
                 // 人声转 16k 单声道，静音段从 mute.wav 截取，wav 段以绝对路径拼接
                 FFmpegUtil.Convert("voice.wav", "temp/0temp.wav", 16000, 16, 1, false);
                 FFmpegUtil.GetSegment(mute, "temp/1temp.wav", TimeSpan.Zero, TimeSpan.FromSeconds(0.5), false);
-                FFmpegUtil.join(new List<string> { "temp/0temp.wav", "temp/1temp.wav", mute }, "sound.wav");
-                using (var r = new WaveFileReader("sound.wav"))
+                // 输出路径带空格时，列表文件的路径也要整体传给 ffmpeg
+                FFmpegUtil.join(new List<string> { "temp/0temp.wav", "temp/1temp.wav", mute }, "my sound.wav");
+                using (var r = new WaveFileReader("my sound.wav"))
                 {
                     Assert.Equal(16000, r.WaveFormat.SampleRate);
                     Assert.Equal(1, r.WaveFormat.Channels);
@@ -83,11 +87,13 @@ namespace ZenvaLio.Tests
                 // 背景音量 100 即原音量
                 FFmpegUtil.volume(mute, "bgSound.wav", 100);
                 Assert.Equal(Peak(mute), Peak("bgSound.wav"), 2);
-                FFmpegUtil.Mix("sound.wav", "bgSound.wav", "out.wav");
+                FFmpegUtil.Mix("my sound.wav", "bgSound.wav", "out.wav");
                 using (var r = new WaveFileReader("out.wav"))
                 {
                     Assert.InRange(r.TotalTime.TotalSeconds, 2.4, 2.6);
                 }
+                // 没有音频流的文件不是所要的格式
+                Assert.False(FFmpegUtil.IsWaveFormat("none.wav", 16000, 16, 1));
             }
             finally
             {
@@ -107,6 +113,24 @@ namespace ZenvaLio.Tests
             {
                 Assert.Equal(TimeSpan.FromSeconds(2.5), r.TotalTime);
             }
+        }
+
+        [Fact]
+        public void MixFailureIsThrownNotReturnedAsTheOutFile()
+        {
+            var mix = new MixSoundAndBackground(new MixProperties(), new MixProperties());
+            var parts = new List<Part> { new Part { FileName = Path.Combine(NewTempDir(), "missing.wav") } };
+            Assert.ThrowsAny<Exception>(() => mix.doMix(parts, true));
+        }
+
+        [Fact]
+        public void IFlyAuthUrlEscapesItsQueryValues()
+        {
+            string url = IFlyAuth.getAuthUrl("wss://tts-api.xfyun.cn/v2/tts", "secret", "0123456789abcdef", "tts-api.xfyun.cn");
+            // 日期里的空格、逗号和 base64 里的 + / 都要转义，服务端才能解出原值
+            Assert.DoesNotMatch("[ ,+/]", url.Substring(url.IndexOf('?')));
+            string auth = url.Substring(url.IndexOf("authorization=") + "authorization=".Length).Split('&')[0];
+            Assert.Contains("username=\"0123456789abcdef\"", Encoding.UTF8.GetString(Convert.FromBase64String(Uri.UnescapeDataString(auth))));
         }
 
         private static string NewTempDir()

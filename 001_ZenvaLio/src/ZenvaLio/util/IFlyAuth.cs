@@ -28,7 +28,7 @@ namespace ZenvaLio.util
                 string sha = EncryptUtil.CreateToken(builder.ToString(), apiSecret);
                 string authorization = "hmac username=\"" + apiKey + "\", algorithm=\"hmac-sha256\", headers=\"host date request-line\", signature=\"" + sha + "\"";
                 string authStr = Convert.ToBase64String(Encoding.UTF8.GetBytes(authorization));
-                return hostUrl + "?authorization=" + authStr + "&date=" + date + "&host=" + host;
+                return hostUrl + "?authorization=" + Uri.EscapeDataString(authStr) + "&date=" + Uri.EscapeDataString(date) + "&host=" + Uri.EscapeDataString(host);
             }
             catch (Exception e)
             {

@@ -59,11 +59,12 @@ namespace elteNia.business
                 fileName_ = fileName;
                 string APISecret = Config.iFly_tts_APISecret;
                 string APIKey = Config.iFly_tts_APIKey;
-                // Key and secret from the passed-in parameter override the configured ones.
-                if (paramter.ServerKeyAndSecret != null)
+                // Key and secret from the chosen parameters override the configured ones, the same
+                // parameters whose app id goes into the request frame.
+                if (kDXFText2SoundParamter.ServerKeyAndSecret != null)
                 {
-                    APISecret = paramter.ServerKeyAndSecret.secretKey;
-                    APIKey = paramter.ServerKeyAndSecret.appKey;
+                    APISecret = kDXFText2SoundParamter.ServerKeyAndSecret.secretKey;
+                    APIKey = kDXFText2SoundParamter.ServerKeyAndSecret.appKey;
                 }
                 string host = "tts-api.xfyun.cn";
                 string URL = IFlyAuth.getAuthUrl(url, APISecret, APIKey, host);

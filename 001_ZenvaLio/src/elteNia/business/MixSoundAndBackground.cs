@@ -30,7 +30,8 @@ namespace elteNia.business
         }
         /// <summary>
         /// Rewrites part.FileName and bgSound.FileName to resampled .wav files when their format
-        /// differs from baseWaveFormat. Parts not ending in ".mp3" are left untouched. The
+        /// differs from baseWaveFormat, and to .wav copies when they are ".mp3" in that format.
+        /// Parts not ending in ".mp3" are left untouched. The
         /// background always goes to the same fixed file, so each run overwrites it.
         /// </summary>
         private Boolean transform2Same(List<Part> parts, bool isWbjy = false)
@@ -53,6 +54,13 @@ namespace elteNia.business
                                 }
                                 part.FileName = wavFile;
                             }
+                            else
+                            {
+                                // The same format is still written as .wav, because the mix reads wave files.
+                                string wavFile = part.FileName.Replace(".mp3", ".wav");
+                                WaveFileWriter.CreateWaveFile(wavFile, mediaReader);
+                                part.FileName = wavFile;
+                            }
                             transToWav = true;
                         }
                     }
@@ -61,7 +69,7 @@ namespace elteNia.business
                 {
                     using (var mediaReader = new MediaFoundationReader(bgSound.FileName))
                     {
-                        if (!baseWaveFormat.Equals(mediaReader.WaveFormat))
+                        if (!baseWaveFormat.Equals(mediaReader.WaveFormat) || bgSound.FileName.EndsWith(".mp3"))
                         {
                             var wavFilebg = System.IO.Path.Combine(Config.commonApplicationData, "baseWaveFormatbg.wav");
                             using (var resampler = new MediaFoundationResampler(mediaReader, baseWaveFormat))
@@ -82,8 +90,8 @@ namespace elteNia.business
         }
 
         /// <summary>
-        /// On failure the exception only goes to the console and the same out.wav path is still
-        /// returned. In looping mode the caller's list is extended with the repeated parts.
+        /// On failure the exception is written to the console and thrown on to the caller. In
+        /// looping mode the caller's list is extended with the repeated parts.
         /// </summary>
         public String doMix(List<Part> parts, bool isWbjy = false,bool isNTimes =false)
         {
@@ -135,6 +143,7 @@ namespace elteNia.business
                 {
                     MediaFoundationReader readerbg = new MediaFoundationReader(bgSound.FileName);
                     TimeSpan totolTime = readerbg.TotalTime;
+                    readerbg.Dispose();
                     // Repeats the background until it covers the voice, and totolTime becomes the
                     // new background length.
                     totolTime = CombineBgSound(combineTime, totolTime);
@@ -237,6 +246,7 @@ namespace elteNia.business
             catch (Exception ee)
             {
                 Console.WriteLine(ee.Message);
+                throw;
             }
             return outFile;
         }

@@ -20,7 +20,7 @@ namespace elteNia.business
             //二、构造请求参数列表
             Dictionary<string, string> parameters = new Dictionary<string, string>();
             parameters.Add("text", text);
-            parameters.Add("speed", speed.ToString());
+            parameters.Add("speed", speed.ToString(System.Globalization.CultureInfo.InvariantCulture));
             parameters.Add("volume", volume.ToString());
             parameters.Add("voiceId", voiceId);
             parameters.Add("registerCode", Properties.Settings.Default.RegisterCode);

@@ -13,7 +13,7 @@ namespace elteNia.util
         /// <param name="inputFiles">The input files.</param>
         public static void CombineMp3(List<String> inputFiles, String outputfullName)
         {
-            using (FileStream outputStream = new FileStream(outputfullName, FileMode.OpenOrCreate))
+            using (FileStream outputStream = new FileStream(outputfullName, FileMode.Create))
             {
                 foreach (string inputFile in inputFiles)
                 {

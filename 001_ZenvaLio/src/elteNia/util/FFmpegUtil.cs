@@ -149,8 +149,8 @@ namespace elteNia.util
                 string result = reader.ReadToEnd();
                 p.WaitForExit();//等待程序执行完退出进程
 
-                // If the output has no "Audio:", IndexOf returns -1 and Substring throws.
-                error = result.Substring(result.IndexOf("Audio:"));
+                // Output without "Audio:" (no audio stream, or an unreadable file) is not the format.
+                error = result.IndexOf("Audio:") < 0 ? string.Empty : result.Substring(result.IndexOf("Audio:"));
                 if (error.Contains(rateStr) && error.Contains(bitsStr) && error.Contains(channelsStr))
                 {
                     rs = true;
@@ -227,7 +227,7 @@ namespace elteNia.util
                 p.StartInfo.RedirectStandardError = true;
                 p.StartInfo.RedirectStandardOutput = true;
                 p.StartInfo.FileName = ffmpegfile;
-                p.StartInfo.Arguments = string.Format(_join, txt, fileName);
+                p.StartInfo.Arguments = string.Format(_join, "\"" + txt + "\"", fileName);
 
 
                 p.Start();
