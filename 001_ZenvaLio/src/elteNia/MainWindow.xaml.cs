@@ -142,7 +142,7 @@ namespace elteNia {
         public static void IncreaseVolume(string inputPath, string outputPath, double db)
         {
             //变化系数（增益对应的线性系数）
-            var volRate = Math.Pow(10, (db / 10.0));
+            var volRate = Math.Pow(10, (db / 20.0));
 
             using (WaveFileReader reader = new WaveFileReader(inputPath))
             {
@@ -158,8 +158,8 @@ namespace elteNia {
                             break;
                         }
                         //读取1帧，这里只能是两声道立体声，因为采样器只返回左右声道数组。双声道，无压缩的wav文件才能使用本程序。
-                        writer.WriteSample(samples[0] + 3);
-                        writer.WriteSample(samples[1] + 3);
+                        writer.WriteSample(Math.Max(-1f, Math.Min(1f, samples[0] * (float)volRate)));
+                        writer.WriteSample(Math.Max(-1f, Math.Min(1f, samples[1] * (float)volRate)));
 
                     }
                 }

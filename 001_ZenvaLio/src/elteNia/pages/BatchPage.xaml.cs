@@ -130,7 +130,7 @@ namespace elteNia.pages
             {
                 //显示开始
                 this.showMsg("开始...");
-                foreach (Works w in _li)
+                foreach (Works w in new List<Works>(_li))
                 {
                    
                     // doDubOne catches its own errors, so one failing file does not stop the rest
@@ -508,7 +508,9 @@ namespace elteNia.pages
                 return;
             }
             //物理拷贝
-            File.Copy(dialog.FileName, dir + "\\other\\" + dialog.SafeFileName, true);
+            Directory.CreateDirectory(dir + "\\other");
+            if (!dialog.FileName.Equals(Path.GetFullPath(dir + "\\other\\" + dialog.SafeFileName), StringComparison.OrdinalIgnoreCase))
+                File.Copy(dialog.FileName, dir + "\\other\\" + dialog.SafeFileName, true);
             //下拉框加一项
             List<ComboBoxItem> li2 = new List<ComboBoxItem>();
             ComboBoxItem c = new ComboBoxItem();

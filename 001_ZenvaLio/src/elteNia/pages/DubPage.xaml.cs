@@ -48,6 +48,7 @@ namespace elteNia.pages
         private SoundPlayer mediaPlaer;
         private MediaPlayer player;
         private List<NAudio.Wave.WaveOut> waveOuts;
+        private Dictionary<NAudio.Wave.WaveOut, NAudio.Wave.MediaFoundationReader> waveReaders = new Dictionary<NAudio.Wave.WaveOut, NAudio.Wave.MediaFoundationReader>();
         private string zdyInputFile;
         private bool isWbjy;
         private bool isNTimes;
@@ -513,6 +514,8 @@ namespace elteNia.pages
             playImage.Source = new BitmapImage(new Uri("pack://application:,,,/Skin/Icon/play.png"));
             Action action = () =>
             {
+                try
+                {
                 //背景配乐
                 string bgFilePath = concatBg(bgFileName);
                 //试听 直接复制
@@ -546,6 +549,14 @@ namespace elteNia.pages
                     doDub(paramter, bgVolume, bgVolume2, bgFilePath, totalVolume);
                 }
                 isTransformed = true;
+                }
+                catch (Exception ex)
+                {
+                    //合成失败，不播放旧的音频
+                    isTransformed = false;
+                    this._afterTransformed = 0;
+                    showMsg(ex.Message);
+                }
                 this.Dispatcher.BeginInvoke(DispatcherPriority.SystemIdle, new System.Action(delegate ()
                 {
                     transformBtn.IsEnabled = true;
@@ -580,7 +591,9 @@ namespace elteNia.pages
             {
                 waveOut.Stop();
                 waveOut.Dispose();
+                waveReaders[waveOut].Dispose();
             }
+            waveReaders.Clear();
             this.waveOuts = null;
         }
 
@@ -603,6 +616,7 @@ namespace elteNia.pages
                     waveOut.Play();
                     waveOut.PlaybackStopped += Dd_PlaybackStopped;
                     waveOuts.Add(waveOut);
+                    waveReaders[waveOut] = mp;
                 }
             }
         }
@@ -616,7 +630,9 @@ namespace elteNia.pages
                 if (!isRepeatPlay)
                     return;
                 string outWav = Path.Combine(Config.commonApplicationData, "out.wav");
+                waveReaders[sender as NAudio.Wave.WaveOut].Dispose();
                 var mp = new NAudio.Wave.MediaFoundationReader(outWav);
+                waveReaders[sender as NAudio.Wave.WaveOut] = mp;
                 (sender as NAudio.Wave.WaveOut).Init(mp);
                 (sender as NAudio.Wave.WaveOut).Play();
             }
@@ -765,6 +781,8 @@ namespace elteNia.pages
                     {
                         this._afterTransformed = 1;
                         this.transformBtn_Click(sender, e);
+                        if (transformBtn.IsEnabled)//未开始合成
+                            this._afterTransformed = 0;
                         return;
                     }
                     //调节音量
@@ -1050,7 +1068,7 @@ namespace elteNia.pages
                         System.Windows.MessageBox.Show("请以管理员身份运行程序或删除该文件重试");
                     }));
                 }
-                return;
+                throw;
             }
         }
 
@@ -1373,6 +1391,8 @@ namespace elteNia.pages
             {
                 this._afterTransformed = 2;
                 this.transformBtn_Click(sender, e);
+                if (transformBtn.IsEnabled)//未开始合成
+                    this._afterTransformed = 0;
                 return;
             }
             var win = new AddTimerWindow(this.workId_, null, false, null);

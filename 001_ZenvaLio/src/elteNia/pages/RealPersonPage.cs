@@ -184,11 +184,13 @@ namespace elteNia.pages
 					openFileDialog.Filter = "音频文件(*.mp3;*.wav;*.wma)|*.mp3;*.wav;*.wma;";
 					bool? flag = openFileDialog.ShowDialog();
 					bool? flag2 = flag;
+					Directory.CreateDirectory(currentDirectory + "\\other");
 					// Only a file that TryOpenInputFile accepts is copied in, and a same-named
 					// file in "other" is overwritten.
 					if ((flag2 == true && flag.HasValue && TryOpenInputFile(openFileDialog.FileName)))
 					{
-						File.Copy(openFileDialog.FileName, currentDirectory + "\\other\\" + openFileDialog.SafeFileName, overwrite: true);
+						if (!openFileDialog.FileName.Equals(Path.GetFullPath(currentDirectory + "\\other\\" + openFileDialog.SafeFileName), StringComparison.OrdinalIgnoreCase))
+							File.Copy(openFileDialog.FileName, currentDirectory + "\\other\\" + openFileDialog.SafeFileName, overwrite: true);
 						zdyInputFile = "other\\" + openFileDialog.SafeFileName;
 					}
 					Environment.CurrentDirectory = currentDirectory;

@@ -60,6 +60,12 @@ namespace elteNia.windows
                 }
             }
 
+            if (!(this.CaptureImage.Source is BitmapImage))
+            {
+                MessageBox.Show("请先截图");
+                return;
+            }
+
             this.okBtn.IsEnabled = false;
             this.yesBtn.IsEnabled = false;
             this.closeBtn.IsEnabled = false;
@@ -127,6 +133,12 @@ namespace elteNia.windows
                     MessageBox.Show("您已经退出登录，请重新注册");
                     return;
                 }
+            }
+
+            if (!(this.CaptureImage.Source is BitmapImage))
+            {
+                MessageBox.Show("请先截图");
+                return;
             }
 
             this.okBtn.IsEnabled = false;
