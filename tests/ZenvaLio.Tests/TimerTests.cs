@@ -33,5 +33,14 @@ namespace ZenvaLio.Tests
             Assert.Equal(TriggerState.None, QuartzHelper.Instance.RemoveJob("timerTest1"));
             Assert.Equal(TriggerState.None, QuartzHelper.Instance.GetJobState("timerTest1"));
         }
+
+        [Fact]
+        public void RestartedSchedulerTakesNewJobs()
+        {
+            QuartzHelper.Instance.InitJobs();
+            QuartzHelper.Instance.RestartJobs();
+            Assert.Equal(TriggerState.Normal, QuartzHelper.Instance.StartJobExecuteByCron<CountJob>(null, "0 0 0 * * ?", "timerTest2"));
+            QuartzHelper.Instance.RemoveJob("timerTest2");
+        }
     }
 }

@@ -21,6 +21,10 @@ namespace ZenvaLio.Quartz
     {
         private TimePlayMusic TimePlayMusic_;
         private int cur_;
+        /// <summary>
+        /// 上一次挂到播放器 0 的 Next 处理，每次播放前先摘掉
+        /// </summary>
+        private static Action onNext_;
 
         public async Task Execute(IJobExecutionContext context)
         {
@@ -151,9 +155,11 @@ namespace ZenvaLio.Quartz
                 {
                     CMediaPlayer.GetInstace(0).PlayLocal(music);
                     // The handler is attached after the first file starts, so only later Next
-                    // events reach it. Each run adds another handler to player 0, and nothing here
-                    // removes it.
-                    CMediaPlayer.GetInstace(0).Next += new Action(this.OnNext);
+                    // events reach it. The previous run's handler is removed first, so player 0
+                    // keeps only this run's.
+                    CMediaPlayer.GetInstace(0).Next -= onNext_;
+                    onNext_ = new Action(this.OnNext);
+                    CMediaPlayer.GetInstace(0).Next += onNext_;
                 }));
             }
             catch

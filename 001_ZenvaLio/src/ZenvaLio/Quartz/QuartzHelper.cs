@@ -57,6 +57,8 @@ namespace ZenvaLio.Quartz
                 // ScheduleJob throws when the job key already exists. The catch swallows that, so
                 // scheduling a name that is already in use silently does nothing.
                 this.InitJobs();
+                // 未给任务名时生成一个，触发器名也随之而定
+                jobName = jobName ?? Guid.NewGuid().ToString("N");
                 IJobDetail jobDetail = JobBuilder.Create<T>().WithIdentity(jobName, jobGroupName).Build();
                 // "page" is the key every job here reads its target from.
                 jobDetail.JobDataMap.Add("page", (object)page);
@@ -95,6 +97,7 @@ namespace ZenvaLio.Quartz
                     minutes = 24 * 60 - 1;
                 }
                 this.InitJobs();
+                jobName = jobName ?? Guid.NewGuid().ToString("N");
                 IJobDetail jobDetail = JobBuilder.Create<T>().WithIdentity(jobName, jobGroupName).Build();
                 jobDetail.JobDataMap.Add("page", (object)page);
                 ITrigger trigger = DailyTimeIntervalTriggerBuilderExtensions.WithDailyTimeIntervalSchedule(TriggerBuilder.Create().StartNow().WithIdentity(triggerName ?? jobName, triggerGroupName), (Action<DailyTimeIntervalScheduleBuilder>)(w => w.WithIntervalInMinutes(minutes).StartingDailyAt(startTime).EndingDailyAt(endTime).OnDaysOfTheWeek(days).WithRepeatCount(repeatCount))).Build();
@@ -316,7 +319,9 @@ namespace ZenvaLio.Quartz
 
         public void RestartJobs()
         {
-            QuartzHelper._scheduler.Shutdown();
+            // 关闭后的调度器不能再启动，换一个新的
+            QuartzHelper._scheduler.Shutdown().Wait();
+            QuartzHelper._scheduler = new global::Quartz.Impl.StdSchedulerFactory().GetScheduler().Result;
             QuartzHelper._scheduler.Start();
         }
 

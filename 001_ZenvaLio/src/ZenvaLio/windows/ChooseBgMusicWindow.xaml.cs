@@ -257,6 +257,8 @@ namespace ZenvaLio.windows
                         DirectoryInfo directoryInfo = new DirectoryInfo(bgType_);
 
                         string fileDir = Path.Combine(Config.commonApplicationData, "bg\\" + directoryInfo.Name + "\\" + openFileDialog.SafeFileName);
+                        //数据目录下还没有该分类的文件夹时先建
+                        Directory.CreateDirectory(Path.GetDirectoryName(fileDir));
                         File.Copy(openFileDialog.FileName, fileDir, true);
 
                         QueryBtn_Click(null, null);

@@ -623,7 +623,7 @@ namespace sing_broadcast.ViewModel
             }
             // The detail is the first song's name, plus a count suffix when there is more than
             // one. For example, three songs give "<name>等3首歌曲".
-            Value.Detail = Value.Music.musicList.FirstOrDefault().name;
+            Value.Detail = Value.Music.musicList.FirstOrDefault()?.name;
             if (Value.Music.musicList.Count > 1)
             {
                 Value.Detail = Value.Detail + String.Format("等{0}首歌曲", Value.Music.musicList.Count);
