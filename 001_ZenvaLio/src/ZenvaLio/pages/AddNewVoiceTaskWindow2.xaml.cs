@@ -102,7 +102,7 @@ namespace ZenvaLio.pages
             // Null keeps the current view model. A value that is not a BoardcastTaskModel reaches
             // the view model as null.
             if (ExtraData != null)
-                DataContext = new sing_broadcast.ViewModel.AddNewVoiceTaskWindowVM(ExtraData as sing_broadcast.Model.BoardcastTaskModel);
+                DataContext = new sing_broadcast.ViewModel.AddNewVoiceTaskWindowVM2(ExtraData as sing_broadcast.Model.BoardcastTaskModel);
         }
 
         private void volumeSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)

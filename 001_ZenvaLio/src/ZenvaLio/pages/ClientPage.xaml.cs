@@ -178,8 +178,8 @@ namespace ZenvaLio.pages
                 {
                     mDataTimer = new System.Windows.Threading.DispatcherTimer();
                     mDataTimer.Tick += new EventHandler(GetClients);
-                    // DispatcherTimer ticks on the UI thread, so each timed refresh makes its HTTP
-                    // request there.
+                    // DispatcherTimer ticks on the UI thread, so each timed refresh hands its HTTP
+                    // request to a thread-pool thread, as the first load does.
                     mDataTimer.Interval = TimeSpan.FromSeconds(60);
                     mDataTimer.Start();
                 }
@@ -195,7 +195,11 @@ namespace ZenvaLio.pages
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void GetClients(object sender, EventArgs e) {
-            this.initClient();
+            Action action = () =>
+            {
+                this.initClient();
+            };
+            action.BeginInvoke(null, null);
         }
 
         private void initClient() {

@@ -37,6 +37,9 @@ namespace ZenvaLio.pages
         MediaPlayer musicPlayer;
         List<AudioModel> _musicList = new List<AudioModel>();
         List<WaveOut> waveOuts;
+        //各声卡正在播放的曲目与读取器
+        Dictionary<WaveOut, AudioModel> waveOutMusics = new Dictionary<WaveOut, AudioModel>();
+        Dictionary<WaveOut, MediaFoundationReader> waveOutReaders = new Dictionary<WaveOut, MediaFoundationReader>();
 
         BoardcastTaskModel curBoardcastTaskModel;
 
@@ -1054,6 +1057,13 @@ namespace ZenvaLio.pages
                     waveOut.Init(mediaFoundationReader);
                     waveOut.Play();
                     waveOuts.Add(waveOut);
+                    //放完或停止后释放声卡与文件
+                    waveOut.PlaybackStopped += (s, e) =>
+                    {
+                        waveOuts.Remove(waveOut);
+                        waveOut.Dispose();
+                        mediaFoundationReader.Dispose();
+                    };
                 }
             }
 
@@ -1100,6 +1110,8 @@ namespace ZenvaLio.pages
                     waveOut.Play();
                     waveOut.PlaybackStopped += Dd_PlaybackStopped;
                     waveOuts.Add(waveOut);
+                    waveOutMusics[waveOut] = audioModel;
+                    waveOutReaders[waveOut] = mediaFoundationReader;
                 }
             }
 
@@ -1107,14 +1119,20 @@ namespace ZenvaLio.pages
 
         private void Dd_PlaybackStopped(object sender, StoppedEventArgs e)
         {
+            WaveOut waveOut = (WaveOut)sender;
             try
             {
+                //放完的曲目释放文件
+                waveOutReaders[waveOut].Dispose();
                 if (isHandStop)
                 {
                     return;
                 }
-                // Each device's WaveOut raises this on its own and asks GetNextMusic separately,
-                // so in random order the devices can pick different tracks.
+                // Each device's WaveOut raises this on its own and asks GetNextMusic separately
+                // from the track that device finished, so in sequential order every device
+                // plays the same next track, and in random order the devices can pick different
+                // tracks.
+                _currentMusic = waveOutMusics[waveOut];
                 _currentMusic = GetNextMusic();
 
                 if (_currentMusic == null)
@@ -1125,12 +1143,25 @@ namespace ZenvaLio.pages
                 MediaFoundationReader mediaFoundationReader;
                  
                 mediaFoundationReader = new MediaFoundationReader(_currentMusic.path);
+                waveOutMusics[waveOut] = _currentMusic;
+                waveOutReaders[waveOut] = mediaFoundationReader;
                 
                 ((WaveOut)sender).Init(mediaFoundationReader);
                 ((WaveOut)sender).Play();
             }
             catch
             {
+            }
+            finally
+            {
+                //不再接着播放的声卡释放掉
+                if (waveOut.PlaybackState == PlaybackState.Stopped)
+                {
+                    waveOutReaders.Remove(waveOut);
+                    waveOutMusics.Remove(waveOut);
+                    waveOuts.Remove(waveOut);
+                    waveOut.Dispose();
+                }
             }
         }
 

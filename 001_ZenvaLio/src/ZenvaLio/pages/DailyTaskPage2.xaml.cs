@@ -669,13 +669,15 @@ namespace ZenvaLio.pages
             string detail = dd.detail ?? "";
             // This list is the one the broadcast grid shows. Double-click editing and delete act
             // on it and serialize it back into the selected event's detail.
-            boardcastTaskModels = JsonConvert.DeserializeObject<ObservableCollection<sing_broadcast.Model.BoardcastTaskModel>>(detail);
+            boardcastTaskModels = JsonConvert.DeserializeObject<ObservableCollection<sing_broadcast.Model.BoardcastTaskModel>>(detail) ?? new ObservableCollection<sing_broadcast.Model.BoardcastTaskModel>();
             BoardcastGrid.ItemsSource = null;
             BoardcastGrid.ItemsSource = boardcastTaskModels;
             BoardcastGrid.Items.Refresh();
         }
 
         bool isFirstLoad = true;
+        //上次检查的分钟
+        int lastMinute = -1;
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             try
@@ -706,17 +708,23 @@ namespace ZenvaLio.pages
             try
             {
                 DateTime curr = DateTime.Now;
-                // The timer ticks every second, but only ticks inside second 0 of a minute do any
-                // work. Together with the under-60-second window in PlayTimer_TickSub, this checks
-                // each broadcast time against the clock about once per minute instead of sixty
-                // times.
-                if (curr.Second >= 1)
+                // The timer ticks every second, but only the first tick of each minute does any
+                // work, so a second 0 skipped by timer drift does not lose the minute. Together
+                // with the under-60-second window in PlayTimer_TickSub, this checks each broadcast
+                // time against the clock once per minute instead of sixty times.
+                if (curr.Minute == lastMinute)
                 {
                     return;
                 }
+                lastMinute = curr.Minute;
                 // The grid is rebound only when at least one event played in this check.
                 bool needRefresh = false;
-                foreach (var item in dailyTaskModels)
+                //检查当天的事件，不论界面显示的是哪一天
+                var shownModels = dailyTaskModels;
+                QueryFromDB(curr.ToString("yyyy-MM-dd"));
+                var todayModels = dailyTaskModels;
+                dailyTaskModels = shownModels;
+                foreach (var item in todayModels)
                 {
                     // Only events whose Status is exactly "运行" are checked. Button_Click and
                     // stopBtn_Click set this same string.
@@ -1004,6 +1012,13 @@ namespace ZenvaLio.pages
                     waveOut.Play();
                     // Outputs are kept so StopTaskVoiceCard can stop them later.
                     waveOuts.Add(waveOut);
+                    //放完或停止后释放声卡与文件
+                    waveOut.PlaybackStopped += (s, e) =>
+                    {
+                        waveOuts.Remove(waveOut);
+                        waveOut.Dispose();
+                        mediaFoundationReader.Dispose();
+                    };
                 }
             }
         }

@@ -82,14 +82,19 @@ namespace ZenvaLio.windows
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // A task with no date limit gets "" as its date. Otherwise the picker text is parsed
-            // in the current culture and stored as yyyy-MM-dd.
+            // A task with no date limit gets "" as its date. Otherwise a date must be picked; the
+            // picker text is parsed in the current culture and stored as yyyy-MM-dd.
             if (NoDateCBox.IsChecked == true)
             {
                 dailyTaskModel.Date = "";
             }
             else
             {
+                if (this.datePicker.SelectedDate == null)
+                {
+                    MessageBox.Show("请选择日期");
+                    return;
+                }
                 string dt = DateTime.Parse(this.datePicker.Text.ToString()).ToString("yyyy-MM-dd");
 
                 dailyTaskModel.Date = dt;

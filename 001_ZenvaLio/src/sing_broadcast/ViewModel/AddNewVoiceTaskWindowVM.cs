@@ -454,8 +454,14 @@ namespace sing_broadcast.ViewModel
             {
                 VoiceBackgroundSelected = model.VoiceInfo.VoiceBackground;
                 // The selection setter loads speed and pitch from the matching
-                // PronounceSettingModel, not from the values saved in the model.
+                // PronounceSettingModel, so the values saved in the model are restored after it.
                 VoicePersonSelected = model.VoiceInfo.VoicePerson;
+                int speed, tone;
+                if (int.TryParse(model.VoiceInfo.VoiceSpeed, out speed) && int.TryParse(model.VoiceInfo.VoiceTone, out tone))
+                {
+                    VoiceSpeed = speed;
+                    VoiceTone = tone;
+                }
                 VoiceRepeatCountSelected = model.VoiceInfo.VoiceRepeatCount;
                 VoiceTooltipSelected = model.VoiceInfo.VoiceTooltip;
                 Priority = model.Priority;
@@ -646,6 +652,10 @@ namespace sing_broadcast.ViewModel
                 Value.TonePath = tmpVoice;
                 // Save only checks this flag, so it is set once the tone file exists.
                 isPlay = tmpVoice != null;
+                if (tmpVoice == null)
+                {
+                    return;
+                }
                 mediaPlaer = new SoundPlayer();
                 mediaPlaer.SoundLocation = tmpVoice;
                 mediaPlaer.Play();
@@ -918,7 +928,7 @@ namespace sing_broadcast.ViewModel
             }
             catch (Exception ex)
             {
-
+                showMsg("配音失败：" + ex.Message);
             }
 
             return null;

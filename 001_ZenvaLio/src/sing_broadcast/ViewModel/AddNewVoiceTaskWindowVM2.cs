@@ -514,6 +514,13 @@ namespace sing_broadcast.ViewModel
             {
                 VoiceBackgroundSelected = model.VoiceInfo.VoiceBackground;
                 VoicePersonSelected = model.VoiceInfo.VoicePerson;
+                //选发音人带出的是默认语速、语调，再恢复任务保存的值
+                int speed, tone;
+                if (int.TryParse(model.VoiceInfo.VoiceSpeed, out speed) && int.TryParse(model.VoiceInfo.VoiceTone, out tone))
+                {
+                    VoiceSpeed = speed;
+                    VoiceTone = tone;
+                }
                 // This stored repeat count is replaced when Interval is assigned a few lines
                 // below, because that setter recomputes it from the loaded times.
                 VoiceRepeatCountSelected = model.VoiceInfo.VoiceRepeatCount;
@@ -878,8 +885,9 @@ namespace sing_broadcast.ViewModel
                 showMsg("配音完成。");
                 return path;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                showMsg("配音失败：" + ex.Message);
             }
             return null;
         }
