@@ -14,8 +14,7 @@ namespace elteNia.util
         /// <returns></returns>
         public static string TxtRead(string path)
         {
-            // The encoding is guessed from the full file content. Returns null on any error,
-            // including content that ends partway through a UTF-8 sequence.
+            // The encoding is guessed from the full file content. Returns null on any error.
             try
             {
                 string txtString = null;
