@@ -321,7 +321,8 @@ namespace ZenvaLio.Quartz
         {
             // 关闭后的调度器不能再启动，换一个新的
             QuartzHelper._scheduler.Shutdown().Wait();
-            QuartzHelper._scheduler = new global::Quartz.Impl.StdSchedulerFactory().GetScheduler().Result;
+            QuartzHelper._scheduler = null;
+            this.InitJobs();
             QuartzHelper._scheduler.Start();
         }
 
