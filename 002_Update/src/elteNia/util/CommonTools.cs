@@ -38,14 +38,14 @@ namespace elteNia.util
 
 
 
-        internal static void CopyDirFiles(String txt, String txt1, string fileType = "*.*")
+        internal static void CopyDirFiles(String path, String toPath, string fileType = "*.*")
         {
-            DirectoryInfo dir = new DirectoryInfo(txt);
+            DirectoryInfo dir = new DirectoryInfo(path);
             // Only files directly in the source folder are copied; subfolders are left to
             // CopyChildDir.
             foreach (FileInfo file in dir.GetFiles(fileType))
             {
-                string fileName = Path.Combine(txt1, file.Name);
+                string fileName = Path.Combine(toPath, file.Name);
                 // Existing files with the same name are overwritten, so each update replaces the
                 // old copy.
                 File.Copy(file.FullName, fileName, true);
