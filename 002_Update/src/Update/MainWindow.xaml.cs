@@ -28,7 +28,7 @@ namespace Update
                     tb.Text = "更新版本" + MainClass.Args[0];
                     Action act = new Action(delegate ()
                     {
-                        if (!UpdateM(MainClass.Args[0]))
+                        if (!UpdateFiles(MainClass.Args[0]))
                         {
                             return;//更新失败：留着错误信息，不启动程序
                         }
@@ -75,7 +75,7 @@ namespace Update
         /// </summary>
         /// <param name="path">包含了新文件的文件夹的路径</param>
         /// <returns>是否更新成功</returns>
-        private bool UpdateM(string path)
+        private bool UpdateFiles(string path)
         {
             try
             {
