@@ -223,8 +223,8 @@ namespace elteNia.windows
 
         private void closeBtn_Click(object sender, RoutedEventArgs e)
         {
-            base.DialogResult = new bool?(false);
-            base.Close();
+            DialogResult = false;
+            Close();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -255,7 +255,7 @@ namespace elteNia.windows
         {
             if (ClipboardFormat.Bitmap.Equals(format))
             {
-                base.Dispatcher.Invoke(new Action(delegate()
+                this.Dispatcher.Invoke(new Action(delegate()
                 {
                     System.Windows.Media.Imaging.BitmapImage source = this.BitmapToImageSource(data as System.Drawing.Bitmap);
                     this.CaptureImage.Source = source;
@@ -267,7 +267,6 @@ namespace elteNia.windows
 
         private System.Windows.Media.Imaging.BitmapImage BitmapToImageSource(System.Drawing.Bitmap bitmap)
         {
-            BitmapImage result;
             using (System.IO.MemoryStream memoryStream = new System.IO.MemoryStream())
             {
                 bitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
@@ -277,9 +276,8 @@ namespace elteNia.windows
                 bitmapImage.StreamSource = memoryStream;
                 bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
                 bitmapImage.EndInit();
-                result = bitmapImage;
+                return bitmapImage;
             }
-            return result;
         }
 
         public byte[] getJPGFromImageControl(BitmapImage imageC)
@@ -300,8 +298,8 @@ namespace elteNia.windows
         private void applyBtn_Click(object sender, RoutedEventArgs e)
         {
             this.result = this.GetText();
-            base.DialogResult = new bool?(true);
-            base.Close();
+            DialogResult = true;
+            Close();
         }
 
         private string GetText()
