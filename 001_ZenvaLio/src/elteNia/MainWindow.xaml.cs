@@ -473,12 +473,12 @@ namespace elteNia {
         /// <summary>
         /// 打开语音播报页面
         /// </summary>
-        /// <param name="obj"></param>
-        void openPage(int obj)
+        /// <param name="pageIndex"></param>
+        void openPage(int pageIndex)
         {
             try
             {
-                if (obj == 0)
+                if (pageIndex == 0)
                 {
                     jsbbRBtn.IsChecked = true;
                 }
