@@ -520,8 +520,8 @@ namespace elteNia.windows
         {
             try
             {
-                string[] collxNames = this.methodTb.Text.Split('|');
-                if (collxNames.Length != 3)
+                string[] colxNames = this.methodTb.Text.Split('|');
+                if (colxNames.Length != 3)
                 {
                     this.msgTb.Text = "分析策略词语错误";
                     return;
