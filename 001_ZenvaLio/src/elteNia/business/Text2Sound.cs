@@ -26,7 +26,7 @@ namespace elteNia.business
 
 
         [DllImport(@"x86\\Win32Project1.dll", EntryPoint = "text_to_speech_me", CallingConvention = CallingConvention.StdCall, SetLastError = true, CharSet = CharSet.Ansi)]
-        static extern int text_to_speech_me_x86(string param, string ptext, string ddd);
+        static extern int text_to_speech_me_x86(string param, string ptext, string appid);
         [DllImport(@"x64\\Win32Project1.dll", EntryPoint = "text_to_speech_me", CallingConvention = CallingConvention.StdCall, SetLastError = true, CharSet = CharSet.Ansi)]
         static extern int text_to_speech_me_x64(string param, string ptext, string appid);
 
