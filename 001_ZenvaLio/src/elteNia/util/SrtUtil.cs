@@ -96,11 +96,11 @@ namespace elteNia.util
             return false;
         }
 
-        private static Srt SerializerSrt(string index, string v1, string v2, string v3)
+        private static Srt SerializerSrt(string index, string times, string content, string line)
         {
             Srt s = new Srt();
             // A times line without "-->", or none at the end of the file, gives null.
-            var dateSpilt = v1 == null ? -1 : v1.IndexOf("-->");// 00:00:00,000 --> 00:00:05,270
+            var dateSpilt = times == null ? -1 : times.IndexOf("-->");// 00:00:00,000 --> 00:00:05,270
             if (dateSpilt < 0)
             {
                 return null;
@@ -109,12 +109,12 @@ namespace elteNia.util
             // A non-numeric index line gives 0.
             int.TryParse(index, out i);
             s.Index = i;
-            string startTime =v1.Substring(0, dateSpilt).Trim();
-            string endTime = v1.Substring(dateSpilt + 3).Trim();
+            string startTime =times.Substring(0, dateSpilt).Trim();
+            string endTime = times.Substring(dateSpilt + 3).Trim();
             s.StartTime = startTime.Trim();
             s.EndTime = endTime.Trim();
 
-            s.Content = v2;
+            s.Content = content;
             return s;
         }
     }
