@@ -67,10 +67,10 @@ namespace elteNia.util
             System.IO.DirectoryInfo[] dirInfos = dir_Info.GetDirectories();
             foreach (System.IO.DirectoryInfo ch_dir in dirInfos)
             {
-                string path3 = System.IO.Path.Combine(toPath, ch_dir.Name);
-                if (!System.IO.Directory.Exists(path3))
+                string newdirpath = System.IO.Path.Combine(toPath, ch_dir.Name);
+                if (!System.IO.Directory.Exists(newdirpath))
                 {
-                    System.IO.Directory.CreateDirectory(path3);
+                    System.IO.Directory.CreateDirectory(newdirpath);
                 }
             }
         }
