@@ -159,7 +159,7 @@ namespace elteNia.util
             return rs;
         }
 
-        internal static void GetSegment(string sourceFile, string targetFile, TimeSpan timeSpan1, TimeSpan timeSpan2, Boolean isMp2 = false)
+        internal static void GetSegment(string sourceFile, string targetFile, TimeSpan start, TimeSpan end, Boolean isMp2 = false)
         {
             string getSegment = _getSegment;
             if (isMp2)
@@ -174,7 +174,7 @@ namespace elteNia.util
             targetFile = "\"" + targetFile + "\"";
 
             // -t expects a length, so start is subtracted from end.
-            TimeSpan timeSpansubtract = timeSpan2.Subtract(timeSpan1);
+            TimeSpan timeSpansubtract = end.Subtract(start);
             using (Process p = new Process())
             {
 
@@ -183,7 +183,7 @@ namespace elteNia.util
                 p.StartInfo.RedirectStandardError = true;
                 p.StartInfo.RedirectStandardOutput = true;
                 p.StartInfo.FileName = ffmpegfile;
-                p.StartInfo.Arguments = string.Format(getSegment, sourceFile, timeSpan1.ToString("hh\\:mm\\:ss\\.fff"), timeSpansubtract.ToString("hh\\:mm\\:ss\\.fff"), targetFile);
+                p.StartInfo.Arguments = string.Format(getSegment, sourceFile, start.ToString("hh\\:mm\\:ss\\.fff"), timeSpansubtract.ToString("hh\\:mm\\:ss\\.fff"), targetFile);
 
 
                 p.Start();
