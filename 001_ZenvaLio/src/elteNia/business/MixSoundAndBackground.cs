@@ -218,7 +218,6 @@ namespace elteNia.business
                     }
                 }
 
-                WaveStream mixedStream = new Wave32To16Stream(mixer32);
                 if (File.Exists(outFile))
                 {
                     File.Delete(outFile);
