@@ -1,4 +1,4 @@
-// 替代 Gma.QrCodeNet（QrCode.Net，本地源不提供）：只含 BuyWindow、RemoteWindow4 调用的成员；编码交给 QRCoder。
+// 替代 Gma.QrCodeNet（QrCode.Net，本地源不提供）：只含 BuyWindow、RemoteWindow 调用的成员；编码交给 QRCoder。
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
