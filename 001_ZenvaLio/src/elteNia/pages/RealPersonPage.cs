@@ -114,9 +114,7 @@ namespace elteNia.pages
 				string currentDirectory = Environment.CurrentDirectory;
 				Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
 				openFileDialog.Filter = "文本文件|*.txt;";
-				bool? flag = openFileDialog.ShowDialog();
-				bool? flag2 = flag;
-				if ((flag2 == true && flag.HasValue))
+				if (openFileDialog.ShowDialog() == true)
 				{
 					string text = new StreamReader(openFileDialog.FileName, System.Text.Encoding.Default).ReadToEnd();
 					SetText(text);
@@ -182,12 +180,11 @@ namespace elteNia.pages
 					string currentDirectory = Environment.CurrentDirectory;
 					Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
 					openFileDialog.Filter = "音频文件(*.mp3;*.wav;*.wma)|*.mp3;*.wav;*.wma;";
-					bool? flag = openFileDialog.ShowDialog();
-					bool? flag2 = flag;
+					bool? result = openFileDialog.ShowDialog();
 					Directory.CreateDirectory(currentDirectory + "\\other");
 					// Only a file that TryOpenInputFile accepts is copied in, and a same-named
 					// file in "other" is overwritten.
-					if ((flag2 == true && flag.HasValue && TryOpenInputFile(openFileDialog.FileName)))
+					if (result == true && TryOpenInputFile(openFileDialog.FileName))
 					{
 						if (!openFileDialog.FileName.Equals(Path.GetFullPath(currentDirectory + "\\other\\" + openFileDialog.SafeFileName), StringComparison.OrdinalIgnoreCase))
 							File.Copy(openFileDialog.FileName, currentDirectory + "\\other\\" + openFileDialog.SafeFileName, overwrite: true);
@@ -345,9 +342,7 @@ namespace elteNia.pages
 			Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
 			saveFileDialog.FileName = System.IO.Path.GetFileNameWithoutExtension("声悦合成");
 			saveFileDialog.Filter = extension;
-			bool? flag = saveFileDialog.ShowDialog();
-			bool? flag2 = flag;
-			if ((flag2 == true && flag.HasValue))
+			if (saveFileDialog.ShowDialog() == true)
 			{
 				text = saveFileDialog.FileName;
 			}
@@ -530,9 +525,7 @@ namespace elteNia.pages
 				e.Handled = true;
 				windows.TextTemplateWindow textTemplateWindow = new windows.TextTemplateWindow();
 				textTemplateWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-				bool? flag = textTemplateWindow.ShowDialog();
-				bool? flag2 = flag;
-				if ((flag2 == true && flag.HasValue))
+				if (textTemplateWindow.ShowDialog() == true)
 				{
 					richTextBox.Document.Blocks.Clear();
 					System.Windows.Documents.Paragraph paragraph = new System.Windows.Documents.Paragraph();
