@@ -51,8 +51,8 @@ namespace elteNia.pages
 			fyrlist = new List<ComboBoxItem>();
 			// App.fyr has two columns, so Length / 2 is the row count; a 40x2 array gives 80 / 2 =
 			// 40 voices. Column 1 is shown and column 0 is kept in DataContext.
-			int num = App.fyr.Length / 2;
-			for (int i = 0; i < num; i++)
+			int len = App.fyr.Length / 2;
+			for (int i = 0; i < len; i++)
 			{
 				ComboBoxItem comboBoxItem = new ComboBoxItem();
 				comboBoxItem.Content = App.fyr[i, 1];
@@ -67,13 +67,13 @@ namespace elteNia.pages
 			bgTypelist = new List<ComboBoxItem>();
 			// The columns are the other way round from App.fyr: column 0 is shown, and column 1 is
 			// the key ("zdy", "wbjy" or a type passed to setBg).
-			num = App.bgType.Length / 2;
-			for (int j = 0; j < num; j++)
+			len = App.bgType.Length / 2;
+			for (int j = 0; j < len; j++)
 			{
-				ComboBoxItem comboBoxItem2 = new ComboBoxItem();
-				comboBoxItem2.Content = App.bgType[j, 0];
-				comboBoxItem2.DataContext = App.bgType[j, 1];
-				bgTypelist.Add(comboBoxItem2);
+				ComboBoxItem comboBoxItem = new ComboBoxItem();
+				comboBoxItem.Content = App.bgType[j, 0];
+				comboBoxItem.DataContext = App.bgType[j, 1];
+				bgTypelist.Add(comboBoxItem);
 			}
 			comboBoxBgType.ItemsSource = bgTypelist;
 			if (bgTypelist.Count > 0)
@@ -144,8 +144,8 @@ namespace elteNia.pages
 			// the XAML exist.
 			if (labelYusu != null)
 			{
-				int num = (int)e.NewValue;
-				labelYusu.Content = "" + num;
+				int value = (int)e.NewValue;
+				labelYusu.Content = "" + value;
 			}
 		}
 
@@ -153,8 +153,8 @@ namespace elteNia.pages
 		{
 			if (labelFyrYinliang != null)
 			{
-				int num = (int)e.NewValue;
-				labelFyrYinliang.Content = "" + num;
+				int value = (int)e.NewValue;
+				labelFyrYinliang.Content = "" + value;
 			}
 		}
 
@@ -212,8 +212,8 @@ namespace elteNia.pages
 		{
 			if (labelBgYinliang != null)
 			{
-				int num = (int)e.NewValue;
-				labelBgYinliang.Content = "" + num;
+				int value = (int)e.NewValue;
+				labelBgYinliang.Content = "" + value;
 			}
 		}
 
@@ -290,8 +290,8 @@ namespace elteNia.pages
 		{
 			if (labelFyrYinliang_Copy != null)
 			{
-				int num = (int)e.NewValue;
-				labelFyrYinliang_Copy.Content = "" + num;
+				int value = (int)e.NewValue;
+				labelFyrYinliang_Copy.Content = "" + value;
 			}
 		}
 
@@ -299,8 +299,8 @@ namespace elteNia.pages
 		{
 			if (labelBgYinliang2 != null)
 			{
-				int num = (int)e.NewValue;
-				labelBgYinliang2.Content = "" + num;
+				int value = (int)e.NewValue;
+				labelBgYinliang2.Content = "" + value;
 			}
 		}
 
@@ -337,17 +337,17 @@ namespace elteNia.pages
 
 		private string SelectSaveFile(object name, string extension)
 		{
-			string text = null;
+			string fileName = null;
 			string currentDirectory = Environment.CurrentDirectory;
 			Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
 			saveFileDialog.FileName = System.IO.Path.GetFileNameWithoutExtension("声悦合成");
 			saveFileDialog.Filter = extension;
 			if (saveFileDialog.ShowDialog() == true)
 			{
-				text = saveFileDialog.FileName;
+				fileName = saveFileDialog.FileName;
 			}
 			Environment.CurrentDirectory = currentDirectory;
-			return text;
+			return fileName;
 		}
 
 		private void doDub(model.KDXFText2SoundParamter fyrParam, int bgVolume, int bgVolume2, string bgFileName)
@@ -356,38 +356,38 @@ namespace elteNia.pages
 			{
 				// Only voice, speed, pitch, volume and text are taken from fyrParam. Rdn, a 16000
 				// Hz sample rate and gb2312 text encoding are fixed here.
-				model.KDXFText2SoundParamter kDXFText2SoundParamter = new model.KDXFText2SoundParamter();
-				kDXFText2SoundParamter.Pitch = fyrParam.Pitch;
-				kDXFText2SoundParamter.Rdn = 2;
-				kDXFText2SoundParamter.Speed = fyrParam.Speed;
-				kDXFText2SoundParamter.Sample_rate = 16000;
-				kDXFText2SoundParamter.Text_encoding = "gb2312";
-				kDXFText2SoundParamter.Voice_name = fyrParam.Voice_name;
-				kDXFText2SoundParamter.Volume = fyrParam.Volume;
-				kDXFText2SoundParamter.Ptext = fyrParam.Ptext;
-				string text = "tts_sample.wav";
+				model.KDXFText2SoundParamter paramter = new model.KDXFText2SoundParamter();
+				paramter.Pitch = fyrParam.Pitch;
+				paramter.Rdn = 2;
+				paramter.Speed = fyrParam.Speed;
+				paramter.Sample_rate = 16000;
+				paramter.Text_encoding = "gb2312";
+				paramter.Voice_name = fyrParam.Voice_name;
+				paramter.Volume = fyrParam.Volume;
+				paramter.Ptext = fyrParam.Ptext;
+				string out_file = "tts_sample.wav";
 				business.Text2Sound text2Sound = new business.Text2Sound();
-				kDXFText2SoundParamter.setAllPart(fyrParam.getAllPart());
+				paramter.setAllPart(fyrParam.getAllPart());
 				showMsg("开始合成...");
-				text2Sound.DoText2Sound(kDXFText2SoundParamter);
+				text2Sound.DoText2Sound(paramter);
 				showMsg("正在合成...");
-				model.MixProperties mixProperties = new model.MixProperties();
-				mixProperties.FileName = text;
-				mixProperties.Volume = fyrParam.Volume;
-				model.MixProperties mixProperties2 = new model.MixProperties();
-				mixProperties2.FileName = bgFileName;
-				mixProperties2.Volume = bgVolume;
-				mixProperties2.Volume2 = bgVolume2;
-				business.MixSoundAndBackground mixSoundAndBackground = new business.MixSoundAndBackground(mixProperties, mixProperties2);
+				model.MixProperties fyrMixProperties = new model.MixProperties();
+				fyrMixProperties.FileName = out_file;
+				fyrMixProperties.Volume = fyrParam.Volume;
+				model.MixProperties bgMixProperties = new model.MixProperties();
+				bgMixProperties.FileName = bgFileName;
+				bgMixProperties.Volume = bgVolume;
+				bgMixProperties.Volume2 = bgVolume2;
+				business.MixSoundAndBackground mixSoundAndBackground = new business.MixSoundAndBackground(fyrMixProperties, bgMixProperties);
 				// On Windows Vista or later doMix is used, otherwise doMix4XP; both get the same
 				// parts and flags.
 				if (Environment.OSVersion.Version.Major >= 6)
 				{
-					mixSoundAndBackground.doMix(kDXFText2SoundParamter.getAllPart(), isWbjy, isNTimes);
+					mixSoundAndBackground.doMix(paramter.getAllPart(), isWbjy, isNTimes);
 				}
 				else
 				{
-					mixSoundAndBackground.doMix4XP(kDXFText2SoundParamter.getAllPart(), isWbjy, isNTimes);
+					mixSoundAndBackground.doMix4XP(paramter.getAllPart(), isWbjy, isNTimes);
 				}
 				showMsg("合成完成。");
 			}
@@ -447,7 +447,7 @@ namespace elteNia.pages
 		private void setBg(string bgType, string bgName = null)
 		{
 			bglist = new List<ComboBoxItem>();
-			int num = 0;
+			int index = 0;
 			if ("zdy".Equals(bgType))
 			{
 				// Lists every file in the "other" folder under the working directory. The last
@@ -456,15 +456,15 @@ namespace elteNia.pages
 				string[] files = Directory.GetFiles(Environment.CurrentDirectory + "\\other");
 				for (int i = 0; i < files.Length; i++)
 				{
-					string text = files.ElementAt(i);
+					string filePath = files.ElementAt(i);
 					ComboBoxItem comboBoxItem = new ComboBoxItem();
-					string text2 = text.Substring(text.LastIndexOf('\\') + 1);
-					comboBoxItem.Content = text2;
-					comboBoxItem.DataContext = text;
+					string fileName = filePath.Substring(filePath.LastIndexOf('\\') + 1);
+					comboBoxItem.Content = fileName;
+					comboBoxItem.DataContext = filePath;
 					bglist.Add(comboBoxItem);
-					if (bgName != null && bgName.Contains(text2))
+					if (bgName != null && bgName.Contains(fileName))
 					{
-						num = i;
+						index = i;
 					}
 				}
 			}
@@ -472,22 +472,22 @@ namespace elteNia.pages
 			{
 				// App.bg has three columns, so Length / 3 gives the rows. Column 1 is matched with
 				// Contains, a substring test, so one row can belong to several types.
-				int num2 = App.bg.Length / 3;
-				for (int j = 0; j < num2; j++)
+				int len = App.bg.Length / 3;
+				for (int j = 0; j < len; j++)
 				{
-					ComboBoxItem comboBoxItem2 = new ComboBoxItem();
+					ComboBoxItem comboBoxItem = new ComboBoxItem();
 					if (App.bg[j, 1].Contains(bgType))
 					{
-						comboBoxItem2.Content = App.bg[j, 0];
-						comboBoxItem2.DataContext = App.bg[j, 2];
-						bglist.Add(comboBoxItem2);
+						comboBoxItem.Content = App.bg[j, 0];
+						comboBoxItem.DataContext = App.bg[j, 2];
+						bglist.Add(comboBoxItem);
 					}
 				}
 			}
 			comboBoxBg.ItemsSource = bglist;
 			if (bglist.Count > 0)
 			{
-				comboBoxBg.SelectedIndex = num;
+				comboBoxBg.SelectedIndex = index;
 			}
 		}
 
@@ -579,7 +579,7 @@ namespace elteNia.pages
 		private void BeautifyBtn_Click(object sender, RoutedEventArgs e)
 		{
 			string text = GetText(richTextBox);
-			string[] array = new string[7]
+			string[] strArr = new string[7]
 			{
 				"@",
 				"#",
@@ -589,7 +589,7 @@ namespace elteNia.pages
 				"~",
 				"*"
 			};
-			foreach (string oldValue in array)
+			foreach (string oldValue in strArr)
 			{
 				text = text.Replace(oldValue, "");
 			}
