@@ -42,7 +42,7 @@ namespace elteNia.pages
 
 		private void Page_Loaded(object sender, RoutedEventArgs e)
 		{
-			oneTimesRadioBtn.IsChecked = new bool?(true);
+			oneTimesRadioBtn.IsChecked = true;
 			Init();
 		}
 
@@ -162,8 +162,7 @@ namespace elteNia.pages
 		{
 			// Reset on every change, so only the "wbjy" branch leaves it true for mixing.
 			isWbjy = false;
-			System.Collections.IList addedItems = e.AddedItems;
-			foreach (ComboBoxItem item in addedItems)
+			foreach (ComboBoxItem item in e.AddedItems)
 			{
 				if ("zdy".Equals(item.DataContext.ToString()))
 				{
@@ -402,7 +401,7 @@ namespace elteNia.pages
 		{
 			// Safe to call from any thread. The text shows only once the dispatcher is idle, and
 			// successive calls keep their order, so the last message wins.
-			base.Dispatcher.BeginInvoke(new Action(delegate
+			this.Dispatcher.BeginInvoke(new Action(delegate
 			{
 				msgLabel.Content = msg;
 			}), System.Windows.Threading.DispatcherPriority.SystemIdle, null);
@@ -559,8 +558,7 @@ namespace elteNia.pages
 						// Encoding.Default is the system ANSI code page, matching how the import
 						// reads text files.
 						StreamReader streamReader = new StreamReader(path, System.Text.Encoding.Default);
-						string value = streamReader.ReadToEnd();
-						text += value;
+						text += streamReader.ReadToEnd();
 						streamReader.Close();
 					}
 					StreamWriter streamWriter = new StreamWriter(path, append: false, System.Text.Encoding.Default);
@@ -579,7 +577,7 @@ namespace elteNia.pages
 		private void BeautifyBtn_Click(object sender, RoutedEventArgs e)
 		{
 			string text = GetText(richTextBox);
-			string[] strArr = new string[7]
+			string[] strArr = new string[]
 			{
 				"@",
 				"#",
