@@ -1323,9 +1323,9 @@ namespace elteNia.pages
             string str = GetText(richTextBox);
             var strArr = new string[] { "@", "#", "$", "^", "&", "~", "*", "'", "\"" };
 
-            foreach (var str2 in strArr)
+            foreach (var symbol in strArr)
             {
-                str = str.Replace(str2, "");
+                str = str.Replace(symbol, "");
             }
 
             str = str.Replace("\r\n", "。");
@@ -1599,8 +1599,8 @@ namespace elteNia.pages
                 }
                 else
                 {
-                    char[] flag = new char[] { ',', '?', ';', '!', '，', '。', '？', '！', '；', ' ' };//， 。 ？ ！等
-                    string[] strs = str.Split(flag, StringSplitOptions.RemoveEmptyEntries);
+                    char[] separators = new char[] { ',', '?', ';', '!', '，', '。', '？', '！', '；', ' ' };//， 。 ？ ！等
+                    string[] strs = str.Split(separators, StringSplitOptions.RemoveEmptyEntries);
                     int i = 0;
                     foreach (string s in strs)
                     {
