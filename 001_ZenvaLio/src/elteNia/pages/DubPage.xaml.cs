@@ -1415,15 +1415,15 @@ namespace elteNia.pages
                     return;
                 string dir = System.Environment.CurrentDirectory;
                 string toConvertFile = Path.Combine(Config.commonApplicationData, "out.wav");
-                string fileToImports1 = FileDialogUtil.SelectSaveFile("", "mp3文件|*.mp3|wav文件|*.wav");
+                string fileName = FileDialogUtil.SelectSaveFile("", "mp3文件|*.mp3|wav文件|*.wav");
                 System.Environment.CurrentDirectory = dir;
-                if (string.IsNullOrEmpty(fileToImports1))
+                if (string.IsNullOrEmpty(fileName))
                 {
                     return;
                 }
-                if (fileToImports1.EndsWith(".wav"))
+                if (fileName.EndsWith(".wav"))
                 {
-                    File.Copy(toConvertFile, fileToImports1, true);
+                    File.Copy(toConvertFile, fileName, true);
                 }
                 else
                 {
@@ -1431,7 +1431,7 @@ namespace elteNia.pages
                     {
                         using (NAudio.Wave.WaveFileReader reader = new NAudio.Wave.WaveFileReader(toConvertFile))
                         {
-                            using (NAudio.Lame.LameMP3FileWriter writer = new NAudio.Lame.LameMP3FileWriter(fileToImports1, reader.WaveFormat, NAudio.Lame.LAMEPreset.ABR_128))
+                            using (NAudio.Lame.LameMP3FileWriter writer = new NAudio.Lame.LameMP3FileWriter(fileName, reader.WaveFormat, NAudio.Lame.LAMEPreset.ABR_128))
                             {
                                 reader.CopyTo(writer);
                             }
@@ -1440,7 +1440,7 @@ namespace elteNia.pages
                     else
                     {
                         //否则直接使用ffmpeg
-                        elteNia.util.FFmpegUtil.Convert(toConvertFile, fileToImports1, 16000, 16, 1, true);
+                        elteNia.util.FFmpegUtil.Convert(toConvertFile, fileName, 16000, 16, 1, true);
                     }
                 }
                 System.Windows.MessageBox.Show("导出完成");
