@@ -271,18 +271,18 @@ namespace elteNia.pages
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             var li = new List<ComboBoxItem>();
-            var item1 = new ComboBoxItem();
-            item1.Content = "--全部--";
-            li.Add(item1);
-            var item2 = new ComboBoxItem();
-            item2.Content = "机器合成";
-            li.Add(item2);
-            var item3 = new ComboBoxItem();
-            item3.Content = "真人合成";
-            li.Add(item3);
+            var allItem = new ComboBoxItem();
+            allItem.Content = "--全部--";
+            li.Add(allItem);
+            var machineItem = new ComboBoxItem();
+            machineItem.Content = "机器合成";
+            li.Add(machineItem);
+            var realPersonItem = new ComboBoxItem();
+            realPersonItem.Content = "真人合成";
+            li.Add(realPersonItem);
             this.TypeComboBox.ItemsSource = li;
             // Assigning SelectedItem raises SelectionChanged, which runs Search as well.
-            this.TypeComboBox.SelectedItem = item1;
+            this.TypeComboBox.SelectedItem = allItem;
             foreach (var temp in li)
             {
                 // A handed-over value selects the matching type once, then is cleared so later
