@@ -75,8 +75,8 @@ namespace ZenvaLio.pages {
                     // fyr has two columns, with the id at 0 and the display name at 1, so Length /
                     // 2 is the row count. For example, a 12 by 2 array has Length 24 and gives 12
                     // rows.
-                    int num = elteNia.App.fyr.Length / 2;
-                    for (int i = 0; i < num; i++)
+                    int fyrCount = elteNia.App.fyr.Length / 2;
+                    for (int i = 0; i < fyrCount; i++)
                     {
                         // Matches on the saved display name. The first matching row wins and
                         // supplies the id used for scheduling.
@@ -143,8 +143,8 @@ namespace ZenvaLio.pages {
             try
             {
                 List<ComboBoxItem> list = new List<ComboBoxItem>();
-                int num = elteNia.App.fyr.Length / 2;
-                for (int i = 0; i < num; i++)
+                int fyrCount = elteNia.App.fyr.Length / 2;
+                for (int i = 0; i < fyrCount; i++)
                 {
                     if (!elteNia.App.fyr[i, 1].Contains("英语"))
                     {
