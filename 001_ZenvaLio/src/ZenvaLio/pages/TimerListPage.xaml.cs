@@ -1307,7 +1307,7 @@ namespace ZenvaLio.pages
                 if (isRepeat)
                 {
                     soundPlayerList.Remove(name);
-                    int item2;
+                    int dequeued;
                     do
                     {
 
@@ -1315,8 +1315,8 @@ namespace ZenvaLio.pages
                         // PlaySync; the item is taken out again right after.
                         Aliyun.OSS.Samples.Config.concurrentQueue.Enqueue(1);
                         soundPlayer.PlaySync();
-                        item2 = 0;
-                        Aliyun.OSS.Samples.Config.concurrentQueue.TryDequeue(out item2);
+                        dequeued = 0;
+                        Aliyun.OSS.Samples.Config.concurrentQueue.TryDequeue(out dequeued);
 
 
                         //播放时间
@@ -1341,8 +1341,8 @@ namespace ZenvaLio.pages
                 {
                     Aliyun.OSS.Samples.Config.concurrentQueue.Enqueue(1);
                     soundPlayer.PlaySync();
-                    int item2 = 0;
-                    Aliyun.OSS.Samples.Config.concurrentQueue.TryDequeue(out item2);
+                    int dequeued = 0;
+                    Aliyun.OSS.Samples.Config.concurrentQueue.TryDequeue(out dequeued);
                     volumeSetUtils.ReSetVolume(elteNia.Properties.Settings.Default.appVolume, elteNia.Properties.Settings.Default.otherVolume);
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                     {
