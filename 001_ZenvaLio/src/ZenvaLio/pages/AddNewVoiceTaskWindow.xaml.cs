@@ -106,9 +106,9 @@ namespace ZenvaLio.pages
             try
             {
                 // Truncated, not rounded: 99.6 is shown as 99.
-                int noteIndex = (int)e.NewValue;
+                int volume = (int)e.NewValue;
 
-                volumeLabel.Content = noteIndex;
+                volumeLabel.Content = volume;
             }
             catch { }
         }

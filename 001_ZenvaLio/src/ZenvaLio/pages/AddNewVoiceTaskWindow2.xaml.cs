@@ -110,9 +110,9 @@ namespace ZenvaLio.pages
             try
             {
                 // The cast truncates toward zero: 57.9 shows as 57. The slider range is 0 to 100.
-                int noteIndex = (int)e.NewValue;
+                int volume = (int)e.NewValue;
 
-                volumeLabel.Content = noteIndex;
+                volumeLabel.Content = volume;
             }
             catch { }
         }
