@@ -31,11 +31,11 @@ namespace ZenvaLio.pages {
                     li = new ObservableCollection<Group>();
                    
                 }
-                int baon = li.Count;
+                int groupNo = li.Count;
                 // Default name uses count + 1, e.g. three groups give "分组4".
-                baon++;
+                groupNo++;
                 li.Add(new Group() {
-                    Title = string.Format("分组{0}", baon),
+                    Title = string.Format("分组{0}", groupNo),
                     CreateTime = DateTime.Now.ToString("g")
                 });
                 // Rebind through null so the grid picks up li when it was just created here.
