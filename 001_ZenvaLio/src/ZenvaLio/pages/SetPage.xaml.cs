@@ -84,8 +84,7 @@ namespace ZenvaLio.pages
             int otherVolumeInt= Settings.Default.otherVolume;
             appSlider.Value = appVolumeInt;
             otherSlider.Value = otherVolumeInt;
-            string isStart=Settings.Default.AppStartup;
-            switch (isStart)
+            switch (Settings.Default.AppStartup)
             {
                 case "校园模式":
                     schoolStyle.IsChecked = true;
@@ -261,8 +260,7 @@ namespace ZenvaLio.pages
             try
             {
                 RadioButton rb =(sender as RadioButton);
-                string isShoop = rb.Content.ToString();
-                Settings.Default.AppStartup = isShoop;
+                Settings.Default.AppStartup = rb.Content.ToString();
                 Settings.Default.Save();
             }
             catch (Exception ex)
