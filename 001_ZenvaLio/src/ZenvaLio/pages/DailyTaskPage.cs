@@ -637,12 +637,12 @@ namespace ZenvaLio.pages
 
 
                     BoardcastTaskModel boardcastTaskModel = this.li.ElementAt(index);
-                    TimeModel item1 = boardcastTaskModel.ExecutePlanInfo.StartTime;
+                    TimeModel start = boardcastTaskModel.ExecutePlanInfo.StartTime;
                     TimeModel end = boardcastTaskModel.ExecutePlanInfo.EndTime;
                     // Times become seconds since midnight, e.g. 08:30:15 is 8*3600+30*60+15 =
                     // 30615. The check below is strict on both ends and never holds when start is
                     // later than end.
-                    var dt1Sec = item1.Hour * 3600 + item1.Minute * 60 + item1.Second;
+                    var dt1Sec = start.Hour * 3600 + start.Minute * 60 + start.Second;
                     var endSec = end.Hour * 3600 + end.Minute * 60 + end.Second;
                     var timeSec = now.Hour * 3600 + now.Minute * 60 + now.Second;
                     var weeks = boardcastTaskModel.ExecutePlanInfo.Weeks;
@@ -718,9 +718,9 @@ namespace ZenvaLio.pages
 
 
                     BoardcastTaskModel boardcastTaskModel = this.li.ElementAt(index);
-                    TimeModel item1 = boardcastTaskModel.ExecutePlanInfo.StartTime;
+                    TimeModel start = boardcastTaskModel.ExecutePlanInfo.StartTime;
                     TimeModel end = boardcastTaskModel.ExecutePlanInfo.EndTime;
-                    var dt1Sec = item1.Hour * 3600 + item1.Minute * 60 + item1.Second;
+                    var dt1Sec = start.Hour * 3600 + start.Minute * 60 + start.Second;
                     var endSec = end.Hour * 3600 + end.Minute * 60 + end.Second;
                     var timeSec = now.Hour * 3600 + now.Minute * 60 + now.Second;
                     var weeks = boardcastTaskModel.ExecutePlanInfo.Weeks;
@@ -907,7 +907,7 @@ namespace ZenvaLio.pages
                 {
                     if (!item.IsEnding)
                     {
-                        TimeModel item1 = item.ExecutePlanInfo.StartTime;
+                        TimeModel start = item.ExecutePlanInfo.StartTime;
                         TimeModel end = item.ExecutePlanInfo.EndTime;
 
                         var weeks = item.ExecutePlanInfo.Weeks;
@@ -915,7 +915,7 @@ namespace ZenvaLio.pages
                         // Start and end act when they fall after the previous tick's second and
                         // up to this one, so a second skipped by timer drift is not missed. When
                         // start equals end, the task starts and stops in the same tick.
-                        var startSec = item1.Hour * 3600 + item1.Minute * 60 + item1.Second;
+                        var startSec = start.Hour * 3600 + start.Minute * 60 + start.Second;
                         var endSec = end.Hour * 3600 + end.Minute * 60 + end.Second;
                         if (lastSec < startSec && startSec <= nowSec
                             && weeks[weekDay])
@@ -1032,7 +1032,7 @@ namespace ZenvaLio.pages
 
             var path = boardcastTaskModel.TonePath;
             
-            var x = WaveOut.DeviceCount;
+            var deviceCount = WaveOut.DeviceCount;
 
             if(boardcastTaskModel.WaveOuts==null)
             {
@@ -1041,7 +1041,7 @@ namespace ZenvaLio.pages
                 boardcastTaskModel.WaveOuts = new bool[] { false, true, true, true, true, true, true, true, true, true };
             }
 
-            for (int n = 0; n < x; n++)
+            for (int n = 0; n < deviceCount; n++)
             {
                 if (boardcastTaskModel.WaveOuts[n])
                 {
@@ -1087,7 +1087,7 @@ namespace ZenvaLio.pages
             _currentMusic = audioModel;
 
 
-            var x = WaveOut.DeviceCount;
+            var deviceCount = WaveOut.DeviceCount;
 
             if(boardcastTaskModel.WaveOuts==null)
             {
@@ -1095,7 +1095,7 @@ namespace ZenvaLio.pages
                 boardcastTaskModel.WaveOuts = new bool[] { true, true, true, true, true, true, true, true, true, true };
             }
 
-            for (int n = 0; n < x; n++)
+            for (int n = 0; n < deviceCount; n++)
             {
                 if (boardcastTaskModel.WaveOuts[n])
                 {
