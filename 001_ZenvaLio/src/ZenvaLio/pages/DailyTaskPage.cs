@@ -1146,8 +1146,8 @@ namespace ZenvaLio.pages
                 waveOutMusics[waveOut] = _currentMusic;
                 waveOutReaders[waveOut] = mediaFoundationReader;
                 
-                ((WaveOut)sender).Init(mediaFoundationReader);
-                ((WaveOut)sender).Play();
+                waveOut.Init(mediaFoundationReader);
+                waveOut.Play();
             }
             catch
             {
