@@ -81,23 +81,23 @@ namespace ZenvaLio.pages
                     // IndexOf yields -1 when _currentMusic is null, which gives index 0. From the
                     // last track it wraps back to the first. For example, with 3 tracks, index 2
                     // returns track 0.
-                    int inxd = _musicList.IndexOf(_currentMusic);
-                    if (inxd == size - 1)
+                    int index = _musicList.IndexOf(_currentMusic);
+                    if (index == size - 1)
                     {
                         return _musicList.FirstOrDefault();
                     }
                     else
                     {
-                        return _musicList[inxd + 1];
+                        return _musicList[index + 1];
                     }
                 }
                 else
                 {
-                    int inxd = 0;
+                    int index = 0;
                     // Picks an index from 0 to size - 1. An empty list throws on the indexer and
                     // ends in the catch, which returns null.
-                    inxd = new Random().Next(0, size);
-                    return _musicList[inxd];
+                    index = new Random().Next(0, size);
+                    return _musicList[index];
                 }
             }
             catch
@@ -1208,9 +1208,9 @@ namespace ZenvaLio.pages
                 {
                     if (!string.IsNullOrWhiteSpace(add.name))
                     {
-                        TimeTabletDetail timeTabletDetail1 = new TimeTabletDetail();
-                        timeTabletDetail1.Title = add.name;
-                        timeTablet.li.Add(timeTabletDetail1);
+                        TimeTabletDetail timeTabletDetail = new TimeTabletDetail();
+                        timeTabletDetail.Title = add.name;
+                        timeTablet.li.Add(timeTabletDetail);
                         timeTablet.index += 1;
                     }
                 }
@@ -1307,7 +1307,7 @@ namespace ZenvaLio.pages
                 // The edited broadcast comes from the dialog's view model, not from the window
                 // itself.
                 var boardcasetTask = (addNewVoiceTaskWindow.DataContext as AddNewVoiceTaskWindowVM2).Value;
-                string str2 = JsonConvert.SerializeObject(boardcasetTask);
+                string json = JsonConvert.SerializeObject(boardcasetTask);
                 if (isSelectAll)
                 {
                     foreach (var item in dailyTaskModels)
@@ -1382,8 +1382,8 @@ namespace ZenvaLio.pages
 
                 // The whole list shown in the broadcast grid is written back as the selected
                 // event's detail.
-                string str2 = JsonConvert.SerializeObject(boardcastTaskModels);
-                dataBean.detail = str2;
+                string json = JsonConvert.SerializeObject(boardcastTaskModels);
+                dataBean.detail = json;
                 updateDB(dataBean);
             }
             catch
@@ -1411,8 +1411,8 @@ namespace ZenvaLio.pages
                 BoardcastGrid.ItemsSource = null;
                 BoardcastGrid.ItemsSource = boardcastTaskModels;
                 BoardcastGrid.Items.Refresh();
-                string str2 = JsonConvert.SerializeObject(boardcastTaskModels);
-                dataBean.detail = str2;
+                string json = JsonConvert.SerializeObject(boardcastTaskModels);
+                dataBean.detail = json;
                 updateDB(dataBean);
 
             }
