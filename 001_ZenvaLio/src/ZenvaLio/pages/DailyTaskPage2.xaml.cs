@@ -854,18 +854,18 @@ namespace ZenvaLio.pages
         {
 
             //生成对应的uuid（根据定时任务和播音任务生成wav）
-            KDXFText2SoundParamter param1 = new KDXFText2SoundParamter();
-            param1.Voice_name = boardcastTaskModel.VoiceInfo.VoicePersonId;
+            KDXFText2SoundParamter paramter = new KDXFText2SoundParamter();
+            paramter.Voice_name = boardcastTaskModel.VoiceInfo.VoicePersonId;
             // Speed and pitch are stored as text. Non-numeric values throw here, and PlayTask's
             // catch swallows the error, so nothing plays.
-            param1.Speed = int.Parse(boardcastTaskModel.VoiceInfo.VoiceSpeed);
-            param1.Volume = 100;
-            param1.Pitch = int.Parse(boardcastTaskModel.VoiceInfo.VoiceTone);
+            paramter.Speed = int.Parse(boardcastTaskModel.VoiceInfo.VoiceSpeed);
+            paramter.Volume = 100;
+            paramter.Pitch = int.Parse(boardcastTaskModel.VoiceInfo.VoiceTone);
             int totalVolume = 100;
             string tts_text = boardcastTaskModel.Text;
             // Voice names starting with "WebTTSWS_" get the bracketed pause marks rewritten into
             // that voice's pause syntax: 1 s becomes p1000 and 0.5 s becomes p500.
-            if (param1.Voice_name.StartsWith("WebTTSWS_"))
+            if (paramter.Voice_name.StartsWith("WebTTSWS_"))
             {
                 tts_text = tts_text.Replace("[1秒]", "(p1000)").Replace("[0.5秒]", "(p500)");
             }
@@ -873,10 +873,10 @@ namespace ZenvaLio.pages
             // and "[开始时间]" with StartTime.
             tts_text = tts_text.Replace("[名称]", dailyTaskModel.Title).Replace("[地点]", dailyTaskModel.Location).Replace("[开始时间]", dailyTaskModel.StartTime).Replace("[结束时间]", dailyTaskModel.EndTime);
 
-            param1.Ptext = tts_text;
+            paramter.Ptext = tts_text;
             string bgFileName = null;
-            string filename1 = doDub(param1, 100, 40, bgFileName, totalVolume);
-            boardcastTaskModel.TonePath = filename1;
+            string filePath = doDub(paramter, 100, 40, bgFileName, totalVolume);
+            boardcastTaskModel.TonePath = filePath;
         }
 
         /// <summary>
@@ -888,23 +888,23 @@ namespace ZenvaLio.pages
         {
             try
             {
-                KDXFText2SoundParamter param1 = new KDXFText2SoundParamter();
-                param1.Pitch = fyrParam.Pitch;
-                param1.Rdn = 2;
-                param1.Speed = fyrParam.Speed;
-                param1.Sample_rate = 16000;
-                param1.Text_encoding = "gb2312";
-                param1.Voice_name = fyrParam.Voice_name;
-                param1.Volume = fyrParam.Volume;
-                param1.Ptext = fyrParam.Ptext;
+                KDXFText2SoundParamter paramter = new KDXFText2SoundParamter();
+                paramter.Pitch = fyrParam.Pitch;
+                paramter.Rdn = 2;
+                paramter.Speed = fyrParam.Speed;
+                paramter.Sample_rate = 16000;
+                paramter.Text_encoding = "gb2312";
+                paramter.Voice_name = fyrParam.Voice_name;
+                paramter.Volume = fyrParam.Volume;
+                paramter.Ptext = fyrParam.Ptext;
                 // tts_sample.wav and out.wav are fixed names that each synthesis overwrites. The
                 // copy to a GUID-named file under "temp" keeps each announcement's audio separate.
-                string fileName1 = Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, "tts_sample.wav");
+                string wavPath = Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, "tts_sample.wav");
                 Text2Sound t2s = new Text2Sound();
-                param1.setAllPart(fyrParam.getAllPart());
-                t2s.DoText2Sound(param1);
+                paramter.setAllPart(fyrParam.getAllPart());
+                t2s.DoText2Sound(paramter);
                 MixProperties voiceMixP = new MixProperties();
-                voiceMixP.FileName = fileName1;
+                voiceMixP.FileName = wavPath;
                 //设置音量
                 voiceMixP.Volume = fyrParam.Volume;
                 MixProperties backGroundMixP = new MixProperties();
@@ -917,32 +917,32 @@ namespace ZenvaLio.pages
                 // Major version 6 or later takes doMix; earlier systems take doMix4XP.
                 if (System.Environment.OSVersion.Version.Major >= 6)
                 {
-                    mix.doMix(param1.getAllPart(), true, false);
+                    mix.doMix(paramter.getAllPart(), true, false);
                 }
                 else
                 {
-                    mix.doMix4XP(param1.getAllPart(), true, false);
+                    mix.doMix4XP(paramter.getAllPart(), true, false);
                 }
                 string fileUUID = System.IO.Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, "temp", "out" + System.Guid.NewGuid().ToString("N") + ".wav");
-                var filename1 = System.IO.Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, "out.wav");
+                var srcFile = System.IO.Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, "out.wav");
                 if (totalVolume > 100)
                 {
-                    var filename2 = System.IO.Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, "out1.wav");
+                    var destFile = System.IO.Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, "out1.wav");
                     // The gain is totalVolume × 4 / 100; for example, 150 gives 6.0.
                     // GenerateToneFile always passes 100, so this branch is not taken from this
                     // page.
-                    FFmpegUtil.increaseVolume(filename1, filename2, totalVolume * 4.0f / 100);
-                    if (File.Exists(filename2))
+                    FFmpegUtil.increaseVolume(srcFile, destFile, totalVolume * 4.0f / 100);
+                    if (File.Exists(destFile))
                     {
-                        File.Copy(filename2, filename1, true);
+                        File.Copy(destFile, srcFile, true);
                     }
                 }
-                File.Copy(filename1, fileUUID);
-                string allPartStr = JsonConvert.SerializeObject(param1.getAllPart());
+                File.Copy(srcFile, fileUUID);
+                string allPartStr = JsonConvert.SerializeObject(paramter.getAllPart());
                 // The preview keeps the first 20 characters and adds "..." when the text is
                 // longer.
-                string ptext = param1.Ptext.Length > 20 ? param1.Ptext.Substring(0, 20) + "..." : param1.Ptext;
-                SqLiteFactory.GetInstance().InsertValues("works", new string[] { fileUUID, param1.Voice_name, param1.Speed.ToString(), param1.Volume.ToString(), param1.Pitch.ToString(), param1.Rdn.ToString(), param1.Ptext, bgFileName, "机器合成", DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToShortTimeString(), "完成", ptext, allPartStr, "", bgVolume.ToString(), bgVolume2.ToString() });
+                string ptext = paramter.Ptext.Length > 20 ? paramter.Ptext.Substring(0, 20) + "..." : paramter.Ptext;
+                SqLiteFactory.GetInstance().InsertValues("works", new string[] { fileUUID, paramter.Voice_name, paramter.Speed.ToString(), paramter.Volume.ToString(), paramter.Pitch.ToString(), paramter.Rdn.ToString(), paramter.Ptext, bgFileName, "机器合成", DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToShortTimeString(), "完成", ptext, allPartStr, "", bgVolume.ToString(), bgVolume2.ToString() });
                 return fileUUID;
             }
             catch (Exception ex)
@@ -961,7 +961,7 @@ namespace ZenvaLio.pages
             }
             else
             {
-                string filename1 = boardcastTaskModel.TonePath;
+                string filePath = boardcastTaskModel.TonePath;
                 musicPlayer.SetVolume(boardcastTaskModel.Volume / 100.00);
 
                 curBoardcastTaskModel = boardcastTaskModel;
@@ -969,7 +969,7 @@ namespace ZenvaLio.pages
                 // With _musicList null, the player's next-track callback finds nothing, so the
                 // tone is not followed by anything.
                 _musicList = null;
-                musicPlayer.PlayLocal(filename1);
+                musicPlayer.PlayLocal(filePath);
             }
         }
 
@@ -984,7 +984,7 @@ namespace ZenvaLio.pages
             {
                 waveOuts = new List<NAudio.Wave.WaveOut>(10);
             }
-            string filename1 = boardcastTaskModel.TonePath;
+            string filePath = boardcastTaskModel.TonePath;
             //可用声卡数
             int deviceCount = NAudio.Wave.WaveOut.DeviceCount;
             if (boardcastTaskModel.WaveOuts == null)
@@ -999,7 +999,7 @@ namespace ZenvaLio.pages
                 {
                     // Each device gets its own reader, because a reader has a single read
                     // position.
-                    NAudio.Wave.MediaFoundationReader mediaFoundationReader = new NAudio.Wave.MediaFoundationReader(filename1);
+                    NAudio.Wave.MediaFoundationReader mediaFoundationReader = new NAudio.Wave.MediaFoundationReader(filePath);
                     //创建WaveOut
                     NAudio.Wave.WaveOut waveOut = new NAudio.Wave.WaveOut();
                     //设置声卡，默认为0
@@ -1036,7 +1036,7 @@ namespace ZenvaLio.pages
                 waveOuts = new List<NAudio.Wave.WaveOut>(10);
             }
             sing_broadcast.Model.AudioModel music = boardcastTaskModel.Music.musicList.First();
-            string filename1 = music.path;
+            string filePath = music.path;
             //可用声卡数
             int deviceCount = NAudio.Wave.WaveOut.DeviceCount;
             if (boardcastTaskModel.WaveOuts == null)
@@ -1047,7 +1047,7 @@ namespace ZenvaLio.pages
             {
                 if (boardcastTaskModel.WaveOuts[deviceId])
                 {
-                    NAudio.Wave.MediaFoundationReader mediaFoundationReader = new NAudio.Wave.MediaFoundationReader(filename1);
+                    NAudio.Wave.MediaFoundationReader mediaFoundationReader = new NAudio.Wave.MediaFoundationReader(filePath);
                     //创建WaveOut
                     NAudio.Wave.WaveOut waveOut = new NAudio.Wave.WaveOut();
                     //设置声卡，默认为0
