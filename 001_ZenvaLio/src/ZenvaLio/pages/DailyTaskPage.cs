@@ -1390,8 +1390,7 @@ namespace ZenvaLio.pages
                 AddTimeTabletWindow addTimeTabletWindow = new AddTimeTabletWindow("");
 
 
-                var ret = addTimeTabletWindow.ShowDialog();
-                if (ret.HasValue && ret==true)
+                if (addTimeTabletWindow.ShowDialog() == true)
                 {
                     if (!string.IsNullOrWhiteSpace(addTimeTabletWindow.name))
                     {
@@ -1440,8 +1439,7 @@ namespace ZenvaLio.pages
                 var originalName = item.Title;
                 var originalDaiylTaskFile =System.IO.Path.Combine(Config.commonApplicationData, originalName + "dailyTasks.json");
                 AddTimeTabletWindow addTimeTabletWindow = new AddTimeTabletWindow(item.Title);
-                var ret = addTimeTabletWindow.ShowDialog();
-                if (ret.HasValue && ret == true)
+                if (addTimeTabletWindow.ShowDialog() == true)
                 {
                     if (!string.IsNullOrWhiteSpace(addTimeTabletWindow.name))
                     {
