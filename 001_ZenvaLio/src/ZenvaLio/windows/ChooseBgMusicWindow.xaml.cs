@@ -376,8 +376,7 @@ namespace ZenvaLio.windows
                     DataGridRow row = (DataGridRow)dataGrid.ItemContainerGenerator.ContainerFromIndex(i);
                     CheckBox chkbox = dataGrid.Columns[0].GetCellContent(row) as CheckBox;
 
-                    bool? isChecked = chkbox.IsChecked;
-                    if (isChecked == true)
+                    if (chkbox.IsChecked == true)
                     {
                         bgName += ((FileInfo)dataGrid.Items[i]).FullName;
                         bgName += "@&@";
@@ -586,8 +585,7 @@ namespace ZenvaLio.windows
 
                 CheckBox chkbox = dataGrid.Columns[0].GetCellContent(row) as CheckBox;
 
-                bool? isChecked = chkbox.IsChecked;
-                if (isChecked == true)
+                if (chkbox.IsChecked == true)
                 {
                     chkbox.IsChecked = false;
                 }
