@@ -368,7 +368,7 @@ namespace ZenvaLio.windows
         {
             try
             {
-                openHLink_Click(null, null);
+                stopHLink_Click(null, null);
 
                 string bgName = string.Empty;
                 for (int i = 0; i < dataGrid.Items.Count; i++)
@@ -411,7 +411,7 @@ namespace ZenvaLio.windows
         {
             try
             {
-                openHLink_Click(null, null);
+                stopHLink_Click(null, null);
 
                 this.DialogResult = false;
                 this.Close();
@@ -455,7 +455,7 @@ namespace ZenvaLio.windows
 
         private void NoBtn_Click(object sender, RoutedEventArgs e)
         {
-            openHLink_Click(null, null);
+            stopHLink_Click(null, null);
             this.Close();
         }
         private void sliderBgYinliang_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -477,7 +477,7 @@ namespace ZenvaLio.windows
         }
 
 
-        private void openHLink_Click(object sender, RoutedEventArgs e)
+        private void stopHLink_Click(object sender, RoutedEventArgs e)
         {
             if (mediaPlaer != null)
             {
