@@ -698,7 +698,7 @@ namespace ZenvaLio.windows
                 // All tasks share one JSON file. It is read, changed and written back whole.
                 string path = System.IO.Path.Combine(Config.commonApplicationData, "timer\\task.txt");
                 string jsonStr = TxtUtil.TxtRead(path);
-                List<TimerTask> timerTasks = timerTasks = new List<TimerTask>();
+                List<TimerTask> timerTasks = new List<TimerTask>();
                 // A missing or blank file starts a new list.
                 if (!string.IsNullOrWhiteSpace(jsonStr))
                 {
