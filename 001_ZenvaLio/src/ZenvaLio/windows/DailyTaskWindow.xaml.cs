@@ -3,7 +3,6 @@ using ZenvaLio.pages;
 using sing_broadcast.Model;
 using System;
 using System.Windows;
-using ZenvaLio.model;
 
 namespace ZenvaLio.windows
 {
