@@ -46,9 +46,9 @@ namespace ZenvaLio.Quartz
                     return;
                 // Job "c" at 14:00 looks for chime\c_14.mp3, then chime\c_14.wav. If neither
                 // exists, nothing plays.
-                string path = Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, string.Format("chime\\{0}_{1}.mp3", (object)name, (object)hour));
+                string path = Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, string.Format("chime\\{0}_{1}.mp3", name, hour));
                 if (!File.Exists(path))
-                    path = Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, string.Format("chime\\{0}_{1}.wav", (object)name, (object)hour));
+                    path = Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, string.Format("chime\\{0}_{1}.wav", name, hour));
                 if (!File.Exists(path))
                     return;
                 // Quartz runs jobs on worker threads, so the player is driven through the WPF dispatcher.

@@ -32,7 +32,7 @@ namespace ZenvaLio.Quartz
             TimePlayMusic page = context.JobDetail.JobDataMap.Get("page") as TimePlayMusic;
             try
             {
-                Console.WriteLine(name + "_" + JsonConvert.SerializeObject((object)page));
+                Console.WriteLine(name + "_" + JsonConvert.SerializeObject(page));
                 // Only names beginning with "Play" or "Stop" (case-sensitive) act. Any other name
                 // is logged and ignored.
                 if (name.StartsWith("Play"))
@@ -86,7 +86,7 @@ namespace ZenvaLio.Quartz
             {
                 // The player is driven through the WPF dispatcher because Quartz runs jobs on
                 // worker threads.
-                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Delegate)new Action(() =>
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
                     CMediaPlayer.GetInstace(0).Stop();
                 }));
@@ -151,7 +151,7 @@ namespace ZenvaLio.Quartz
                 // order.
                 this.TimePlayMusic_ = timePlayMusic;
                 string music = this.getNext();
-                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Delegate)new Action(() =>
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
                     CMediaPlayer.GetInstace(0).PlayLocal(music);
                     // The handler is attached after the first file starts, so only later Next
@@ -231,7 +231,7 @@ namespace ZenvaLio.Quartz
             catch
             {
             }
-            return (string)null;
+            return null;
         }
     }
 }

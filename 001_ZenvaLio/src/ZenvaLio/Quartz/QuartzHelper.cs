@@ -61,8 +61,8 @@ namespace ZenvaLio.Quartz
                 jobName = jobName ?? Guid.NewGuid().ToString("N");
                 IJobDetail jobDetail = JobBuilder.Create<T>().WithIdentity(jobName, jobGroupName).Build();
                 // "page" is the key every job here reads its target from.
-                jobDetail.JobDataMap.Add("page", (object)page);
-                ITrigger trigger = SimpleScheduleTriggerBuilderExtensions.WithSimpleSchedule(TriggerBuilder.Create().StartNow().WithIdentity(triggerName ?? jobName, triggerGroupName), (Action<SimpleScheduleBuilder>)(x => x.WithIntervalInSeconds(seconds).WithRepeatCount(repeatCount))).Build();
+                jobDetail.JobDataMap.Add("page", page);
+                ITrigger trigger = SimpleScheduleTriggerBuilderExtensions.WithSimpleSchedule(TriggerBuilder.Create().StartNow().WithIdentity(triggerName ?? jobName, triggerGroupName), x => x.WithIntervalInSeconds(seconds).WithRepeatCount(repeatCount)).Build();
                 QuartzHelper._scheduler.ScheduleJob(jobDetail, trigger).Wait();
                 // Start is called every time and also wakes a scheduler that StandbyJobs put on
                 // standby.
@@ -99,8 +99,8 @@ namespace ZenvaLio.Quartz
                 this.InitJobs();
                 jobName = jobName ?? Guid.NewGuid().ToString("N");
                 IJobDetail jobDetail = JobBuilder.Create<T>().WithIdentity(jobName, jobGroupName).Build();
-                jobDetail.JobDataMap.Add("page", (object)page);
-                ITrigger trigger = DailyTimeIntervalTriggerBuilderExtensions.WithDailyTimeIntervalSchedule(TriggerBuilder.Create().StartNow().WithIdentity(triggerName ?? jobName, triggerGroupName), (Action<DailyTimeIntervalScheduleBuilder>)(w => w.WithIntervalInMinutes(minutes).StartingDailyAt(startTime).EndingDailyAt(endTime).OnDaysOfTheWeek(days).WithRepeatCount(repeatCount))).Build();
+                jobDetail.JobDataMap.Add("page", page);
+                ITrigger trigger = DailyTimeIntervalTriggerBuilderExtensions.WithDailyTimeIntervalSchedule(TriggerBuilder.Create().StartNow().WithIdentity(triggerName ?? jobName, triggerGroupName), w => w.WithIntervalInMinutes(minutes).StartingDailyAt(startTime).EndingDailyAt(endTime).OnDaysOfTheWeek(days).WithRepeatCount(repeatCount)).Build();
                 QuartzHelper._scheduler.ScheduleJob(jobDetail, trigger).Wait();
                 QuartzHelper._scheduler.Start();
             }
@@ -169,7 +169,7 @@ namespace ZenvaLio.Quartz
                 jobDetail.JobDataMap.Add("page", page);
                 // No identity is given, so Quartz generates the trigger key. Lookups by jobName in
                 // ModifyJobTime, PauseJob and the rest then find no trigger and return None.
-                ITrigger trigger = SimpleScheduleTriggerBuilderExtensions.WithSimpleSchedule(TriggerBuilder.Create().StartNow(), (Action<SimpleScheduleBuilder>)(x => x.WithIntervalInSeconds(1).WithRepeatCount(repeatCount))).Build();
+                ITrigger trigger = SimpleScheduleTriggerBuilderExtensions.WithSimpleSchedule(TriggerBuilder.Create().StartNow(), x => x.WithIntervalInSeconds(1).WithRepeatCount(repeatCount)).Build();
                 QuartzHelper._scheduler.ScheduleJob(jobDetail, trigger).Wait();
                 QuartzHelper._scheduler.Start();
                 return QuartzHelper._scheduler.GetTriggerState(trigger.Key).Result;
@@ -338,16 +338,16 @@ namespace ZenvaLio.Quartz
         {
             try
             {
-                ITrigger trigger = (ITrigger)null;
+                ITrigger trigger = null;
                 trigger = !startTime.HasValue && !endTime.HasValue ? CronScheduleTriggerBuilderExtensions.WithCronSchedule(TriggerBuilder.Create(), cronExpression).Build() : (startTime.HasValue && !endTime.HasValue ? CronScheduleTriggerBuilderExtensions.WithCronSchedule(TriggerBuilder.Create().StartAt(CronHelper.DateTime2DateTimeOffset(startTime.Value)), cronExpression).Build() : (!startTime.HasValue && endTime.HasValue ? CronScheduleTriggerBuilderExtensions.WithCronSchedule(TriggerBuilder.Create().EndAt(new DateTimeOffset?(CronHelper.DateTime2DateTimeOffset(endTime.Value))), cronExpression).Build() : CronScheduleTriggerBuilderExtensions.WithCronSchedule(TriggerBuilder.Create().StartAt(CronHelper.DateTime2DateTimeOffset(startTime.Value)).EndAt(new DateTimeOffset?(CronHelper.DateTime2DateTimeOffset(endTime.Value))), cronExpression).Build()));
-                System.Collections.Generic.IList<DateTimeOffset> fireTimesUtc = TriggerUtils.ComputeFireTimes(trigger as global::Quartz.Spi.IOperableTrigger, (ICalendar)null, number).ToList<DateTimeOffset>();
+                System.Collections.Generic.IList<DateTimeOffset> fireTimesUtc = TriggerUtils.ComputeFireTimes(trigger as global::Quartz.Spi.IOperableTrigger, null, number).ToList<DateTimeOffset>();
                 if (fireTimesUtc != null && fireTimesUtc.Count > 0)
-                    return fireTimesUtc.Select<DateTimeOffset, DateTime>((Func<DateTimeOffset, DateTime>)(p => TimeZoneInfo.ConvertTimeFromUtc(p.DateTime, TimeZoneInfo.Local))).ToArray<DateTime>();
+                    return fireTimesUtc.Select<DateTimeOffset, DateTime>(p => TimeZoneInfo.ConvertTimeFromUtc(p.DateTime, TimeZoneInfo.Local)).ToArray<DateTime>();
             }
             catch (Exception)
             {
             }
-            return (DateTime[])null;
+            return null;
         }
     }
 }
