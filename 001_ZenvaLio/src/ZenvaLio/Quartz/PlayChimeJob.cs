@@ -39,10 +39,10 @@ namespace ZenvaLio.Quartz
                 }
                 else if (minute != 0)
                     return;
-                string str = DateTime.Now.ToString("HH:mm");
+                string timeStr = DateTime.Now.ToString("HH:mm");
                 // A non-blank chime.time works as an allow-list: "08:00,12:30" lets 12:30 through
                 // but not 13:00. A blank value allows every hour.
-                if (!string.IsNullOrWhiteSpace(chime.time) && !chime.time.Contains(str))
+                if (!string.IsNullOrWhiteSpace(chime.time) && !chime.time.Contains(timeStr))
                     return;
                 // Job "c" at 14:00 looks for chime\c_14.mp3, then chime\c_14.wav. If neither
                 // exists, nothing plays.

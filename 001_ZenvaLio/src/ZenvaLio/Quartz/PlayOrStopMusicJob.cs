@@ -52,15 +52,15 @@ namespace ZenvaLio.Quartz
             {
                 // Used when playTool matches none of the listed values. The "自带" value returns
                 // early and stops the in-app player instead of killing a process.
-                string str = "KuGou";
+                string processName = "KuGou";
                 if ("QQ音乐".Equals(timePlayMusic.playTool))
-                    str = "QQMusic";
+                    processName = "QQMusic";
                 else if ("酷狗音乐".Equals(timePlayMusic.playTool))
-                    str = "KuGou";
+                    processName = "KuGou";
                 else if ("酷我音乐".Equals(timePlayMusic.playTool))
-                    str = "kwmusic";
+                    processName = "kwmusic";
                 else if ("网易云音乐".Equals(timePlayMusic.playTool))
-                    str = "cloudmusic";
+                    processName = "cloudmusic";
                 else if ("自带".Equals(timePlayMusic.playTool))
                 {
                     this.SopSelf(timePlayMusic);
@@ -71,7 +71,7 @@ namespace ZenvaLio.Quartz
                 foreach (Process process in Process.GetProcesses())
                 {
                     Console.WriteLine(process.ProcessName);
-                    if (str.Equals(process.ProcessName))
+                    if (processName.Equals(process.ProcessName))
                         process.Kill();
                 }
             }
@@ -103,8 +103,8 @@ namespace ZenvaLio.Quartz
         {
             try
             {
-                string local = this.getNext();
-                CMediaPlayer.GetInstace(0).PlayLocal(local);
+                string music = this.getNext();
+                CMediaPlayer.GetInstace(0).PlayLocal(music);
             }
             catch
             {
@@ -123,17 +123,17 @@ namespace ZenvaLio.Quartz
                     return;
                 }
                 playToolPath = timePlayMusic.playToolPath;
-                string music = Path.GetFileNameWithoutExtension(playToolPath);
-                bool flag = false;
+                string playToolName = Path.GetFileNameWithoutExtension(playToolPath);
+                bool isRunning = false;
                 foreach (Process process in Process.GetProcesses())
                 {
-                    if (music.Equals(process.ProcessName))
+                    if (playToolName.Equals(process.ProcessName))
                     {
-                        flag = true;
+                        isRunning = true;
                         break;
                     }
                 }
-                if (flag)
+                if (isRunning)
                     return;
                 // An empty or invalid playToolPath throws here, and the catch below swallows it.
                 Process.Start(playToolPath);
@@ -183,7 +183,7 @@ namespace ZenvaLio.Quartz
                 // runs 0..9, and 7..9 map to those lines.
                 if (string.IsNullOrWhiteSpace(path))
                 {
-                    string[] strArray = new string[7]
+                    string[] builtInDirs = new string[7]
                     {
             "bg\\彩铃配音",
             "bg\\广告促销",
@@ -193,40 +193,40 @@ namespace ZenvaLio.Quartz
             "bg\\童声配音",
             "bg\\专题宣传"
                     };
-                    string str = Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, "LocalMusicDir.txt");
-                    if (File.Exists(str))
+                    string localMusicDirFile = Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, "LocalMusicDir.txt");
+                    if (File.Exists(localMusicDirFile))
                     {
-                        string[] strArray2 = TxtUtil.ReadAllLines(str);
-                        int index = random.Next(0, 7 + strArray2.Length);
-                        path = index >= 7 ? strArray2[index - 7] : strArray[index];
+                        string[] localMusicDirs = TxtUtil.ReadAllLines(localMusicDirFile);
+                        int index = random.Next(0, 7 + localMusicDirs.Length);
+                        path = index >= 7 ? localMusicDirs[index - 7] : builtInDirs[index];
                     }
                     else
                     {
-                        int index = random.Next(0, strArray.Length);
-                        path = strArray[index];
+                        int index = random.Next(0, builtInDirs.Length);
+                        path = builtInDirs[index];
                     }
                 }
                 DirectoryInfo directoryInfo = new DirectoryInfo(path);
-                FileInfo[] files1 = directoryInfo.Exists ? directoryInfo.GetFiles("*.mp3") : new FileInfo[0];
-                FileInfo[] files2 = directoryInfo.Exists ? directoryInfo.GetFiles("*.wav") : new FileInfo[0];
-                if (files1.Length < 1 && files2.Length < 1)
+                FileInfo[] mp3Files = directoryInfo.Exists ? directoryInfo.GetFiles("*.mp3") : new FileInfo[0];
+                FileInfo[] wavFiles = directoryInfo.Exists ? directoryInfo.GetFiles("*.wav") : new FileInfo[0];
+                if (mp3Files.Length < 1 && wavFiles.Length < 1)
                 {
                     // This fallback runs when the first folder is missing or holds no audio.
                     directoryInfo = new DirectoryInfo(Path.Combine(Aliyun.OSS.Samples.Config.commonApplicationData, "bg\\" + directoryInfo.Name));
-                    files1 = directoryInfo.GetFiles("*.mp3");
-                    files2 = directoryInfo.GetFiles("*.wav");
+                    mp3Files = directoryInfo.GetFiles("*.mp3");
+                    wavFiles = directoryInfo.GetFiles("*.wav");
                 }
                 // The index runs over the mp3 files first, then the wav files. With 3 mp3 and 2
-                // wav files, index 4 gives files2[1].
-                int index1 = random.Next(0, files1.Length + files2.Length);
+                // wav files, index 4 gives wavFiles[1].
+                int fileIndex = random.Next(0, mp3Files.Length + wavFiles.Length);
                 if ("顺序".Equals(playOrder))
                 {
                     // Sequential order cycles through the files: with 5 files, successive calls
                     // give 0,1,2,3,4,0.
-                    index1 = this.cur_ % (files1.Length + files2.Length);
+                    fileIndex = this.cur_ % (mp3Files.Length + wavFiles.Length);
                     ++this.cur_;
                 }
-                return index1 >= files1.Length ? files2[index1 - files1.Length].FullName : files1[index1].FullName;
+                return fileIndex >= mp3Files.Length ? wavFiles[fileIndex - mp3Files.Length].FullName : mp3Files[fileIndex].FullName;
             }
             catch
             {
