@@ -59,7 +59,7 @@ namespace ZenvaLio.util
                         // Other apps are scaled from the reference level. For example, 0.8 × 25 /
                         // 100 = 0.2. otherVolume should stay within 0–100 to keep the level within
                         // 0..1.
-                        session.SimpleAudioVolume.Volume = (float)systemVol * otherVolume / 100;
+                        session.SimpleAudioVolume.Volume = systemVol * otherVolume / 100;
                     }
 
                 }
@@ -87,7 +87,7 @@ namespace ZenvaLio.util
                 {
                      // Every session, this app included, is set to the system sounds level, not to
                      // the level it had before SetVolume.
-                     session.SimpleAudioVolume.Volume = (float)systemVol;
+                     session.SimpleAudioVolume.Volume = systemVol;
                    
                 }
             }
