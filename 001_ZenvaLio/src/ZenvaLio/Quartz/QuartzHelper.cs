@@ -12,7 +12,7 @@ namespace ZenvaLio.Quartz
     public class QuartzHelper
     {
         /// <summary>
-        /// The default group arguments repeat these strings as literals, so keep the two in step.
+        /// Groups used when a caller names none.
         /// </summary>
         private const string JOB_GROUP_NAME = "JOB_GROUP_NAME";
         private const string TRIGGER_GROUP_NAME = "TRIGGER_GROUP_NAME";
@@ -41,9 +41,9 @@ namespace ZenvaLio.Quartz
           TimerListPage page,
           int seconds,
           string jobName = null,
-          string jobGroupName = "JOB_GROUP_NAME",
+          string jobGroupName = JOB_GROUP_NAME,
           string triggerName = null,
-          string triggerGroupName = "TRIGGER_GROUP_NAME")
+          string triggerGroupName = TRIGGER_GROUP_NAME)
           where T : IJob
         {
             try
@@ -84,9 +84,9 @@ namespace ZenvaLio.Quartz
           TimeOfDay endTime,
           System.Collections.Generic.IReadOnlyCollection<DayOfWeek> days,
           string jobName = null,
-          string jobGroupName = "JOB_GROUP_NAME",
+          string jobGroupName = JOB_GROUP_NAME,
           string triggerName = null,
-          string triggerGroupName = "TRIGGER_GROUP_NAME")
+          string triggerGroupName = TRIGGER_GROUP_NAME)
           where T : IJob
         {
             try
@@ -120,9 +120,9 @@ namespace ZenvaLio.Quartz
           object para = null,
           DateTime? startTime = null,
           DateTime? endTime = null,
-          string jobGroupName = "JOB_GROUP_NAME",
+          string jobGroupName = JOB_GROUP_NAME,
           string triggerName = null,
-          string triggerGroupName = "TRIGGER_GROUP_NAME")
+          string triggerGroupName = TRIGGER_GROUP_NAME)
           where T : IJob
         {
             try
@@ -156,9 +156,9 @@ namespace ZenvaLio.Quartz
           object para = null,
           DateTime? startTime = null,
           DateTime? endTime = null,
-          string jobGroupName = "JOB_GROUP_NAME",
+          string jobGroupName = JOB_GROUP_NAME,
           string triggerName = null,
-          string triggerGroupName = "TRIGGER_GROUP_NAME")
+          string triggerGroupName = TRIGGER_GROUP_NAME)
           where T : IJob
         {
             try
@@ -183,9 +183,9 @@ namespace ZenvaLio.Quartz
         public TriggerState ModifyJobTime(
           string cronExpression,
           string jobName,
-          string jobGroupName = "JOB_GROUP_NAME",
+          string jobGroupName = JOB_GROUP_NAME,
           string triggerName = null,
-          string triggerGroupName = "TRIGGER_GROUP_NAME")
+          string triggerGroupName = TRIGGER_GROUP_NAME)
         {
             // These methods have no try block and assume InitJobs or StartJobs has run. With no
             // scheduler they throw.
@@ -205,9 +205,9 @@ namespace ZenvaLio.Quartz
 
         public TriggerState RemoveJob(
           string jobName,
-          string jobGroupName = "JOB_GROUP_NAME",
+          string jobGroupName = JOB_GROUP_NAME,
           string triggerName = null,
-          string triggerGroupName = "TRIGGER_GROUP_NAME")
+          string triggerGroupName = TRIGGER_GROUP_NAME)
         {
             IJobDetail jobDetail = QuartzHelper._scheduler.GetJobDetail(new JobKey(jobName, jobGroupName)).Result;
             ITrigger trigger = QuartzHelper._scheduler.GetTrigger(new TriggerKey(triggerName ?? jobName, triggerGroupName)).Result;
@@ -221,9 +221,9 @@ namespace ZenvaLio.Quartz
 
         public TriggerState PauseJob(
           string jobName,
-          string jobGroupName = "JOB_GROUP_NAME",
+          string jobGroupName = JOB_GROUP_NAME,
           string triggerName = null,
-          string triggerGroupName = "TRIGGER_GROUP_NAME")
+          string triggerGroupName = TRIGGER_GROUP_NAME)
         {
             IJobDetail jobDetail = QuartzHelper._scheduler.GetJobDetail(new JobKey(jobName, jobGroupName)).Result;
             ITrigger trigger = QuartzHelper._scheduler.GetTrigger(new TriggerKey(triggerName ?? jobName, triggerGroupName)).Result;
@@ -237,9 +237,9 @@ namespace ZenvaLio.Quartz
 
         public TriggerState ResumeJob(
           string jobName,
-          string jobGroupName = "JOB_GROUP_NAME",
+          string jobGroupName = JOB_GROUP_NAME,
           string triggerName = null,
-          string triggerGroupName = "TRIGGER_GROUP_NAME")
+          string triggerGroupName = TRIGGER_GROUP_NAME)
         {
             IJobDetail jobDetail = QuartzHelper._scheduler.GetJobDetail(new JobKey(jobName, jobGroupName)).Result;
             ITrigger trigger = QuartzHelper._scheduler.GetTrigger(new TriggerKey(triggerName ?? jobName, triggerGroupName)).Result;
@@ -251,9 +251,9 @@ namespace ZenvaLio.Quartz
 
         public TriggerState GetJobState(
           string jobName,
-          string jobGroupName = "JOB_GROUP_NAME",
+          string jobGroupName = JOB_GROUP_NAME,
           string triggerName = null,
-          string triggerGroupName = "TRIGGER_GROUP_NAME")
+          string triggerGroupName = TRIGGER_GROUP_NAME)
         {
             IJobDetail jobDetail = QuartzHelper._scheduler.GetJobDetail(new JobKey(jobName, jobGroupName)).Result;
             ITrigger trigger = QuartzHelper._scheduler.GetTrigger(new TriggerKey(triggerName ?? jobName, triggerGroupName)).Result;
