@@ -404,7 +404,7 @@ namespace sing_broadcast.ViewModel
         {
             get
             {
-                return new DelegateCommand2(new Action<object>(PerformSaveCommand));
+                return new DelegateCommand2(PerformSaveCommand);
             }
         }
 
@@ -412,14 +412,14 @@ namespace sing_broadcast.ViewModel
         {
             get
             {
-                return new DelegateCommand2(new Action<object>(PerformCancelCommand));
+                return new DelegateCommand2(PerformCancelCommand);
             }
         }
         public DelegateCommand2 VoiceTemplateCommand
         {
             get
             {
-                return new DelegateCommand2(new Action<object>(PerformVoiceTemplateCommand));
+                return new DelegateCommand2(PerformVoiceTemplateCommand);
             }
         }
 
@@ -427,7 +427,7 @@ namespace sing_broadcast.ViewModel
         {
             get
             {
-                return new DelegateCommand2(new Action<object>(PerformTryPlayCommand));
+                return new DelegateCommand2(PerformTryPlayCommand);
             }
         }
 
@@ -435,7 +435,7 @@ namespace sing_broadcast.ViewModel
         {
             get
             {
-                return new DelegateCommand2(new Action<object>(PerformStopPlayCommand));
+                return new DelegateCommand2(PerformStopPlayCommand);
             }
         }
 
@@ -443,7 +443,7 @@ namespace sing_broadcast.ViewModel
         {
             get
             {
-                return new DelegateCommand2(new Action<object>(PerformTwoPlayCommand));
+                return new DelegateCommand2(PerformTwoPlayCommand);
             }
         }
 
@@ -451,7 +451,7 @@ namespace sing_broadcast.ViewModel
         {
             get
             {
-                return new DelegateCommand2(new Action<object>(PerformChooseVoiceFileCommand));
+                return new DelegateCommand2(PerformChooseVoiceFileCommand);
             }
         }
 
@@ -895,7 +895,7 @@ namespace sing_broadcast.ViewModel
         {
             Dispatcher.CurrentDispatcher.Invoke((Action)(() =>
             {
-                Msg = (v);
+                Msg = v;
             }), DispatcherPriority.SystemIdle, null);
         }
         /// <summary>
