@@ -896,7 +896,7 @@ namespace sing_broadcast.ViewModel
 
                 File.Copy(soundFile2, soundFile);
 
-                string mySon = JsonConvert.SerializeObject(info.getAllPart());
+                string partStr = JsonConvert.SerializeObject(info.getAllPart());
                 // Texts longer than 20 characters are cut to 20 and get "...". A 25-character text
                 // keeps its first 20.
                 string ttsTitle = info.Ptext.Length > 20 ? info.Ptext.Substring(0, 20) + "..." : info.Ptext;
@@ -915,7 +915,7 @@ namespace sing_broadcast.ViewModel
                                                                     DateTime.Now.ToLongDateString() + " "+ DateTime.Now.ToShortTimeString(),
                                                                     "完成",
                                                                     ttsTitle,
-                                                                    mySon,
+                                                                    partStr,
                                                                     "",
                                                                     bgVolume.ToString(),
                                                                     bgVolume2.ToString()
