@@ -302,7 +302,7 @@ namespace elteNia
 
 
         /// <summary>
-        /// Cache for GetAllllWebBG, shared by all callers.
+        /// Cache for GetAllWebBG, shared by all callers.
         /// </summary>
         private static List<sing_broadcast.Model.AudioModel> li = null;
 
@@ -310,7 +310,7 @@ namespace elteNia
         /// 获取wave 网音频列表
         /// </summary>
         /// <returns></returns>
-        public static List<sing_broadcast.Model.AudioModel> GetAllllWebBG()
+        public static List<sing_broadcast.Model.AudioModel> GetAllWebBG()
         {
             try
             {

@@ -1156,7 +1156,7 @@ namespace elteNia.pages
         private sing_broadcast.Model.AudioModel getAudio(string bgmusic)
         {
             sing_broadcast.Model.AudioModel result = null;
-            var list = App.GetAllllWebBG();
+            var list = App.GetAllWebBG();
             foreach (var aItem in list)
             {
                 if (bgmusic.Equals("bg-" + aItem.id))

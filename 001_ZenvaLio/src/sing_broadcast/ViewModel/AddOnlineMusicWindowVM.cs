@@ -6,7 +6,7 @@ using sing_broadcast.Model;
 namespace sing_broadcast.ViewModel
 {
     /// <summary>
-    /// 网络歌曲列表（App.GetAllllWebBG）
+    /// 网络歌曲列表（App.GetAllWebBG）
     /// </summary>
     public class AddOnlineMusicWindowVM : ViewModelBase
     {
@@ -15,7 +15,7 @@ namespace sing_broadcast.ViewModel
         public AddOnlineMusicWindowVM()
         {
             MusicInfoModels = new ObservableCollection<MusicInfoModel>();
-            var list = App.GetAllllWebBG();
+            var list = App.GetAllWebBG();
             if (list == null)
             {
                 return;
