@@ -559,7 +559,7 @@ namespace sing_broadcast.ViewModel
         }
         #endregion
 
-        #region frienfn
+        #region methods
         private void PerformVoiceTemplateCommand(object obj)
         {
             try
