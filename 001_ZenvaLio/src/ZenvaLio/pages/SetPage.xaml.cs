@@ -121,12 +121,12 @@ namespace ZenvaLio.pages
             Settings.Default.IsSelfRunning = true;
             try
             {
-                string ZenvaLioHelperExe = CreateShortCut(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
-                SelfRunningUtil.CopyToDir(ZenvaLioHelperExe);
+                string ZenvaLioLnk = CreateShortCut(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
+                SelfRunningUtil.CopyToDir(ZenvaLioLnk);
 
                 string keyName = "ZenvaLio";
                 if (!SelfRunningUtil.IsExistKey(keyName))
-                    SelfRunningUtil.SelfRunning(true, keyName, ZenvaLioHelperExe);
+                    SelfRunningUtil.SelfRunning(true, keyName, ZenvaLioLnk);
 
                 ShowMsg("已开启开机启动");
                 Settings.Default.Save();
@@ -166,11 +166,11 @@ namespace ZenvaLio.pages
             Settings.Default.IsSelfRunning = false;
             try
             {
-                string ZenvaLioHelperExe = CreateShortCut(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
-                SelfRunningUtil.RemoveFromDir(ZenvaLioHelperExe);
+                string ZenvaLioLnk = CreateShortCut(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
+                SelfRunningUtil.RemoveFromDir(ZenvaLioLnk);
                 string keyName = "ZenvaLio";
                 if (SelfRunningUtil.IsExistKey(keyName))
-                    SelfRunningUtil.SelfRunning(false, keyName, ZenvaLioHelperExe);
+                    SelfRunningUtil.SelfRunning(false, keyName, ZenvaLioLnk);
 
                 ShowMsg("已关闭开机启动");
                 Settings.Default.Save();
